@@ -1,0 +1,494 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+
+namespace PSTConverterWizard
+{
+	public partial class MainWindow : Form
+	{
+		private bool cancelRequested;
+
+		private string exportDirectory;
+
+		private List<string> folderNames;
+
+		private List<int> entryOffsets;
+
+		private List<int> checkedIndexes;
+
+		/// <summary>
+		/// Appends one line to debug.txt in exportDirectory and creates the file on first use. Any
+		/// I/O error is ignored so that logging never interrupts a conversion.
+		/// </summary>
+		private void WriteLog(string msg)
+		{
+			try
+			{
+				StreamWriter sw;
+				FileStream fs = null;
+				string logFilePath = exportDirectory + "\\debug.txt";
+				FileInfo fi = new FileInfo(logFilePath);
+				if (!fi.Exists)
+				{
+					fs = fi.Create();
+				}
+				else
+				{
+					fs = new FileStream(logFilePath, FileMode.Append);
+				}
+				sw = new StreamWriter(fs);
+				sw.WriteLine(msg);
+				sw.Close();
+			}
+			catch
+			{
+			}
+		}
+
+		/// <summary>
+		/// This is a case-insensitive prefix test on fully resolved paths. Any path that cannot be
+		/// resolved counts as outside.
+		/// </summary>
+		private static bool IsUnderPath(string basePath, string path)
+		{
+			try
+			{
+				string fullBase = Path.GetFullPath(basePath);
+				string fullPath = Path.GetFullPath(path);
+				return fullPath.StartsWith(fullBase, StringComparison.OrdinalIgnoreCase);
+			}
+			catch
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Merges sources into namsfPath and always returns true; every failure inside is
+		/// swallowed. If nfolderPath is an existing file, nothing is written. If folderNames has
+		/// entries, those files are merged. Otherwise each top-level subfolder matching *.nsf is
+		/// scanned for its 00000001 note file.
+		/// </summary>
+		private bool ConvertSources(string namsfPath, string nfolderPath)
+		{
+			try
+			{
+				string folderPath = nfolderPath;
+				FileStream mergeFileStream = new FileStream(namsfPath, FileMode.Create, FileAccess.Write, FileShare.None);
+				StreamWriter outFile = new StreamWriter(mergeFileStream, System.Text.Encoding.ASCII);
+				bool folderExists = true;
+				bool isDirectory = false;
+				FileAttributes attr = (FileAttributes)0;
+				try
+				{
+					attr = File.GetAttributes(nfolderPath);
+				}
+				catch
+				{
+					folderExists = false;
+				}
+				try
+				{
+					if (folderExists)
+					{
+						// Directory is tested through the flag text because the attributes usually
+						// carry other flags too, so an exact equality test alone would miss most
+						// folders.
+						if (attr.ToString().IndexOf("Directory") != -1 || attr == FileAttributes.Directory)
+						{
+							isDirectory = true;
+						}
+					}
+				}
+				catch
+				{
+				}
+				try
+				{
+					if (folderExists && !isDirectory)
+					{
+					}
+					else if (folderNames.Count > 0)
+					{
+						long position = 0L;
+						for (int outerIndex = 0; outerIndex < folderNames.Count; outerIndex++)
+						{
+							try
+							{
+								if (cancelRequested)
+								{
+									break;
+								}
+								string progressMsg = "Processing Log File " + (outerIndex + 1);
+								SetMessageText(progressMsg, true);
+								string thisNsfPath = folderNames[outerIndex];
+								if (thisNsfPath.LastIndexOf('\\') != -1)
+								{
+									int lastIndex = thisNsfPath.LastIndexOf('.');
+									string fileExtension = thisNsfPath;
+									fileExtension = fileExtension.Remove(0, lastIndex);
+									if (fileExtension == ".nsf" && File.Exists(thisNsfPath))
+									{
+										// A source ending in .nsf replaces the whole output. The
+										// writer is reopened and set to the end so later records
+										// append after the copied bytes. No offset or length is
+										// recorded for this source, and position is not advanced.
+										outFile.Close();
+										mergeFileStream.Close();
+										File.Copy(thisNsfPath, namsfPath, true);
+										mergeFileStream = new FileStream(namsfPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+										outFile = new StreamWriter(mergeFileStream, System.Text.Encoding.ASCII);
+										SeekOrigin so = SeekOrigin.End;
+										long seekPosition = mergeFileStream.Seek(0L, so);
+										continue;
+									}
+								}
+								using (FileStream inFileStream = System.IO.File.OpenRead(thisNsfPath))
+								{
+									using (BinaryReader reader = new BinaryReader(inFileStream))
+									{
+										try
+										{
+											long inFileStreamLength = inFileStream.Length;
+											// The 1000 extra chars leave room for the form-name
+											// rewrite. They are cut off again only on the path
+											// that rewrites the form. An unpatched record is
+											// written with this padding, and position counts it.
+											char[] charArray = new char[inFileStreamLength + 1000L];
+											reader.Read(charArray, 0, (int)inFileStreamLength);
+											string inputData = new string(charArray);
+											char[] chars = new char[1000];
+											chars[0] = '\0';
+											if (inFileStreamLength > 10L && inputData.IndexOf("Form\0", 0) != -1)
+											{
+												int formEnd = 0;
+												int tmp = 0;
+												bool bStart = false;
+												bool bEnd = false;
+												// Scans back from the end for the last "--". The
+												// CRLF before it bounds the form name, which starts
+												// 4 chars after the CR. For example, with the CR at
+												// 100 and "--" at 120, the name spans indexes 104 to
+												// 119, 16 chars.
+												for (int j = (int)inFileStreamLength - 3; j >= 0; j--)
+												{
+													if (charArray[j] == '-' && charArray[j + 1] == '-')
+													{
+														formEnd = j;
+														bStart = true;
+														break;
+													}
+												}
+												if (bStart)
+												{
+													for (int j = formEnd; j >= 0; j--)
+													{
+														if (charArray[j] == '\r' && charArray[j + 1] == '\n')
+														{
+															tmp = j;
+															bEnd = true;
+															break;
+														}
+													}
+													// The name is taken only when it has 1 to 999 chars,
+													// so it fits in chars and keeps its terminator.
+													if (bStart && bEnd && formEnd - tmp - 4 < 1000 && formEnd - tmp - 4 > 0)
+													{
+														Array.Copy(charArray, tmp + 4, chars, 0, formEnd - tmp - 4);
+														chars[formEnd - tmp - 4] = '\0';
+														Array.Resize(ref chars, formEnd - tmp - 4);
+													}
+													// chars[0] stays '\0' when no name was found, which
+													// leaves the record unchanged.
+													if (chars[0] != 0)
+													{
+														inputData = new string(charArray);
+														int formIndex = inputData.IndexOf("Form\0", 0, StringComparison.OrdinalIgnoreCase);
+														if (formIndex > 0)
+														{
+															// Skips past "Form\0" and the 4 chars after it. The
+															// rest of that line, up to the next CR, is removed
+															// and replaced by the extracted name.
+															formIndex += 9;
+															int lfendPosition = inputData.IndexOf('\r', formIndex);
+															if (lfendPosition != -1)
+															{
+																string insertClassString = "Form=\0";
+																bool wasAddedQuote4 = false;
+																// The name is wrapped in double quotes unless it
+																// already starts with one.
+																if (chars[0] != '"')
+																{
+																	wasAddedQuote4 = true;
+																	insertClassString += '"';
+																}
+																insertClassString += new string(chars);
+																if (wasAddedQuote4)
+																{
+																	insertClassString += "\"";
+																}
+																inputData = inputData.Remove(formIndex, lfendPosition - formIndex);
+																inputData = inputData.Replace("Form\0", insertClassString);
+																// Drops the 1000 padding chars added at read time.
+																// The resulting string length becomes the record
+																// length.
+																inputData = inputData.Remove(inputData.Length - 1000, 1000);
+																charArray = inputData.ToCharArray();
+																inFileStreamLength = inputData.Length;
+															}
+														}
+													}
+												}
+											}
+											// entryOffsets holds each record's start, counted in
+											// chars written. The int cast limits the merged output
+											// to int range.
+											entryOffsets.Add((int)position);
+											// 43 is the combined length of the two markers below:
+											// 23 for the start text and 20 for the end text with
+											// its two CRLFs.
+											checkedIndexes.Add((int)inFileStreamLength + 43 + 2 + 2);
+											string dataMarker = "FILE_START_IDENTIFIER__";
+											string endFileMarker = "__END_IDENTIFIER\r\n\r\n";
+											outFile.Write(dataMarker);
+											position += dataMarker.Length;
+											outFile.Write(endFileMarker);
+											position += endFileMarker.Length;
+											outFile.Write(charArray);
+											position += charArray.Length;
+											outFile.Write(endFileMarker);
+											position += endFileMarker.Length;
+											charArray = null;
+										}
+										catch (Exception)
+										{
+										}
+									}
+								}
+							}
+							catch
+							{
+							}
+						}
+					}
+					else
+					{
+						long position = 0L;
+						int outerIndex = 0;
+						// Only immediate subfolders whose names match *.nsf are visited. Each
+						// contributes its 00000001 file when that file exists.
+						string[] folders = Directory.GetDirectories(folderPath, "*.nsf", SearchOption.TopDirectoryOnly);
+						for (int i = 0; i < folders.Length; i++)
+						{
+							if (cancelRequested)
+							{
+								break;
+							}
+							string concatenatedPath = folders[i] + "\\00000001";
+							string displayPath = folders[i];
+							if (displayPath.LastIndexOf('\\') != -1)
+							{
+								int lastIndex = displayPath.LastIndexOf('\\');
+								displayPath = displayPath.Substring(lastIndex + 1);
+							}
+							if (File.Exists(concatenatedPath))
+							{
+								try
+								{
+									// The note counter advances only for folders that have a
+									// 00000001 file, so the progress numbers skip empty folders.
+									outerIndex++;
+									string progressMsg = "Processing Note " + outerIndex;
+									SetMessageText(progressMsg, true);
+									string thisNsfPath = concatenatedPath;
+									if (thisNsfPath.LastIndexOf('\\') != -1)
+									{
+										int lastIndex = thisNsfPath.LastIndexOf('.');
+										string fileExtension = thisNsfPath;
+										fileExtension = fileExtension.Remove(0, lastIndex);
+										if (fileExtension == ".nsf" && File.Exists(thisNsfPath))
+										{
+											outFile.Close();
+											mergeFileStream.Close();
+											File.Copy(thisNsfPath, namsfPath, true);
+											mergeFileStream = new FileStream(namsfPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
+											// This writer uses UTF-8, while the list branch
+											// reopens with ASCII.
+											outFile = new StreamWriter(mergeFileStream, System.Text.Encoding.UTF8);
+											SeekOrigin so = SeekOrigin.End;
+											long seekPosition = mergeFileStream.Seek(0L, so);
+											continue;
+										}
+									}
+									using (FileStream inFileStream = System.IO.File.OpenRead(thisNsfPath))
+									{
+										using (BinaryReader reader = new BinaryReader(inFileStream))
+										{
+											try
+											{
+												long inFileStreamLength = inFileStream.Length;
+												char[] charArray = new char[inFileStreamLength + 1000L];
+												reader.Read(charArray, 0, (int)inFileStreamLength);
+												string inputData = new string(charArray);
+												char[] chars = new char[1000];
+												chars[0] = '\0';
+												if (inFileStreamLength > 10L && inputData.IndexOf("Form\0", 0) != -1)
+												{
+													int formEnd = 0;
+													int tmp = 0;
+													bool bStart = false;
+													bool bEnd = false;
+													for (int j = (int)inFileStreamLength - 3; j >= 0; j--)
+													{
+														if (charArray[j] == '-' && charArray[j + 1] == '-')
+														{
+															formEnd = j;
+															bStart = true;
+															break;
+														}
+													}
+													if (bStart)
+													{
+														for (int j = formEnd; j >= 0; j--)
+														{
+															if (charArray[j] == '\r' && charArray[j + 1] == '\n')
+															{
+																tmp = j;
+																bEnd = true;
+																break;
+															}
+														}
+														if (bStart && bEnd && formEnd - tmp - 4 < 1000 && formEnd - tmp - 4 > 0)
+														{
+															Array.Copy(charArray, tmp + 4, chars, 0, formEnd - tmp - 4);
+															chars[formEnd - tmp - 4] = '\0';
+															Array.Resize(ref chars, formEnd - tmp - 4);
+														}
+														if (chars[0] != 0)
+														{
+															inputData = new string(charArray);
+															int formIndex = inputData.IndexOf("Form\0", 0, StringComparison.OrdinalIgnoreCase);
+															if (formIndex > 0)
+															{
+																formIndex += 9;
+																int lfendPosition = inputData.IndexOf('\r', formIndex);
+																if (lfendPosition != -1)
+																{
+																	string insertClassString = "Form=\0";
+																	bool wasAddedQuote5 = false;
+																	if (chars[0] != '"')
+																	{
+																		wasAddedQuote5 = true;
+																		insertClassString += '"';
+																	}
+																	insertClassString += new string(chars);
+																	if (wasAddedQuote5)
+																	{
+																		insertClassString += "\"";
+																	}
+																	inputData = inputData.Remove(formIndex, lfendPosition - formIndex);
+																	inputData = inputData.Replace("Form\0", insertClassString);
+																	inputData = inputData.Remove(inputData.Length - 1000, 1000);
+																	charArray = inputData.ToCharArray();
+																	inFileStreamLength = inputData.Length;
+																}
+															}
+														}
+													}
+												}
+												try
+												{
+													if (inFileStreamLength > 10L && inputData.IndexOf("ImgDataPath", 0) != -1)
+													{
+														int ImagesIndex = 0;
+														while (true)
+														{
+															// For each ",&quot;" match, 34 chars are removed
+															// from that point. The text up to ".png" is then
+															// taken as the image name and also removed, so the
+															// next search resumes at the same index.
+															int cIndex = inputData.IndexOf(",&quot;", ImagesIndex);
+															if (cIndex == -1)
+															{
+																break;
+															}
+															inputData = inputData.Remove(cIndex, 34);
+															int endImgIndex = inputData.IndexOf(".png", cIndex);
+															if (endImgIndex == -1)
+															{
+																break;
+															}
+															string imgName = inputData.Substring(cIndex, endImgIndex - cIndex);
+															inputData = inputData.Remove(cIndex, imgName.Length);
+															string srcImagesFolder = folderPath + "\\" + displayPath + "\\files\\";
+															string expectedSrcImagePath = srcImagesFolder + imgName;
+															// The image is copied only when its resolved path
+															// stays under the source folder's files directory
+															// and the file exists.
+															if (IsUnderPath(srcImagesFolder, expectedSrcImagePath) && File.Exists(expectedSrcImagePath))
+															{
+																int lastBackSlash = namsfPath.LastIndexOf('\\');
+																string newImagePath = namsfPath.Substring(0, lastBackSlash + 1);
+																newImagePath += "imagesTemp";
+																string imagesTempBase = newImagePath;
+																if (!Directory.Exists(newImagePath))
+																{
+																	DirectoryInfo di = Directory.CreateDirectory(newImagePath);
+																}
+																newImagePath += imgName;
+																// The copy target is also kept under the imagesTemp
+																// folder next to the output file. An existing copy
+																// is overwritten.
+																if (IsUnderPath(imagesTempBase, newImagePath))
+																{
+																	File.Copy(expectedSrcImagePath, newImagePath, true);
+																}
+															}
+														}
+													}
+												}
+												catch
+												{
+												}
+												entryOffsets.Add((int)position);
+												checkedIndexes.Add((int)inFileStreamLength + 43 + 2 + 2);
+												string dataMarker = "FILE_START_IDENTIFIER__";
+												string endFileMarker = "__END_IDENTIFIER\r\n\r\n";
+												outFile.Write(dataMarker);
+												position += dataMarker.Length;
+												outFile.Write(endFileMarker);
+												position += endFileMarker.Length;
+												outFile.Write(charArray);
+												position += charArray.Length;
+												outFile.Write(endFileMarker);
+												position += endFileMarker.Length;
+												charArray = null;
+											}
+											catch (Exception)
+											{
+											}
+										}
+									}
+								}
+								catch
+								{
+								}
+							}
+						}
+					}
+				}
+				catch
+				{
+				}
+				// Closes whichever writer is current, including one reopened after an .nsf copy.
+				outFile.Close();
+				mergeFileStream.Close();
+			}
+			catch
+			{
+			}
+			return true;
+		}
+	}
+}

@@ -1,0 +1,511 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+using System.IO;
+using Aspose.Email.Mapi;
+using Aspose.Email;
+
+namespace PSTConverterWizard
+{
+    public partial class MainWindow : Form
+    {
+        /// <summary>
+        /// Fills a template card with one contact's fields and writes it to path. The template is
+        /// reread on every call, so each contact starts from the unedited file. Every failure is
+        /// swallowed, and the contact is then either written with fewer fields or neither written
+        /// nor counted.
+        /// </summary>
+        private void ExportContactToFile(MapiContact mapiContact,string path)
+        {
+            try
+            {
+                string strTemp , vCardPath;
+                // If the template is missing or unreadable, ReadAllBytes throws into the outermost
+                // catch, so nothing is written and exportedCount is unchanged.
+                vCardPath = strInstallationPath+System.IO.Path.DirectorySeparatorChar+"vCardSample.vcf";
+                byte[] bytes = File.ReadAllBytes(vCardPath);
+                string vCard = System.Text.Encoding.UTF8.GetString(bytes);
+                // The HTML block and the note block share this outer try, so an exception in the
+                // HTML part also skips the note.
+                try
+                {
+                    string strData = "", strTag = "";
+                    if (mapiContact.BodyType == BodyContentType.Html)
+                    {
+                        string strBody = mapiContact.BodyHtml;
+                        if (strBody.Length > 0)
+                        {
+                            // Double quotes become two single quotes in every field value before
+                            // it goes into the card.
+                            strBody = strBody.Replace(@"""", "''");
+                            strTag = "BEGIN:VNOTE";
+                            strData = "END:VNOTE";
+
+                            int tagBegin = vCard.IndexOf(strTag, 0);
+                            // Searching from tagBegin ties the end marker to this BEGIN. If
+                            // BEGIN:VNOTE is missing, tagBegin is -1 and this call throws, which
+                            // also skips the note block below.
+                            int tagEnd = vCard.IndexOf(strData, tagBegin);
+                            tagEnd = tagEnd + strData.Length;
+                            vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+  
+                            string strToInsert = string.Empty;
+                            strBody = strBody.Replace(@"""", "''");
+                            // In these verbatim literals each doubled backslash in the body is
+                            // collapsed to a single one.
+                            strBody = strBody.Replace(@"\\", @"\");
+                            // No line break is added between the body and END:VNOTE, so they share
+                            // a line unless the body itself ends with one.
+                            strToInsert = strTag +  @":" + strBody + strData;
+                            vCard=vCard.Insert(tagBegin, strToInsert);
+                        }                      
+                    }
+
+                    //Adding note to vcard
+                    try
+                    {
+                        // Body is read through the base type. This is the only field checked for
+                        // null before use, so a null body skips the note without an exception.
+                        if(((MapiMessageItemBase)mapiContact).Body!=null)
+                        {                       
+                            strTemp = ((MapiMessageItemBase)mapiContact).Body;
+                            if (strTemp.Length > 0)
+                            {
+                                strTemp = strTemp.Replace(@"""", "''");
+                                String m_strBodyTag = "BEGIN:XNote";
+                                String m_strBodyTagEnd = "END:XNote";
+
+                                int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
+                                int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
+                                tagEnd = tagEnd + m_strBodyTagEnd.Length;
+                                vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+
+                                string strToInsert = string.Empty;
+                                strTemp = strTemp.Replace(@"""", "''");
+                                strTemp = strTemp.Replace(@"\\", @"\");
+                                strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                                vCard=vCard.Insert(tagBegin, strToInsert);
+
+                            }
+                        }
+                        
+                    }
+                    catch
+                    {
+                    }
+                }
+           
+                catch
+                {
+                }
+
+                //Adding city to vcard
+                try
+                {
+                   
+                    strTemp = mapiContact.PhysicalAddresses.WorkAddress.City;
+                    // A null value throws here, or earlier if the address object is null. The
+                    // empty catch then leaves the card unchanged for this field, and an empty
+                    // string also leaves it unchanged. The same holds for every field block below.
+                    if (strTemp.Length > 0)
+                    {
+                        strTemp = strTemp.Replace(@"""", "''");
+                        string m_strBodyTag = "X-ANNIVERSARY:";
+                        string m_strBodyTagEnd = "END:VCARD";
+
+                        // Each block below searches the card as the blocks before it left it. A
+                        // tag that sat after an already used tag no longer exists, so IndexOf
+                        // returns -1, Remove throws, and the empty catch skips the field.
+                        // Reordering these blocks or the tags in the template changes which fields
+                        // end up in the card.
+                        int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
+                        int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
+                        // Worked example: with the tag at index 100 and END:VCARD found at 120,
+                        // tagEnd becomes 129 and Remove(100, 29) cuts from the tag through the
+                        // closing END:VCARD. The insert then puts back the tag, ":", the value and
+                        // END:VCARD, so all template text that stood after the tag is gone.
+                        tagEnd = tagEnd + m_strBodyTagEnd.Length;
+                        vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+
+                        string strToInsert = string.Empty;
+                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        vCard = vCard.Insert(tagBegin, strToInsert);
+                    }
+                   
+                }
+                catch
+                {
+                }
+                
+                //Adding organisation to vcard
+                try
+                {
+                    
+                    strTemp = mapiContact.ProfessionalInfo.CompanyName;
+                    if (strTemp.Length > 0)
+                    {
+                        strTemp = strTemp.Replace(@"""", "''");
+                        string m_strBodyTag = "ORG:";
+                        string m_strBodyTagEnd = "END:VCARD";
+
+                        int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
+                        int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
+                        tagEnd = tagEnd + m_strBodyTagEnd.Length;
+                        vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+
+                        string strToInsert = string.Empty;
+                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        vCard = vCard.Insert(tagBegin, strToInsert);
+                    }
+                    
+                }
+                catch
+                {                   
+                }
+                //Adding country to vcard
+                try
+                {
+                    
+                    strTemp = mapiContact.PhysicalAddresses.WorkAddress.Country;
+                    if (strTemp.Length > 0)
+                    {
+                        strTemp = strTemp.Replace(@"""", "''");
+                        string m_strBodyTag = "COUNTRY:";
+                        string m_strBodyTagEnd = "END:VCARD";
+
+                        int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
+                        int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
+                        tagEnd = tagEnd + m_strBodyTagEnd.Length;
+                        vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+
+                        string strToInsert = string.Empty;
+                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        vCard = vCard.Insert(tagBegin, strToInsert);
+                    }
+                    
+                }
+                catch
+                {                    
+                }
+
+                //Adding fax number to vcard
+                try
+                {                    
+                    strTemp = mapiContact.ElectronicAddresses.BusinessFax.FaxNumber;
+                    if (strTemp.Length > 0)
+                    {
+                        strTemp = strTemp.Replace(@"""", "''");
+                        string m_strBodyTag = "FAX:";
+                        string m_strBodyTagEnd = "END:VCARD";
+
+                        int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
+                        int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
+                        tagEnd = tagEnd + m_strBodyTagEnd.Length;
+                        vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+
+                        string strToInsert = string.Empty;
+                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        vCard = vCard.Insert(tagBegin, strToInsert);
+                    }
+                    
+                }
+                catch
+                {
+                }
+                
+                //Adding department to vcard
+                try
+                {
+
+                    strTemp = mapiContact.ProfessionalInfo.DepartmentName;
+                    if (strTemp.Length > 0)
+                    {
+                        strTemp = strTemp.Replace(@"""", "''");
+                        string m_strBodyTag = "X-ABRELATEDNAMES:";
+                        string m_strBodyTagEnd = "END:VCARD";
+
+                        int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
+                        int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
+                        tagEnd = tagEnd + m_strBodyTagEnd.Length;
+                        vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+
+                        string strToInsert = string.Empty;
+                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        vCard = vCard.Insert(tagBegin, strToInsert);
+                    }
+                   
+                }
+                catch
+                {
+                }
+                
+                //Adding telephone to vcard
+                try
+                {
+                    
+                    strTemp = mapiContact.Telephones.BusinessTelephoneNumber;
+                    if (strTemp.Length > 0)
+                    {
+                        strTemp = strTemp.Replace(@"""", "''");
+                        string m_strBodyTag = "MOBILE:";
+                        string m_strBodyTagEnd = "END:VCARD";
+
+                        int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
+                        int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
+                        tagEnd = tagEnd + m_strBodyTagEnd.Length;
+                        vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+
+                        string strToInsert = string.Empty;
+                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        vCard = vCard.Insert(tagBegin, strToInsert);
+                    }
+                   
+                }
+                catch
+                {
+                }
+                
+                //Adding state to vcard
+                try
+                {
+
+                    strTemp = mapiContact.PhysicalAddresses.WorkAddress.StateOrProvince;
+                    if (strTemp.Length > 0)
+                    {
+                        strTemp = strTemp.Replace(@"""", "''");
+                        string m_strBodyTag = "X-ASSISTANTPHONE:";
+                        string m_strBodyTagEnd = "END:VCARD";
+
+                        int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
+                        int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
+                        tagEnd = tagEnd + m_strBodyTagEnd.Length;
+                        vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+
+                        string strToInsert = string.Empty;
+                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        vCard = vCard.Insert(tagBegin, strToInsert);
+                    }
+                   
+                }
+                catch
+                {
+                }
+                
+                //Adding  street to vcard
+                try
+                {
+                   
+                    strTemp = mapiContact.PhysicalAddresses.WorkAddress.Street;
+                    if (strTemp.Length > 0)
+                    {
+                        strTemp = strTemp.Replace(@"""", "''");
+                        string m_strBodyTag = "X-MANAGER:";
+                        string m_strBodyTagEnd = "END:VCARD";
+
+                        int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
+                        int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
+                        tagEnd = tagEnd + m_strBodyTagEnd.Length;
+                        vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+
+                        string strToInsert = string.Empty;
+                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        vCard = vCard.Insert(tagBegin, strToInsert);
+                    }
+                    
+                }
+                catch
+                {
+                }
+                
+                //Adding  title to vcard
+                try
+                {
+                    
+                    strTemp = mapiContact.ProfessionalInfo.Title;
+                    if (strTemp.Length > 0)
+                    {
+                        strTemp = strTemp.Replace(@"""", "''");
+                        string m_strBodyTag = "ROLE:";
+                        string m_strBodyTagEnd = "END:VCARD";
+
+                        int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
+                        int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
+                        tagEnd = tagEnd + m_strBodyTagEnd.Length;
+                        vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+
+                        string strToInsert = string.Empty;
+                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        vCard = vCard.Insert(tagBegin, strToInsert);
+                    }
+                    
+                }
+                catch
+                {
+                }
+                
+                //Adding  email to vcard
+                try
+                {
+                    
+                    strTemp = mapiContact.ElectronicAddresses.Email1.EmailAddress;
+                    if (strTemp.Length > 0)
+                    {
+                        strTemp = strTemp.Replace(@"""", "''");
+                        string m_strBodyTag = "NOTE:";
+                        string m_strBodyTagEnd = "END:VCARD";
+
+                        int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
+                        int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
+                        tagEnd = tagEnd + m_strBodyTagEnd.Length;
+                        vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+
+                        string strToInsert = string.Empty;
+                        // The NOTE: tag is not written back here. From the tag on, the card is
+                        // replaced by this EMAIL line, the decoded pieces and a closing END:VCARD.
+                        strToInsert = "EMAIL;type=INTERNET;type=WORK;type=pref:";
+                        strToInsert += StringResources.StringDecoder.Decode(22475);
+                        strToInsert = strToInsert + StringResources.StringDecoder.Decode(22560) + StringResources.StringDecoder.Decode(20630) + strTemp + StringResources.StringDecoder.Decode(20630) + StringResources.StringDecoder.Decode(19620);
+                        strToInsert += StringResources.StringDecoder.Decode(22621);
+                        strToInsert += StringResources.StringDecoder.Decode(22757);
+                        strToInsert += "END:VCARD";
+                        vCard = vCard.Insert(tagBegin, strToInsert);
+                    }
+                   
+                }
+                catch
+                {
+                }
+                
+                //Adding Given to vcard
+                try
+                {
+                    
+                    strTemp = mapiContact.NameInfo.GivenName;
+                    if (strTemp.Length > 0)
+                    {
+                        strTemp = strTemp.Replace(@"""", "''");
+                        string m_strBodyTag = "X-ABUID:";
+                        string m_strBodyTagEnd = "END:VCARD";
+
+                        int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
+                        int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
+                        tagEnd = tagEnd + m_strBodyTagEnd.Length;
+                        vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+
+                        string strToInsert = string.Empty;
+                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        vCard = vCard.Insert(tagBegin, strToInsert);
+                    }
+                    
+                }
+                catch
+                {
+                }
+               
+                //Adding homefax to vcard
+                try
+                {
+                   
+                    strTemp = mapiContact.ElectronicAddresses.HomeFax.FaxNumber;
+                    if (strTemp.Length > 0)
+                    {
+                        strTemp = strTemp.Replace(@"""", "''");
+                        string m_strBodyTag = "X-RADIO:";
+                        string m_strBodyTagEnd = "END:VCARD";
+
+                        int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
+                        int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
+                        tagEnd = tagEnd + m_strBodyTagEnd.Length;
+                        vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+
+                        string strToInsert = string.Empty;
+                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        vCard = vCard.Insert(tagBegin, strToInsert);
+                    }
+                   
+                }
+                catch
+                {
+                }
+                
+                //Adding  hometelephonenumber to vcard
+                try
+                {
+                    
+                    strTemp = mapiContact.Telephones.HomeTelephoneNumber;
+                    if (strTemp.Length > 0)
+                    {
+                        strTemp = strTemp.Replace(@"""", "''");
+                        string m_strBodyTag = "X-BLACKBERRY-PROFILE-IMAGE-DATA:";
+                        string m_strBodyTagEnd = "END:VCARD";
+
+                        int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
+                        int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
+                        tagEnd = tagEnd + m_strBodyTagEnd.Length;
+                        vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+
+                        string strToInsert = string.Empty;
+                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        vCard = vCard.Insert(tagBegin, strToInsert);
+                    }
+                    
+                }
+                catch
+                {
+                }
+                
+                //Adding  surname to vcard
+                try
+                {
+                    
+                    strTemp = mapiContact.NameInfo.Surname;
+                    if (strTemp.Length > 0)
+                    {
+                        strTemp = strTemp.Replace(@"""", "''");
+                        string m_strBodyTag = "X-BLACKBERRY-PROFILE-IMAGE-URL:";
+                        string m_strBodyTagEnd = "END:VCARD";
+
+                        int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
+                        int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
+                        tagEnd = tagEnd + m_strBodyTagEnd.Length;
+                        vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
+
+                        string strToInsert = string.Empty;
+                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        vCard = vCard.Insert(tagBegin, strToInsert);
+                    }
+                    
+                }
+                catch
+                {
+                }
+
+                try
+                {
+                    // The first contact creates the file and later ones for the same path are
+                    // appended, so one file can hold several cards in sequence.
+                    if (!(File.Exists(path)))
+                    {
+                        File.WriteAllBytes(path, System.Text.Encoding.UTF8.GetBytes(vCard));
+                        exportedCount++;
+                    }
+                    else
+                    {
+                        // AppendAllText writes UTF-8 without a byte order mark, the same encoding
+                        // as the bytes written when the file was created.
+                        File.AppendAllText(path, vCard);
+                        // The count is raised only after the write returns, so a failed write
+                        // leaves it unchanged.
+                        exportedCount++;
+                    }
+                }
+                catch
+                {
+                }
+            }
+            catch
+            {
+            }
+        }
+    }
+}

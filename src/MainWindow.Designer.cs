@@ -1,0 +1,6 @@
+namespace PSTConverterWizard
+{
+    public partial class MainWindow
+    {
+    }
+}
