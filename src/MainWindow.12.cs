@@ -7,16 +7,6 @@ namespace PSTConverterWizard
 {
 	public partial class MainWindow : Form
 	{
-		private bool cancelRequested;
-
-		private string exportDirectory;
-
-		private List<string> folderNames;
-
-		private List<int> entryOffsets;
-
-		private List<int> checkedIndexes;
-
 		/// <summary>
 		/// Appends one line to debug.txt in exportDirectory and creates the file on first use. Any
 		/// I/O error is ignored so that logging never interrupts a conversion.

@@ -11,7 +11,7 @@ namespace PSTConverterWizard
         /// layout's localized name. A name that matches nothing comes back unchanged with an empty
         /// result. A null name throws on the first EndsWith call.
         /// </summary>
-        private string MapFileExtension(ref string name)
+        private string GetLocalizedFolderName(ref string name)
         {
             // This stays empty when layoutIndex is outside 1 to 8 or no ending matches, so callers
             // must read an empty string as "no mapping".

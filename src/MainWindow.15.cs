@@ -456,8 +456,8 @@ namespace PSTConverterWizard
                 if (fileTree.InvokeRequired == false)
                 {
 
-                    // In directory mode, a stop request steps currentStep back one and restarts
-                    // the tree fill instead of finishing, so the UI stays in its busy state.
+                    // In directory mode, a stop request steps currentStep back one and shows that
+                    // step again instead of finishing.
                     if (!directoryModeFlag && directoryModeRadio.Checked && isStopRequested)
                     {
                         currentStep--;

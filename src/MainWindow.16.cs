@@ -276,8 +276,11 @@ namespace PSTConverterWizard
 			return result;
 		}
 
-		private void OnFormLoad(object sender, EventArgs e)
+		private void MainWindow_Load(object sender, EventArgs e)
 		{
+			ApplyLicense();
+			InitializeDefaults();
+			MainWindow_Activated(sender, e);
 		}
 
 		private void KeepSelectAllChecked(object sender, EventArgs e)

@@ -285,7 +285,7 @@ namespace PSTConverterWizard
 
 		private class AppointmentRecord
 		{
-			public string Criteria;
+			public string Subject;
 
 			public DateTime StartDate;
 

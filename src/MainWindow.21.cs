@@ -22,7 +22,7 @@ namespace PSTConverterWizard
         /// Converts the calendar rows of one source database into the target chosen by Index and
         /// returns 1 when processing ran to the end. Index 0 adds items to a PST folder, 9 writes
         /// ICS files, 10 creates Notes documents, 11 and 24 go to an Exchange mailbox through
-        /// Client, 12 opens an mbox writer, and 19 appends FormatCalendarEntry output to a file. It
+        /// Client, 12 opens an mbox writer, and 19 appends CalendarToCsvLine output to a file. It
         /// returns 0 early when FileName already exists, when Index is 18 or 21, or when the
         /// storage database cannot be found. The folder arguments are copied into locals and
         /// written back after the folder tree is built, so everything below uses the resolved
@@ -1750,7 +1750,7 @@ namespace PSTConverterWizard
                                                     if (MapiCalendarItem != null)
                                                     {
                                                         string TimeZoneLabel = string.Empty;
-                                                        TimeZoneLabel = FormatCalendarEntry(MapiCalendarItem);
+                                                        TimeZoneLabel = CalendarToCsvLine(MapiCalendarItem);
                                                         File.AppendAllText(TimeZoneName, StringDecoder.Decode(25574));
                                                         File.AppendAllText(TimeZoneName, TimeZoneLabel);
                                                         Sequence++;

@@ -120,12 +120,20 @@ namespace PSTConverterWizard
         {
         }
 
-        private void OnStartClicked(object sender, EventArgs e)
+        private void OnStartClick(object sender, EventArgs e)
         {
+            // The tree step needs a source: the default location, a folder or files.
+            if (currentStep == 2 && !directoryModeFlag && string.IsNullOrEmpty(strSourceDirectory))
+                return;
+            ShowStep(currentStep + 1);
         }
 
-        private void OnCancelClicked(object sender, EventArgs e)
+        private void OnCancelClick(object sender, EventArgs e)
         {
+            if (currentStep == 3)
+                isCancelRequested = true;
+            if (currentStep > 1 && formatCombo.Enabled)
+                ShowStep(currentStep - 1);
         }
 
         private void OnBrowseButtonEnter(object sender, EventArgs e)

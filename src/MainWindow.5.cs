@@ -446,7 +446,7 @@ namespace PSTConverterWizard
                 if (!mainPanel.InvokeRequired)
                 {
                     actionButton.Enabled = true;
-                    workerThread = new Thread(new ThreadStart(this.StartExportAsync));
+                    workerThread = new Thread(new ThreadStart(this.DoConversion));
 
                     if (workerThread != null)
                     {
@@ -593,7 +593,7 @@ namespace PSTConverterWizard
                 if (!mainPanel.InvokeRequired)
                 {
                     actionButton.Enabled = true;
-                    workerThread = new Thread(new ThreadStart(this.StartSplitAsync));
+                    workerThread = new Thread(new ThreadStart(this.ScanFile));
 
                     if (workerThread != null)
                     {

@@ -363,10 +363,10 @@ namespace PSTConverterWizard
                         // The NOTE: tag is not written back here. From the tag on, the card is
                         // replaced by this EMAIL line, the decoded pieces and a closing END:VCARD.
                         strToInsert = "EMAIL;type=INTERNET;type=WORK;type=pref:";
-                        strToInsert += StringResources.StringDecoder.Decode(22475);
-                        strToInsert = strToInsert + StringResources.StringDecoder.Decode(22560) + StringResources.StringDecoder.Decode(20630) + strTemp + StringResources.StringDecoder.Decode(20630) + StringResources.StringDecoder.Decode(19620);
-                        strToInsert += StringResources.StringDecoder.Decode(22621);
-                        strToInsert += StringResources.StringDecoder.Decode(22757);
+                        strToInsert += Localization.StringDecoder.Decode(22475);
+                        strToInsert = strToInsert + Localization.StringDecoder.Decode(22560) + Localization.StringDecoder.Decode(20630) + strTemp + Localization.StringDecoder.Decode(20630) + Localization.StringDecoder.Decode(19620);
+                        strToInsert += Localization.StringDecoder.Decode(22621);
+                        strToInsert += Localization.StringDecoder.Decode(22757);
                         strToInsert += "END:VCARD";
                         vCard = vCard.Insert(tagBegin, strToInsert);
                     }

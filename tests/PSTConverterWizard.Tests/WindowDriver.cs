@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using PSTConverterWizard;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Drives a shown MainWindow from a test: reads and writes its private members, pumps its
+/// messages, and answers its message boxes (every other open form is closed as it appears).
+/// </summary>
+sealed class WindowDriver : IDisposable
+{
+    public readonly MainWindow Window = new MainWindow();
+    private readonly System.Windows.Forms.Timer dialogCloser = new System.Windows.Forms.Timer();
+    public int DialogsClosed;
+
+    public WindowDriver()
+    {
+        dialogCloser.Interval = 50;
+        dialogCloser.Tick += delegate
+        {
+            foreach (Form form in Application.OpenForms)
+                if (form != Window) { form.Close(); DialogsClosed++; return; }
+        };
+        dialogCloser.Start();
+        Window.Show();
+        Application.DoEvents();
+    }
+
+    public T Get<T>(string name)
+    {
+        return (T)typeof(MainWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(Window);
+    }
+
+    public void Set(string name, object value)
+    {
+        typeof(MainWindow).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(Window, value);
+    }
+
+    public object Call(string name, params object[] args)
+    {
+        return typeof(MainWindow).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null,
+            Array.ConvertAll(args, a => a.GetType()), null).Invoke(Window, args);
+    }
+
+    public void Click(string button)
+    {
+        Get<Button>(button).PerformClick();
+        Application.DoEvents();
+    }
+
+    public void PumpUntil(Func<bool> done, int seconds = 60)
+    {
+        DateTime end = DateTime.Now.AddSeconds(seconds);
+        while (!done())
+        {
+            if (DateTime.Now > end) throw new TimeoutException();
+            Application.DoEvents();
+            Thread.Sleep(10);
+        }
+    }
+
+    /// <summary>Steps 1 to 3 with the given store files picked (the files mode), ends on step 4
+    /// with the target chosen.</summary>
+    public void ToTargetStep(int exportMode, params string[] storeFiles)
+    {
+        Click("startButton");
+        Get<RadioButton>("fileModeRadio").Checked = true;
+        OpenFileDialog picker = Get<OpenFileDialog>("openPstDialog");
+        picker.Multiselect = true;
+        picker.FileName = storeFiles[0];
+        Set("directoryModeFlag", true);
+        Click("startButton");
+        PumpUntil(() => Get<Button>("startButton").Enabled);
+        Click("startButton");
+        Get<ComboBox>("formatCombo").SelectedIndex = exportMode;
+    }
+
+    public void Run()
+    {
+        Click("actionButton");
+        PumpUntil(() => Get<ComboBox>("formatCombo").Enabled);
+    }
+
+    public static string NewFolder()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "wizard-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        return folder;
+    }
+
+    /// <summary>A calendar store in the EseView stand-in's format: the table messages, whose
+    /// columns are read under the string table's (blank) names, one row an appointment.</summary>
+    public static string NewStore(string folder, string name, params string[] starts)
+    {
+        string path = folder + "\\" + name;
+        File.WriteAllText(path, "messages\n \n" + string.Join("\n", starts) + "\n");
+        return path;
+    }
+
+    public void Dispose()
+    {
+        dialogCloser.Stop();
+        Set("isStopRequested", false);
+        Window.Dispose();
+    }
+}
