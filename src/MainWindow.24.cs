@@ -53,9 +53,9 @@ namespace PSTConverterWizard
 
         private void OnActionClick(object sender, EventArgs e)
         {
-            // While a conversion runs the combo is disabled (ResetUiState enables it again), and
-            // the button stops the run.
-            if (!formatCombo.Enabled)
+            // While a conversion runs (a local one disables the combo until ResetUiState, a server
+            // one runs on workerThread) the button stops it.
+            if (workerThread != null || !formatCombo.Enabled)
             {
                 cancelRequested = true;
                 return;
@@ -66,7 +66,7 @@ namespace PSTConverterWizard
             if (fileTree.Nodes.Count > 0)
                 AddCheckedStores(fileTree.Nodes[0].Nodes, fileTree.Nodes[0].Text.Length + 1);
             cancelRequested = false;
-            formatCombo.Enabled = false;
+            formatCombo.Enabled = exportMode > 4;
             if (exportMode == 0)
                 start_Click(sender, e);
             else if (exportMode == 1)
@@ -119,7 +119,7 @@ namespace PSTConverterWizard
                 notesSession.Initialize(string.Empty);
                 notesAddressDatabase = notesSession.GetDatabase(string.Empty, mailboxTextBox.Text, true);
                 for (int i = 0; i < srcMboxFiles.Count && !cancelRequested; i++)
-                    await ReadFolderStructure(10, null, mailboxTextBox.Text, srcMboxFiles[i].ToString(), "", null, null, null, archiveDirectory, srchItemDB[i]);
+                    await ReadFolderStructure(10, null, mailboxTextBox.Text, srcMboxFiles[i].ToString(), "", null, null, null, string.Empty, srchItemDB[i]);
                 WriteLog(StringDecoder.Decode(36685) + mailboxTextBox.Text);
             }
             catch (Exception ex)

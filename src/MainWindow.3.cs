@@ -132,7 +132,7 @@ namespace PSTConverterWizard
         {
             if (currentStep == 3)
                 isCancelRequested = true;
-            if (currentStep > 1 && formatCombo.Enabled)
+            if (currentStep > 1 && formatCombo.Enabled && workerThread == null)
                 ShowStep(currentStep - 1);
         }
 

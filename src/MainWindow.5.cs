@@ -506,8 +506,10 @@ namespace PSTConverterWizard
                     string strDomain = string.Empty;
                     if (!(intMatch == -1))
                     {
-                        strDomain = sourcePathTextBox.Text.Substring(0, intMatch);
-                        strCredential = sourcePathTextBox.Text.Substring(intMatch + 1);
+                        // "user@domain" has the domain after the separator, "DOMAIN\user" before it.
+                        bool isUserAtDomain = sourcePathTextBox.Text[intMatch] == '@';
+                        strDomain = isUserAtDomain ? sourcePathTextBox.Text.Substring(intMatch + 1) : sourcePathTextBox.Text.Substring(0, intMatch);
+                        strCredential = isUserAtDomain ? sourcePathTextBox.Text.Substring(0, intMatch) : sourcePathTextBox.Text.Substring(intMatch + 1);
                     }
                     else
                     {

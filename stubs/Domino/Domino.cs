@@ -150,8 +150,6 @@ namespace Domino
         /// <summary>Sets the item (item names are case-insensitive), replacing any value it had.</summary>
         public NotesItem ReplaceItemValue(string itemName, object value)
         {
-            if (string.IsNullOrEmpty(itemName))
-                throw new ArgumentException("No item name given.", "itemName");
             SetItem(itemName, Format(value));
             return new NotesItem();
         }
@@ -173,9 +171,7 @@ namespace Domino
         /// (also when it was not saved before). Folders need no creating here, so createOnFail is ignored.</summary>
         public void PutInFolder(string folderName, object createOnFail)
         {
-            if (string.IsNullOrEmpty(folderName))
-                throw new ArgumentException("No folder name given.", "folderName");
-            if (!Folders.Contains(folderName))
+            if (!string.IsNullOrEmpty(folderName) && !Folders.Contains(folderName))
                 Folders.Add(folderName);
             _db.Store(this);
         }

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -9,7 +10,7 @@ using PSTConverterWizard;
 
 /// <summary>
 /// Drives a shown MainWindow from a test: reads and writes its private members, pumps its
-/// messages, and answers its message boxes (every other open form is closed as it appears).
+/// messages, and answers its message boxes (every modal form is closed as it appears).
 /// </summary>
 sealed class WindowDriver : IDisposable
 {
@@ -23,7 +24,7 @@ sealed class WindowDriver : IDisposable
         dialogCloser.Tick += delegate
         {
             foreach (Form form in Application.OpenForms)
-                if (form != Window) { form.Close(); DialogsClosed++; return; }
+                if (form.Modal) { form.BeginInvoke(new MethodInvoker(form.Close)); DialogsClosed++; return; }
         };
         dialogCloser.Start();
         Window.Show();
@@ -79,10 +80,14 @@ sealed class WindowDriver : IDisposable
         Get<ComboBox>("formatCombo").SelectedIndex = exportMode;
     }
 
+    /// <summary>Presses the run button and waits until the run is over (ResetUiState enables the
+    /// combo again and clears workerThread) and its closing message boxes are answered.</summary>
     public void Run()
     {
         Click("actionButton");
-        PumpUntil(() => Get<ComboBox>("formatCombo").Enabled);
+        PumpUntil(() => Get<ComboBox>("formatCombo").Enabled && !Get<BackgroundWorker>("scanWorker").IsBusy && Get<Thread>("workerThread") == null);
+        DateTime settled = DateTime.Now.AddMilliseconds(500);
+        PumpUntil(() => DateTime.Now > settled);
     }
 
     public static string NewFolder()
@@ -92,12 +97,14 @@ sealed class WindowDriver : IDisposable
         return folder;
     }
 
-    /// <summary>A calendar store in the EseView stand-in's format: the table messages, whose
-    /// columns are read under the string table's (blank) names, one row an appointment.</summary>
+    /// <summary>A calendar store in the EseView stand-in's format: the table messages, one row
+    /// an appointment that starts and ends at the given time, and the second table that
+    /// accessAddressBook reads. Tables and columns are named as the string table names them
+    /// (blank).</summary>
     public static string NewStore(string folder, string name, params string[] starts)
     {
         string path = folder + "\\" + name;
-        File.WriteAllText(path, "messages\n \n" + string.Join("\n", starts) + "\n");
+        File.WriteAllText(path, "messages\n \n" + string.Join("\n", starts) + "\n\n \n \n");
         return path;
     }
 
