@@ -1437,7 +1437,8 @@ namespace PSTConverterWizard
                                         catch
                                         {
                                         }
-                                        if (MapiCalendarItem != null)
+                                        // With the filters on (settings tab), an item that fails them is skipped.
+                                        if (MapiCalendarItem != null && (!filterEnabledCheck.Checked || MatchesFilters(MapiMessageItem, FolderPath, MapiCalendarItem.StartDate)))
                                         {
                                             if (Index == 0)
                                             {

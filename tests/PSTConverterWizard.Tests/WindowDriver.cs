@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -17,6 +18,8 @@ sealed class WindowDriver : IDisposable
     public readonly MainWindow Window = new MainWindow();
     private readonly System.Windows.Forms.Timer dialogCloser = new System.Windows.Forms.Timer();
     public int DialogsClosed;
+    /// <summary>Answers a Yes/No message box with Yes instead of closing it.</summary>
+    public bool AnswerYes;
 
     public WindowDriver()
     {
@@ -24,7 +27,13 @@ sealed class WindowDriver : IDisposable
         dialogCloser.Tick += delegate
         {
             foreach (Form form in Application.OpenForms)
-                if (form.Modal) { form.BeginInvoke(new MethodInvoker(form.Close)); DialogsClosed++; return; }
+                if (form.Modal)
+                {
+                    Button yes = AnswerYes ? form.Controls.OfType<Button>().FirstOrDefault(b => b.Text == "Yes") : null;
+                    form.BeginInvoke(yes != null ? new MethodInvoker(yes.PerformClick) : form.Close);
+                    DialogsClosed++;
+                    return;
+                }
         };
         dialogCloser.Start();
         Window.Show();
