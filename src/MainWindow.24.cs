@@ -34,6 +34,15 @@ namespace PSTConverterWizard
             startButton.Visible = step < 4;
             startButton.Enabled = step != 3;
             actionButton.Visible = step == 4;
+            // Mono does not restack a control that becomes visible, so the step's own controls are
+            // put in front of the others in logPanel (their order there already).
+            if (step == 3)
+            {
+                fileTree.BringToFront();
+                optionsGroupBox.BringToFront();
+            }
+            if (step == 4)
+                mainPanel.BringToFront();
             if (step == 3 && !exportWorker.IsBusy)
             {
                 fileTree.Nodes.Clear();
