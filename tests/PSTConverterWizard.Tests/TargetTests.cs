@@ -83,6 +83,21 @@ public class TargetTests
     }
 
     [Fact]
+    public void PressingTheRunButtonAgainStopsTheRun()
+    {
+        string store = WindowDriver.NewStore(WindowDriver.NewFolder(), "cal.edb", "2024-01-02T10:00:00", "2024-01-03T11:00:00");
+        string pst = WindowDriver.NewFolder() + "/calendar.pst";
+        using (var driver = new WindowDriver())
+        {
+            driver.ToTargetStep(2, store);
+            driver.Get<TextBox>("mailboxTextBox").Text = pst;
+            driver.Get<Button>("actionButton").PerformClick();
+            driver.Run();
+        }
+        Assert.DoesNotContain("IPM.Appointment", File.ReadAllText(pst));
+    }
+
+    [Fact]
     public void NotesSavesADocumentPerItem()
     {
         string database = WindowDriver.NewFolder() + "/calendar.nsf";
