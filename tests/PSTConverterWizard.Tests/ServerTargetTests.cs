@@ -64,4 +64,27 @@ public class ServerTargetTests
             Assert.Equal(bob.Text, grid.Rows[0].Cells[1].Value);
         }
     }
+
+    [Fact]
+    public void WithAHundredMailboxesTheSearchDialogPicksThoseToMap()
+    {
+        string root = NewServer();
+        for (int i = 0; i < 98; i++)
+            Directory.CreateDirectory(root + "/user" + i + "@example.com");
+        using (var driver = Connect(5, "alice@example.com", true))
+        {
+            driver.AnswerDialog = dialog =>
+            {
+                CheckedListBox list = dialog.Controls.OfType<CheckedListBox>().Single();
+                list.SetItemChecked(list.Items.IndexOf("bob@example.com"), true);
+                dialog.Controls.OfType<Button>().Single().PerformClick();
+            };
+            driver.Click("actionButton");
+            ContextMenuStrip menu = driver.Get<ContextMenuStrip>("gridContextMenu");
+            driver.PumpUntil(() => !driver.Get<System.ComponentModel.BackgroundWorker>("scanWorker").IsBusy && menu.Items.Count > 0);
+
+            Assert.Single(menu.Items.Cast<ToolStripItem>(), item => item.Text.Contains("bob@example.com"));
+            Assert.DoesNotContain(menu.Items.Cast<ToolStripItem>(), item => item.Text.Contains("user"));
+        }
+    }
 }

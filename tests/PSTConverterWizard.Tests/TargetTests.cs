@@ -83,18 +83,19 @@ public class TargetTests
     }
 
     [Fact]
-    public void PressingTheRunButtonAgainStopsTheRun()
+    public void PressingTheRunButtonWhileARunGoesOnStopsItInsteadOfStartingAnother()
     {
-        string store = WindowDriver.NewStore(WindowDriver.NewFolder(), "cal.edb", "2024-01-02T10:00:00", "2024-01-03T11:00:00");
+        string store = WindowDriver.NewStore(WindowDriver.NewFolder(), "cal.edb", "2024-01-02T10:00:00");
         string pst = WindowDriver.NewFolder() + "/calendar.pst";
         using (var driver = new WindowDriver())
         {
             driver.ToTargetStep(2, store);
             driver.Get<TextBox>("mailboxTextBox").Text = pst;
-            driver.Get<Button>("actionButton").PerformClick();
-            driver.Run();
+            driver.Get<ComboBox>("formatCombo").Enabled = false;
+            driver.Click("actionButton");
+            Assert.True(driver.Get<bool>("cancelRequested"));
         }
-        Assert.DoesNotContain("IPM.Appointment", File.ReadAllText(pst));
+        Assert.False(File.Exists(pst));
     }
 
     [Fact]

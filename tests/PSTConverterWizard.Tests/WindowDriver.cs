@@ -18,6 +18,8 @@ sealed class WindowDriver : IDisposable
     public readonly MainWindow Window = new MainWindow();
     private readonly System.Windows.Forms.Timer dialogCloser = new System.Windows.Forms.Timer();
     public int DialogsClosed;
+    /// <summary>Answers the program's own dialogs (not message or file boxes) instead of closing them.</summary>
+    public Action<Form> AnswerDialog;
     /// <summary>Answers a Yes/No message box with Yes instead of closing it.</summary>
     public bool AnswerYes;
 
@@ -27,7 +29,14 @@ sealed class WindowDriver : IDisposable
         dialogCloser.Tick += delegate
         {
             foreach (Form form in Application.OpenForms)
-                if (form.Modal)
+                if (form.Modal && AnswerDialog != null && form.GetType() != typeof(Form) && !form.GetType().FullName.StartsWith("System."))
+                {
+                    Form dialog = form;
+                    form.BeginInvoke(new MethodInvoker(() => AnswerDialog(dialog)));
+                    DialogsClosed++;
+                    return;
+                }
+                else if (form.Modal)
                 {
                     Button yes = AnswerYes ? form.Controls.OfType<Button>().FirstOrDefault(b => b.Text == "Yes") : null;
                     form.BeginInvoke(yes != null ? new MethodInvoker(yes.PerformClick) : form.Close);
