@@ -138,6 +138,8 @@ namespace PSTConverterWizard
             string message = (cancelRequested ? StringDecoder.Decode(36510) : StringDecoder.Decode(36549)) + StringDecoder.Decode(36618) + mailboxTextBox.Text.Trim();
             ResetUiState();
             TopMostMessageBox.Show(message, dialogCaption);
+            if (useDefaultSettings)
+                TopMostMessageBox.Show(StringDecoder.Decode(36864), dialogCaption);
         }
 
         /// <summary>
