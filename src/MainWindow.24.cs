@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Aspose.Email.Clients.Exchange;
@@ -183,22 +182,7 @@ namespace PSTConverterWizard
         /// </summary>
         private void RestoreText(ref string text)
         {
-            text = Regex.Replace(text, @"=\?([^?]+)\?([BbQq])\?([^?]*)\?=", delegate (Match m)
-            {
-                try
-                {
-                    Encoding encoding = Encoding.GetEncoding(m.Groups[1].Value);
-                    if (m.Groups[2].Value.ToUpperInvariant() == "B")
-                        return encoding.GetString(Convert.FromBase64String(m.Groups[3].Value));
-                    string q = Regex.Replace(m.Groups[3].Value.Replace('_', ' '), "=([0-9A-Fa-f]{2})",
-                        h => ((char)Convert.ToByte(h.Groups[1].Value, 16)).ToString());
-                    return encoding.GetString(Encoding.GetEncoding(28591).GetBytes(q));
-                }
-                catch
-                {
-                    return m.Value;
-                }
-            });
+            text = MimeKit.Utils.Rfc2047.DecodeText(Encoding.UTF8.GetBytes(text));
         }
     }
 }
