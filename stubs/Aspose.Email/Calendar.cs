@@ -79,8 +79,6 @@ namespace Aspose.Email.Calendar
             set { data.Rrule = value == null ? null : value.Rule; }
         }
 
-        internal IcsEvent Data { get { return data; } }
-
         /// <summary>The appointment as a meeting request (text/calendar, METHOD:REQUEST) to add to a MailMessage.</summary>
         public AlternateView RequestApointment()
         {

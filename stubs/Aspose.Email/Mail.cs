@@ -86,11 +86,6 @@ namespace Aspose.Email
             }
         }
 
-        public static implicit operator MailAddress(string address)
-        {
-            return address == null ? null : new MailAddress(address);
-        }
-
         public static implicit operator MailAddress(MailAddressCollection addresses)
         {
             if (addresses == null || addresses.Count == 0) return null;
@@ -279,8 +274,6 @@ namespace Aspose.Email
 
         internal string TextBody { get; set; }
         internal string HtmlBody { get; set; }
-        internal IList<AlternateView> AlternateViews { get { return alternateViews; } }
-
         public void AddAlternateView(AlternateView view)
         {
             if (view == null) throw new ArgumentNullException("view");

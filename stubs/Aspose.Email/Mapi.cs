@@ -21,8 +21,6 @@ namespace Aspose.Email.Mapi
     public enum MapiContactGender
     {
         Unspecified,
-        Female,
-        Male,
     }
 
     /// <summary>An item that a PST folder can hold: a message, a calendar item or a contact.</summary>
