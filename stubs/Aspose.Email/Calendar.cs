@@ -82,9 +82,7 @@ namespace Aspose.Email.Calendar
         /// <summary>The appointment as a meeting request (text/calendar, METHOD:REQUEST) to add to a MailMessage.</summary>
         public AlternateView RequestApointment()
         {
-            IcsEvent request = data.Clone();
-            request.Method = "REQUEST";
-            return new AlternateView(request.ToIcs(), "text/calendar", "REQUEST");
+            return data.ToRequestView();
         }
 
         public void Save(string fileName, AppointmentSaveFormat format)
@@ -140,6 +138,14 @@ namespace Aspose.Email.Calendar
             copy.Categories = new List<string>(Categories);
             copy.TimeZoneBlocks = new Dictionary<string, List<string>>(TimeZoneBlocks, StringComparer.OrdinalIgnoreCase);
             return copy;
+        }
+
+        /// <summary>The event as a meeting request (text/calendar, METHOD:REQUEST) to add to a MailMessage.</summary>
+        internal AlternateView ToRequestView()
+        {
+            IcsEvent request = Clone();
+            request.Method = "REQUEST";
+            return new AlternateView(request.ToIcs(), "text/calendar", "REQUEST");
         }
 
         internal static void WriteTo(Stream stream, string text)

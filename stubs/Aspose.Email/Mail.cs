@@ -274,6 +274,7 @@ namespace Aspose.Email
 
         internal string TextBody { get; set; }
         internal string HtmlBody { get; set; }
+
         public void AddAlternateView(AlternateView view)
         {
             if (view == null) throw new ArgumentNullException("view");

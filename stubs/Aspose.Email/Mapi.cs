@@ -300,12 +300,7 @@ namespace Aspose.Email.Mapi
             mail.HtmlBody = BodyHtml;
             foreach (var attachment in Attachments)
                 mail.Attachments.Add(new Attachment(attachment.LongFileName ?? "attachment", attachment.MimeTag, attachment.Data, attachment.ContentId));
-            if (Calendar != null)
-            {
-                IcsEvent request = Calendar.Clone();
-                request.Method = "REQUEST";
-                mail.AddAlternateView(new AlternateView(request.ToIcs(), "text/calendar", "REQUEST"));
-            }
+            if (Calendar != null) mail.AddAlternateView(Calendar.ToRequestView());
             return mail;
         }
 

@@ -194,16 +194,15 @@ namespace Aspose.Email.Storage.Mbox
 {
     /// <summary>
     /// Reads an mboxrd file message by message. Each message starts with a "From " line; in
-    /// its lines, ">From " (with one or more '>') loses one '>'. After each ReadNextMessage a
-    /// seekable stream stands exactly at the end of the message returned, and the next call
-    /// goes on from there even if the caller moved the stream in between.
+    /// its lines, ">From " (with one or more '>') loses one '>'. The stream (a file) must be
+    /// seekable: each ReadNextMessage goes on from the end of the message it returned before,
+    /// even if the caller moved the stream in between.
     /// </summary>
     public class MboxrdStorageReader : IDisposable
     {
         private readonly Stream stream;
         private readonly bool leaveOpen;
         private long next;
-        private byte[] pendingFromLine;
         private bool disposed;
 
         public MboxrdStorageReader(Stream stream, bool leaveOpen)
@@ -212,21 +211,16 @@ namespace Aspose.Email.Storage.Mbox
             if (!stream.CanRead) throw new ArgumentException("The stream cannot be read.", "stream");
             this.stream = stream;
             this.leaveOpen = leaveOpen;
-            next = stream.CanSeek ? stream.Position : 0;
+            next = stream.Position;
         }
 
         /// <summary>The next message, or null at the end of the file.</summary>
         public MailMessage ReadNextMessage()
         {
             if (disposed) throw new ObjectDisposedException(GetType().Name);
-            if (stream.CanSeek)
-            {
-                stream.Position = next;
-                pendingFromLine = null;
-            }
+            stream.Position = next;
             long offset = next;
-            byte[] line = pendingFromLine;
-            pendingFromLine = null;
+            byte[] line = null;
             while (line == null || !IsFromLine(line))
             {
                 line = ReadLine();
@@ -243,8 +237,6 @@ namespace Aspose.Email.Storage.Mbox
                 if (line == null) break;
                 if (IsFromLine(line))
                 {
-                    if (stream.CanSeek) stream.Position = lineStart;
-                    else pendingFromLine = line;
                     offset = lineStart;
                     break;
                 }
