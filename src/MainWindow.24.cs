@@ -168,7 +168,8 @@ namespace PSTConverterWizard
         }
 
         /// <summary>
-        /// The wizard's buttons sit on the bottom panel; they are kept in front of it.
+        /// The wizard's buttons sit on the bottom panel; they are kept in front of it. MainWindow_Load
+        /// calls it too, as Mono sends no Activated where no window manager runs.
         /// </summary>
         private void MainWindow_Activated(object sender, EventArgs e)
         {
