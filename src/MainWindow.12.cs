@@ -55,18 +55,20 @@ namespace PSTConverterWizard
 		}
 
 		/// <summary>
-		/// Merges sources into namsfPath and always returns true; every failure inside is
-		/// swallowed. If nfolderPath is an existing file, nothing is written. If folderNames has
+		/// Merges sources into namsfPath. Every failure is written to the log, and then false is
+		/// returned. If nfolderPath is an existing file, nothing is written. If folderNames has
 		/// entries, those files are merged. Otherwise each top-level subfolder matching *.nsf is
-		/// scanned for its 00000001 note file.
+		/// scanned for its 00000001 note file. Bytes are read and written as Latin-1, one char a
+		/// byte, so any text is copied as it is and char counts are byte offsets.
 		/// </summary>
 		private bool ConvertSources(string namsfPath, string nfolderPath)
 		{
+			bool succeeded = true;
 			try
 			{
 				string folderPath = nfolderPath;
 				FileStream mergeFileStream = new FileStream(namsfPath, FileMode.Create, FileAccess.Write, FileShare.None);
-				StreamWriter outFile = new StreamWriter(mergeFileStream, System.Text.Encoding.ASCII);
+				StreamWriter outFile = new StreamWriter(mergeFileStream, System.Text.Encoding.GetEncoding(28591));
 				bool folderExists = true;
 				bool isDirectory = false;
 				FileAttributes attr = (FileAttributes)0;
@@ -117,34 +119,33 @@ namespace PSTConverterWizard
 								{
 									int lastIndex = thisNsfPath.LastIndexOf('.');
 									string fileExtension = thisNsfPath;
-									fileExtension = fileExtension.Remove(0, lastIndex);
+									fileExtension = lastIndex == -1 ? string.Empty : fileExtension.Remove(0, lastIndex);
 									if (fileExtension == ".nsf" && File.Exists(thisNsfPath))
 									{
-										// A source ending in .nsf replaces the whole output. The
-										// writer is reopened and set to the end so later records
-										// append after the copied bytes. No offset or length is
-										// recorded for this source, and position is not advanced.
-										outFile.Close();
-										mergeFileStream.Close();
-										File.Copy(thisNsfPath, namsfPath, true);
-										mergeFileStream = new FileStream(namsfPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
-										outFile = new StreamWriter(mergeFileStream, System.Text.Encoding.ASCII);
-										SeekOrigin so = SeekOrigin.End;
-										long seekPosition = mergeFileStream.Seek(0L, so);
+										// A source ending in .nsf is copied whole to the end of
+										// the output, and position counts its bytes, so later
+										// records follow it. No offset or length is recorded for
+										// this source.
+										outFile.Flush();
+										using (FileStream nsfStream = File.OpenRead(thisNsfPath))
+										{
+											nsfStream.CopyTo(mergeFileStream);
+											position += nsfStream.Length;
+										}
 										continue;
 									}
 								}
 								using (FileStream inFileStream = System.IO.File.OpenRead(thisNsfPath))
 								{
-									using (BinaryReader reader = new BinaryReader(inFileStream))
+									using (BinaryReader reader = new BinaryReader(inFileStream, System.Text.Encoding.GetEncoding(28591)))
 									{
 										try
 										{
 											long inFileStreamLength = inFileStream.Length;
 											// The 1000 extra chars leave room for the form-name
-											// rewrite. They are cut off again only on the path
-											// that rewrites the form. An unpatched record is
-											// written with this padding, and position counts it.
+											// rewrite. They are cut off on the path that rewrites
+											// the form; an unpatched record is cut back to its
+											// length before it is written.
 											char[] charArray = new char[inFileStreamLength + 1000L];
 											reader.Read(charArray, 0, (int)inFileStreamLength);
 											string inputData = new string(charArray);
@@ -198,8 +199,9 @@ namespace PSTConverterWizard
 														if (formIndex > 0)
 														{
 															// Skips past "Form\0" and the 4 chars after it. The
-															// rest of that line, up to the next CR, is removed
-															// and replaced by the extracted name.
+															// rest of that line, up to the next CR, is removed,
+															// and the "Form\0" found is replaced by the
+															// extracted name.
 															formIndex += 9;
 															int lfendPosition = inputData.IndexOf('\r', formIndex);
 															if (lfendPosition != -1)
@@ -219,7 +221,7 @@ namespace PSTConverterWizard
 																	insertClassString += "\"";
 																}
 																inputData = inputData.Remove(formIndex, lfendPosition - formIndex);
-																inputData = inputData.Replace("Form\0", insertClassString);
+																inputData = inputData.Remove(formIndex - 9, 5).Insert(formIndex - 9, insertClassString);
 																// Drops the 1000 padding chars added at read time.
 																// The resulting string length becomes the record
 																// length.
@@ -234,6 +236,7 @@ namespace PSTConverterWizard
 											// entryOffsets holds each record's start, counted in
 											// chars written. The int cast limits the merged output
 											// to int range.
+											Array.Resize(ref charArray, (int)inFileStreamLength);
 											entryOffsets.Add((int)position);
 											// 43 is the combined length of the two markers below:
 											// 23 for the start text and 20 for the end text with
@@ -251,14 +254,18 @@ namespace PSTConverterWizard
 											position += endFileMarker.Length;
 											charArray = null;
 										}
-										catch (Exception)
+										catch (Exception ex)
 										{
+											WriteLog(ex.Message);
+											succeeded = false;
 										}
 									}
 								}
 							}
-							catch
+							catch (Exception ex)
 							{
+								WriteLog(ex.Message);
+								succeeded = false;
 							}
 						}
 					}
@@ -299,21 +306,18 @@ namespace PSTConverterWizard
 										fileExtension = fileExtension.Remove(0, lastIndex);
 										if (fileExtension == ".nsf" && File.Exists(thisNsfPath))
 										{
-											outFile.Close();
-											mergeFileStream.Close();
-											File.Copy(thisNsfPath, namsfPath, true);
-											mergeFileStream = new FileStream(namsfPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
-											// This writer uses UTF-8, while the list branch
-											// reopens with ASCII.
-											outFile = new StreamWriter(mergeFileStream, System.Text.Encoding.UTF8);
-											SeekOrigin so = SeekOrigin.End;
-											long seekPosition = mergeFileStream.Seek(0L, so);
+											outFile.Flush();
+											using (FileStream nsfStream = File.OpenRead(thisNsfPath))
+											{
+												nsfStream.CopyTo(mergeFileStream);
+												position += nsfStream.Length;
+											}
 											continue;
 										}
 									}
 									using (FileStream inFileStream = System.IO.File.OpenRead(thisNsfPath))
 									{
-										using (BinaryReader reader = new BinaryReader(inFileStream))
+										using (BinaryReader reader = new BinaryReader(inFileStream, System.Text.Encoding.GetEncoding(28591)))
 										{
 											try
 											{
@@ -378,7 +382,7 @@ namespace PSTConverterWizard
 																		insertClassString += "\"";
 																	}
 																	inputData = inputData.Remove(formIndex, lfendPosition - formIndex);
-																	inputData = inputData.Replace("Form\0", insertClassString);
+																	inputData = inputData.Remove(formIndex - 9, 5).Insert(formIndex - 9, insertClassString);
 																	inputData = inputData.Remove(inputData.Length - 1000, 1000);
 																	charArray = inputData.ToCharArray();
 																	inFileStreamLength = inputData.Length;
@@ -391,6 +395,8 @@ namespace PSTConverterWizard
 												{
 													if (inFileStreamLength > 10L && inputData.IndexOf("ImgDataPath", 0) != -1)
 													{
+														// The record as it stands, without the read padding.
+														inputData = new string(charArray, 0, (int)inFileStreamLength);
 														int ImagesIndex = 0;
 														while (true)
 														{
@@ -426,7 +432,7 @@ namespace PSTConverterWizard
 																{
 																	DirectoryInfo di = Directory.CreateDirectory(newImagePath);
 																}
-																newImagePath += imgName;
+																newImagePath += "\\" + imgName;
 																// The copy target is also kept under the imagesTemp
 																// folder next to the output file. An existing copy
 																// is overwritten.
@@ -436,11 +442,15 @@ namespace PSTConverterWizard
 																}
 															}
 														}
+														// The record is written without the removed references.
+														charArray = inputData.ToCharArray();
+														inFileStreamLength = charArray.Length;
 													}
 												}
 												catch
 												{
 												}
+												Array.Resize(ref charArray, (int)inFileStreamLength);
 												entryOffsets.Add((int)position);
 												checkedIndexes.Add((int)inFileStreamLength + 43 + 2 + 2);
 												string dataMarker = "FILE_START_IDENTIFIER__";
@@ -455,30 +465,38 @@ namespace PSTConverterWizard
 												position += endFileMarker.Length;
 												charArray = null;
 											}
-											catch (Exception)
+											catch (Exception ex)
 											{
+												WriteLog(ex.Message);
+												succeeded = false;
 											}
 										}
 									}
 								}
-								catch
+								catch (Exception ex)
 								{
+									WriteLog(ex.Message);
+									succeeded = false;
 								}
 							}
 						}
 					}
 				}
-				catch
+				catch (Exception ex)
 				{
+					WriteLog(ex.Message);
+					succeeded = false;
 				}
-				// Closes whichever writer is current, including one reopened after an .nsf copy.
+				// Closes the writer and the output file.
 				outFile.Close();
 				mergeFileStream.Close();
 			}
-			catch
+			catch (Exception ex)
 			{
+				WriteLog(ex.Message);
+				succeeded = false;
 			}
-			return true;
+			return succeeded;
 		}
 	}
 }

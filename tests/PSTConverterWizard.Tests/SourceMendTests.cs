@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Aspose.Email.Mapi;
+using Aspose.Email.Storage.Mbox;
+using PSTConverterWizard;
+using Xunit;
+
+/// <summary>
+/// Reading the sources: the calendar table, the Notes merge (ConvertSources), the date filter's
+/// unset date, the folder tree and the tar.gz run.
+/// </summary>
+public class SourceMendTests
+{
+    static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
+
+    static string Record(string text)
+    {
+        return "FILE_START_IDENTIFIER____END_IDENTIFIER\r\n\r\n" + text + "__END_IDENTIFIER\r\n\r\n";
+    }
+
+    [Fact]
+    public void MergingANoteFolderWritesTheEditedRecordBytesAndCopiesItsImageIntoImagesTemp()
+    {
+        // Mono lists the folder root\src as root\src/x.nsf, so the code takes src/x.nsf as the
+        // note folder's name and looks for its images in root/src/src/x.nsf/files.
+        string root = WindowDriver.NewFolder(), output = WindowDriver.NewFolder();
+        Directory.CreateDirectory(root + "/src/x.nsf");
+        Directory.CreateDirectory(root + "/src/src/x.nsf/files");
+        File.WriteAllText(root + "/src/src/x.nsf/files/pic1", "png");
+        File.WriteAllText(root + "/src/x.nsf/00000001", "H\u00e4llo ImgDataPath ,&quot;" + new string('x', 27) + "pic1.png&quot; end", Latin1);
+        using (var driver = new WindowDriver())
+        {
+            driver.Set("exportDirectory", output);
+            Assert.True((bool)driver.Call("ConvertSources", output + "\\merged.nsf", root + "\\src"));
+        }
+        Assert.Equal(Record("H\u00e4llo ImgDataPath .png&quot; end"), File.ReadAllText(output + "/merged.nsf", Latin1));
+        Assert.True(File.Exists(output + "/imagesTemp/pic1"));
+    }
+
+    [Fact]
+    public void AnNsfListedAfterALogIsAppendedAndCountedInTheOffsets()
+    {
+        string root = WindowDriver.NewFolder();
+        File.WriteAllText(root + "/a.log", "A1");
+        File.WriteAllText(root + "/db.nsf", "NSFDATA");
+        File.WriteAllText(root + "/b.log", "B2");
+        using (var driver = new WindowDriver())
+        {
+            driver.Set("exportDirectory", root);
+            driver.Get<List<string>>("folderNames").AddRange(new[] { root + "\\a.log", root + "\\db.nsf", root + "\\b.log" });
+            driver.Get<List<int>>("entryOffsets").Clear();
+            Assert.True((bool)driver.Call("ConvertSources", root + "\\merged.nsf", root));
+            Assert.Equal(new[] { 0, Record("A1").Length + 7 }, driver.Get<List<int>>("entryOffsets"));
+        }
+        Assert.Equal(Record("A1") + "NSFDATA" + Record("B2"), File.ReadAllText(root + "/merged.nsf"));
+    }
+
+    [Fact]
+    public void MergingReportsFailureWhenTheOutputCannotBeMadeOrASourceCannotBeRead()
+    {
+        string root = WindowDriver.NewFolder();
+        using (var driver = new WindowDriver())
+        {
+            driver.Set("exportDirectory", root);
+            Assert.False((bool)driver.Call("ConvertSources", root + "\\missing\\merged.nsf", root));
+            driver.Get<List<string>>("folderNames").Add(root + "\\gone.log");
+            Assert.False((bool)driver.Call("ConvertSources", root + "\\merged.nsf", root));
+        }
+    }
+}
