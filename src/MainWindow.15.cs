@@ -205,25 +205,30 @@ namespace PSTConverterWizard
                             catch { }
                             try
                             {
-                                object oEndtTime = row.GetValue("StartTime");
+                                object oEndtTime = row.GetValue("EndTime");
                                 strEndTime = oEndtTime.ToString();
                             }
                             catch { }
                             try
                             {
-                                object oLocation = row.GetValue("StartTime");
+                                object oLocation = row.GetValue("Location");
                                 strLocation = oLocation.ToString();
                             }
                             catch { }
                             try
                             {
-                                object oBody = row.GetValue("StartTime");
+                                object oBody = row.GetValue("Body");
                                 strBody = oBody.ToString();
                             }
                             catch { }
+                            try
+                            {
+                                object oSubject = row.GetValue("Subject");
+                                strSubject = oSubject.ToString();
+                            }
+                            catch { }
 
-                            // strSubject is never assigned, so this condition is never true and
-                            // calendarContainers gets no entries from this loop.
+                            // A row without a subject adds no entry to calendarContainers.
                             if (strSubject.Length > 0)
                             {
                                 StoreDBContainersTableCal StoreGDB = new StoreDBContainersTableCal();
@@ -343,12 +348,12 @@ namespace PSTConverterWizard
 
     ServiceController serviceController = new System.ServiceProcess.ServiceController();
     serviceController.ServiceName=ServiceName;
+        try
+        {
             System.Console.WriteLine(" Service {0} status {1},", ServiceName, serviceController.Status.ToString());
     if (serviceController.Status == System.ServiceProcess.ServiceControllerStatus.Running)
     {
             System.Console.WriteLine(" Stopping  Service {0} ...", ServiceName);
-        try
-        {
 
             serviceController.Stop();
             // WaitForStatus without a timeout can wait forever if the service never reaches
@@ -356,18 +361,21 @@ namespace PSTConverterWizard
             serviceController.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped);
 
             System.Console.WriteLine(" Service {0} stopped {1},", ServiceName, serviceController.Status.ToString());
+    }
+    else
+    {
+        System.Console.WriteLine(" Service {0} Not running .. Practice Executable Running..", ServiceName);
+    }
         }
         catch (InvalidOperationException ex)
         {
             System.Console.WriteLine(" Failed to stopped Service {0} .. Practice Executable Running..", ServiceName);
             System.Console.WriteLine(ex.Message);
         }
-
-    }
-    else
-    {
-        System.Console.WriteLine(" Service {0} Not running .. Practice Executable Running..", ServiceName);
-    }
+        finally
+        {
+            serviceController.Dispose();
+        }
 
     }
 

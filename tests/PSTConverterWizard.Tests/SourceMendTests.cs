@@ -26,6 +26,21 @@ public class SourceMendTests
     }
 
     [Fact]
+    public void ConnectDbReadsEachCalendarColumnIntoItsEntry()
+    {
+        string db = WindowDriver.NewFolder() + "/cal.db";
+        File.WriteAllText(db, "Calendar\nSubject\tStartTime\tEndTime\tLocation\tBody\nTalk\t10:00\t11:00\tRoom 1\tNotes\n");
+        using (var driver = new WindowDriver())
+        {
+            driver.Get<EseView.MainViewModel>("ViewModel").OpenDatabaseAsync(db, false).Wait();
+            StreamWriter final = null;
+            driver.Window.ConnectDB(db, ref final, "", false, db, 0, 0, false, "Calendar");
+            var entry = driver.Get<LinkedList<MainWindow.StoreDBContainersTableCal>>("calendarContainers").Single();
+            Assert.Equal(new[] { "10:00", "11:00", "Room 1", "Notes" }, new[] { entry.szStartDate, entry.szEndDate, entry.szLocation, entry.szSummary });
+        }
+    }
+
+    [Fact]
     public void MergingANoteFolderWritesTheEditedRecordBytesAndCopiesItsImageIntoImagesTemp()
     {
         // Mono lists the folder root\src as root\src/x.nsf, so the code takes src/x.nsf as the
