@@ -32,10 +32,9 @@ namespace PSTConverterWizard
             }
             catch{}
             DateTime messageDate = sourceDate;
-            // The message's DeliveryTime date is used only when sourceDate renders exactly as this
-            // string; the comparison depends on the current culture's date format and time zone
-            // offset, so any other rendering of the same instant keeps sourceDate.
-            if(sourceDate.ToString() != "1/1/1601 5:00:00 AM"){
+            // The message's DeliveryTime date is used when sourceDate is unset, that is the year
+            // 1601 (the zero file time, shown in any time zone) or earlier.
+            if(sourceDate.Year > 1601){
                 messageDate = sourceDate;
             }
             else{
@@ -186,7 +185,8 @@ namespace PSTConverterWizard
         /// Builds the tree under parentNode from the .pst, .ost and .msg files directly in
         /// rootFolder, then recurses into subfolders that contain such a file at any depth. Every
         /// tree change is marshalled through fileTree.Invoke, so this can run off the UI thread.
-        /// Any exception ends the scan silently.
+        /// A subfolder whose subtree cannot be read is logged and skipped; any other exception ends
+        /// the scan silently.
         /// </summary>
         private void LoadFolderTree(string rootFolder, TreeNode parentNode)
         {
@@ -251,8 +251,18 @@ namespace PSTConverterWizard
                 if (isNotQue)
                 {
                     // This scans the whole subtree just to decide whether the folder is shown. On
-                    // deep trees this repeats work that the later recursion will do again.
-                    string[] tempfiles = Directory.GetFiles(strTemp, "*.*", SearchOption.AllDirectories);
+                    // deep trees this repeats work that the later recursion will do again. A
+                    // subtree that cannot be read is logged and skipped, and the scan goes on.
+                    string[] tempfiles;
+                    try
+                    {
+                        tempfiles = Directory.GetFiles(strTemp, "*.*", SearchOption.AllDirectories);
+                    }
+                    catch (Exception ex)
+                    {
+                        WriteLog(ex.Message);
+                        continue;
+                    }
                     if (tempfiles.Length != 0)
                     {
                         string strTempFiles = string.Empty;
@@ -336,7 +346,10 @@ namespace PSTConverterWizard
 					        Process localById = lOunchedProcesses[i];
 					        string sflSystemTemp = localById.ProcessName.ToLower();
 					        if (sflSystemTemp.Contains("msadm")) {
-						        localById.Kill();
+						        try {
+							        localById.Kill();
+						        } catch {
+						        }
 					        }
 				        }
 			        }

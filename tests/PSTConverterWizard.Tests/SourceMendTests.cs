@@ -89,4 +89,55 @@ public class SourceMendTests
             Assert.False((bool)driver.Call("ConvertSources", root + "\\merged.nsf", root));
         }
     }
+
+    [Fact]
+    public void AnUnsetSourceDateTakesTheDeliveryDateInAnyCulture()
+    {
+        var mbox = new MemoryStream(Encoding.ASCII.GetBytes("From a\r\nDate: Tue, 2 Jan 2024 10:00:00 +0000\r\nSubject: s\r\n\r\nb\r\n"));
+        MapiMessage message = MapiMessage.FromMailMessage(new MboxrdStorageReader(mbox, false).ReadNextMessage(), MapiConversionOptions.UnicodeFormat);
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        using (var driver = new WindowDriver())
+        {
+            driver.Get<CheckBox>("autoOpenCheckBox").Checked = true;
+            driver.Get<DateTimePicker>("endDatePicker").Value = new DateTime(2024, 1, 1);
+            driver.Get<DateTimePicker>("endDatePicker2").Value = new DateTime(2024, 1, 3);
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.True((bool)driver.Call("MatchesFilters", message, "", new DateTime(1601, 1, 1, 5, 0, 0)));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+    }
+
+    [Fact]
+    public void TheFolderTreeGoesOnPastASubfolderThatCannotBeListed()
+    {
+        // A subtree deeper than the system's path limit cannot be listed, like one the user may
+        // not read (the tests run as root, who may read every folder).
+        string root = WindowDriver.NewFolder();
+        Directory.CreateDirectory(root + "/r/a");
+        Directory.CreateDirectory(root + "/r/b");
+        File.WriteAllText(root + "/r/b/x.pst", "");
+        File.WriteAllText(root + "/deep.sh", "cd $1 && n=$(printf %0200d 0) && for i in $(seq 25); do mkdir $n && cd $n; done");
+        Process.Start("sh", root + "/deep.sh " + root + "/r/a").WaitForExit();
+        try
+        {
+            using (var driver = new WindowDriver())
+            {
+                driver.Set("exportDirectory", root);
+                TreeNode node = driver.Get<TreeView>("fileTree").Nodes.Add("root");
+                driver.Call("LoadFolderTree", root + "\\r", node);
+                Assert.Contains(node.Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()), n => n.Text.EndsWith("x.pst"));
+            }
+            Assert.Contains("too long", File.ReadAllText(root + "/debug.txt"));
+        }
+        finally
+        {
+            Process.Start("rm", "-rf " + root).WaitForExit();
+        }
+    }
 }
