@@ -10,6 +10,7 @@ public partial class MainWindow : Form{
 
 	private async void ReadCalendarFromAllSourceFoldersFilesAndFolders() {
 		try {
+			string readError = null;
 			for (int i=0; i<srcMboxFiles.Count; i = (i + 1)) {
 				if (cancelRequested) { break;}
 				try {
@@ -38,7 +39,7 @@ public partial class MainWindow : Form{
 					await ReadFolderStructure(9, null, pstFolder, srcMboxFiles[i].ToString(), "", null, null, null, archiveDirectory, srchItemDB[i]);
 					fnameOnly = null;
 					pstFolder = null;
-				}catch{}
+				}catch(Exception ex){ readError = ex.Message; WriteLog(ex.Message); }
 			}
 			
 			// Put all created files in a TAR
@@ -63,7 +64,7 @@ public partial class MainWindow : Form{
 			} catch {}
 			
 			
-			string statusmessage = ""; if (cancelRequested) { statusmessage = StringDecoder.Decode(36510); }else{ statusmessage = StringDecoder.Decode(36549); }
+			string statusmessage = ""; if (cancelRequested) { statusmessage = StringDecoder.Decode(36510); }else if (readError != null) { statusmessage = readError; }else{ statusmessage = StringDecoder.Decode(36549); }
 			statusmessage = statusmessage + StringDecoder.Decode(36618) + mailboxTextBox.Text.Trim();
 			string confirmationMessage = mailboxTextBox.Text;
 			int sepLoc = confirmationMessage.LastIndexOf('\\');
@@ -73,7 +74,7 @@ public partial class MainWindow : Form{
 			try {
 				string strForProcess = StringDecoder.Decode(36685) + confirmationMessage;
 				WriteLog(strForProcess);
-				if (cancelRequested) { WriteLog(StringDecoder.Decode(36724)); } else { WriteLog(StringDecoder.Decode(36779)); }
+				if (cancelRequested) { WriteLog(StringDecoder.Decode(36724)); } else if (readError == null) { WriteLog(StringDecoder.Decode(36779)); }
 				strForProcess = null;
 			} catch {}
 			
@@ -145,7 +146,9 @@ public partial class MainWindow : Form{
                     // Exceptions
                     if (subF1.Contains(StringDecoder.Decode(39747))) { proceedFolder = false; }
                     if (proceedFolder) {
-                        fileEntriesOnly = System.IO.Directory.GetFiles(currentPath, StringDecoder.Decode(25579), SearchOption.AllDirectories);
+                        try {
+                            fileEntriesOnly = System.IO.Directory.GetFiles(currentPath, StringDecoder.Decode(25579), SearchOption.AllDirectories);
+                        } catch (Exception ex) { WriteLog(ex.Message); continue; }
                         if (fileEntriesOnly.Length != 0) { // checks file enteries
                             string fnme = string.Empty; // file name
                             bool foundNested = false;
