@@ -29,7 +29,7 @@ namespace PSTConverterWizard
 
         /// <summary>
         /// Clears the temp work folder, then fills fileTree either from the files picked in
-        /// openPstDialog or by scanning a folder. Every failure ends in the empty outer catch.
+        /// openPstDialog or by scanning a folder. A failure is shown, and the fill is completed.
         /// </summary>
         private async void btnSubmit_Click(object sender, EventArgs e)
         {
@@ -172,8 +172,10 @@ namespace PSTConverterWizard
                     t1 = null;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, dialogCaption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                OnTreeFillCompleted();
             }
         }
     }

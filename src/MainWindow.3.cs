@@ -51,8 +51,9 @@ namespace PSTConverterWizard
             catch (Exception ex)
             {
                 // Reached on any failure from the dialog or the scan, with hasFilesCheck left
-                // unchecked.
+                // unchecked. The error is shown.
                 optionsGroupBox.Visible = false;
+                MessageBox.Show(ex.Message, dialogCaption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
         }
 
