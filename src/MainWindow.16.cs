@@ -143,8 +143,9 @@ namespace PSTConverterWizard
 							}
 							buffer = binaryReader.ReadBytes(count);
 							// The next window starts where this message ended, so windows never
-							// overlap.
+							// overlap, and the stream goes back there for the reader.
 							lastPosition = currentPosition;
+							fileStream.Seek(currentPosition, SeekOrigin.Begin);
 							if (buffer != null)
 							{
 								try
@@ -215,8 +216,7 @@ namespace PSTConverterWizard
 										// stops at once.
 										if (messageIndex == 0)
 										{
-											result = foundMarker;
-											return result;
+											break;
 										}
 									}
 								}
@@ -228,8 +228,7 @@ namespace PSTConverterWizard
 							try
 							{
 								// If a read throws, it is tried once more. An exception from the
-								// retry leaves this message's catch, and mailMessage keeps its old
-								// value.
+								// retry leaves this message's catch, which ends the scan.
 								mailMessage = mboxrdStorageReader.ReadNextMessage();
 							}
 							catch
@@ -239,6 +238,7 @@ namespace PSTConverterWizard
 						}
 						catch
 						{
+							mailMessage = null;
 						}
 					}
 					this.ResetUiState();
@@ -370,6 +370,8 @@ namespace PSTConverterWizard
 				fromBox.Visible = true;
 				startTimeTextBox.Visible = true;
 				bccBox.Visible = true;
+				ccFilterCheck.Visible = true;
+				ccBox.Visible = true;
 				attachmentsBox.Visible = true;
 				return;
 			}
@@ -388,6 +390,8 @@ namespace PSTConverterWizard
 			fromBox.Visible = false;
 			startTimeTextBox.Visible = false;
 			bccBox.Visible = false;
+			ccFilterCheck.Visible = false;
+			ccBox.Visible = false;
 			attachmentsBox.Visible = false;
 		}
 
