@@ -63,10 +63,9 @@ namespace PSTConverterWizard
                         mapMsgINLineAttachments = msgINLineAttachmentsX1[i];
 
                         // Only MAPI attachments whose display name appears in the HTML body count
-                        // as inline. A null BodyHtml or DisplayName throws here, outside the
-                        // per-attachment try, which ends the whole attachment step, including the
-                        // regular attachments.
-                        if (msgWrapper.BodyHtml.Contains(mapMsgINLineAttachments.DisplayName))
+                        // as inline. A message without an HTML body, or an attachment without a
+                        // display name, has none, so its attachments go on to the regular step.
+                        if (msgWrapper.BodyHtml != null && mapMsgINLineAttachments.DisplayName != null && msgWrapper.BodyHtml.Contains(mapMsgINLineAttachments.DisplayName))
                         {
                             try
                             {
@@ -512,13 +511,17 @@ namespace PSTConverterWizard
         {
             // Only the last path segment is kept, so the file lands directly in the given folder.
             // Path.GetFileName throws on invalid path characters, and each caller's catch then
-            // skips that attachment. Two attachments with the same name map to the same path.
+            // skips that attachment. A name already taken in the folder gets a counter before its
+            // extension, so "a.png" twice gives "a.png" and "a(1).png".
             string strFileName = Path.GetFileName(strAttachmentName);
             // Names made only of dots and spaces, such as ".." or " . ", trim to nothing and are
             // rejected.
             if (string.IsNullOrEmpty(strFileName) || strFileName.Trim('.', ' ').Length == 0)
                 throw new ArgumentException("Invalid attachment file name.");
-            return strFolder + "\\" + strFileName;
+            string strPath = strFolder + "\\" + strFileName;
+            for (int i = 1; File.Exists(strPath); i++)
+                strPath = strFolder + "\\" + Path.GetFileNameWithoutExtension(strFileName) + "(" + i + ")" + Path.GetExtension(strFileName);
+            return strPath;
         }
         #endregion
 

@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows.Forms;
+using Aspose.Email;
+using Aspose.Email.Mapi;
+using Aspose.Email.Storage.Mbox;
+using Aspose.Email.Storage.Pst;
+using Xunit;
+
+/// <summary>
+/// The writers of message, contact and calendar output, called on items made here. The stand-in
+/// makes a contact only from a contact .msg, so the contacts are filled through their setters.
+/// </summary>
+public class OutputMendTests
+{
+    const string Mbox = "From a@b.c Mon Jan  1 00:00:00 2024\n" +
+        "From: a@b.c\nSubject: Say \"hi\"\nMIME-Version: 1.0\nContent-Type: multipart/mixed; boundary=\"X\"\n\n" +
+        "--X\nContent-Type: text/plain\n\nhello\n" +
+        "--X\nContent-Type: text/plain\nContent-Disposition: attachment; filename=\"a.txt\"\n\nfirst\n" +
+        "--X\nContent-Type: text/plain\nContent-Disposition: attachment; filename=\"a.txt\"\n\nsecond\n--X--\n";
+
+    static MailMessage PlainMessageWithTwoAttachmentsOfOneName()
+    {
+        return new MboxrdStorageReader(new MemoryStream(Encoding.ASCII.GetBytes(Mbox)), false).ReadNextMessage();
+    }
+
+    static MapiContact NewContact()
+    {
+        return (MapiContact)Activator.CreateInstance(typeof(MapiContact), true);
+    }
+
+    /// <summary>Sets a property whose setter the stand-in keeps internal.</summary>
+    static void Put(object target, string property, object value)
+    {
+        target.GetType().GetProperty(property).SetValue(target, value);
+    }
+
+    [Fact]
+    public void APlainTextMessageSavesBothAttachmentsOfOneName()
+    {
+        string folder = WindowDriver.NewFolder();
+        Directory.CreateDirectory(folder + "/Data");
+        File.WriteAllText(folder + "/Data/NSF.eml", "<Subject>\r\n</Subject>\r\n<Body>\r\n</Body>\r\n");
+        MailMessage mail = PlainMessageWithTwoAttachmentsOfOneName();
+        using (var driver = new WindowDriver())
+        {
+            driver.Window.strInstallationPath = folder;
+            driver.Get<TextBox>("mailboxTextBox").Text = folder;
+            driver.Call("ExportMessageToHtml", mail, MapiMessage.FromMailMessage(mail, MapiConversionOptions.UnicodeFormat), folder + "/message.xml", folder + "\\Out");
+        }
+        string[] saved = Directory.GetFiles(folder + "/Out/LandingPage").Select(f => File.ReadAllText(f).Trim()).OrderBy(t => t).ToArray();
+        Assert.Equal(new[] { "first", "second" }, saved);
+        Assert.Equal(2, File.ReadAllText(folder + "/message.xml").Split(new[] { "<Attachment>" }, StringSplitOptions.None).Length - 1);
+    }
+}
