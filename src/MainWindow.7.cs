@@ -10,7 +10,7 @@ namespace PSTConverterWizard
 		/// Builds one contact as a row of quoted fields for the column layout picked by format (1
 		/// to 4). Importers map columns by position, so each layout's field order and count must
 		/// stay exactly as written. No line break is added, and every field, the last one included,
-		/// ends with a comma.
+		/// ends with a comma. A quote inside a value is doubled, so the field does not end early.
 		/// </summary>
 		private string BuildContactLine(MapiContact contact, int format)
 		{
@@ -33,10 +33,10 @@ namespace PSTConverterWizard
 						// Concatenating a null string property gives an empty field, not an
 						// exception. Only a null intermediate object (NameInfo, Telephones and so
 						// on) reaches the catch.
-						r = r + q + contact.NameInfo.GivenName + q + p;
-						r = r + q + contact.NameInfo.MiddleName + q + p;
-						r = r + q + contact.NameInfo.Surname + q + p;
-						r = r + q + contact.NameInfo.Nickname + q + p;
+						r = r + q + DoubleQuotes(contact.NameInfo.GivenName) + q + p;
+						r = r + q + DoubleQuotes(contact.NameInfo.MiddleName) + q + p;
+						r = r + q + DoubleQuotes(contact.NameInfo.Surname) + q + p;
+						r = r + q + DoubleQuotes(contact.NameInfo.Nickname) + q + p;
 					}
 					catch
 					{
@@ -47,7 +47,7 @@ namespace PSTConverterWizard
 					}
 					try
 					{
-						r = r + q + contact.ElectronicAddresses.Email1.EmailAddress + q + p;
+						r = r + q + DoubleQuotes(contact.ElectronicAddresses.Email1.EmailAddress) + q + p;
 					}
 					catch
 					{
@@ -81,7 +81,7 @@ namespace PSTConverterWizard
 					}
 					try
 					{
-						r = r + q + contact.Telephones.HomeTelephoneNumber + q + p;
+						r = r + q + DoubleQuotes(contact.Telephones.HomeTelephoneNumber) + q + p;
 					}
 					catch
 					{
@@ -89,7 +89,7 @@ namespace PSTConverterWizard
 					}
 					try
 					{
-						r = r + q + contact.Telephones.BusinessTelephoneNumber + q + p;
+						r = r + q + DoubleQuotes(contact.Telephones.BusinessTelephoneNumber) + q + p;
 					}
 					catch
 					{
@@ -97,7 +97,7 @@ namespace PSTConverterWizard
 					}
 					try
 					{
-						r = r + q + contact.ElectronicAddresses.BusinessFax.FaxNumber + q + p;
+						r = r + q + DoubleQuotes(contact.ElectronicAddresses.BusinessFax.FaxNumber) + q + p;
 					}
 					catch
 					{
@@ -105,7 +105,7 @@ namespace PSTConverterWizard
 					}
 					try
 					{
-						r = r + q + contact.Telephones.MobileTelephoneNumber + q + p;
+						r = r + q + DoubleQuotes(contact.Telephones.MobileTelephoneNumber) + q + p;
 					}
 					catch
 					{
@@ -113,7 +113,7 @@ namespace PSTConverterWizard
 					}
 					try
 					{
-						r = r + q + contact.Telephones.OtherTelephoneNumber + q + p;
+						r = r + q + DoubleQuotes(contact.Telephones.OtherTelephoneNumber) + q + p;
 					}
 					catch
 					{
@@ -129,7 +129,7 @@ namespace PSTConverterWizard
 					}
 					try
 					{
-						r = r + q + contact.ElectronicAddresses.DefaultEmailAddress.EmailAddress + q + p;
+						r = r + q + DoubleQuotes(contact.ElectronicAddresses.DefaultEmailAddress.EmailAddress) + q + p;
 					}
 					catch
 					{
@@ -137,7 +137,7 @@ namespace PSTConverterWizard
 					}
 					try
 					{
-						r = r + q + contact.ElectronicAddresses.Email2.EmailAddress + q + p;
+						r = r + q + DoubleQuotes(contact.ElectronicAddresses.Email2.EmailAddress) + q + p;
 					}
 					catch
 					{
@@ -145,7 +145,7 @@ namespace PSTConverterWizard
 					}
 					try
 					{
-						r = r + q + contact.ElectronicAddresses.Email3.EmailAddress + q + p;
+						r = r + q + DoubleQuotes(contact.ElectronicAddresses.Email3.EmailAddress) + q + p;
 					}
 					catch
 					{
@@ -164,8 +164,8 @@ namespace PSTConverterWizard
 					}
 					try
 					{
-						r = r + q + contact.ProfessionalInfo.Title + q + p;
-						r = r + q + contact.ProfessionalInfo.CompanyName + q + p;
+						r = r + q + DoubleQuotes(contact.ProfessionalInfo.Title) + q + p;
+						r = r + q + DoubleQuotes(contact.ProfessionalInfo.CompanyName) + q + p;
 					}
 					catch
 					{
@@ -175,11 +175,11 @@ namespace PSTConverterWizard
 					try
 					{
 						// Layouts 4 and 2 take Address here, where layouts 1 and 3 take Street.
-						r = r + q + contact.PhysicalAddresses.WorkAddress.Address + q + p;
-						r = r + q + contact.PhysicalAddresses.WorkAddress.City + q + p;
-						r = r + q + contact.PhysicalAddresses.WorkAddress.StateOrProvince + q + p;
-						r = r + q + contact.PhysicalAddresses.WorkAddress.PostalCode + q + p;
-						r = r + q + contact.PhysicalAddresses.WorkAddress.Country + q + p;
+						r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.Address) + q + p;
+						r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.City) + q + p;
+						r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.StateOrProvince) + q + p;
+						r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.PostalCode) + q + p;
+						r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.Country) + q + p;
 					}
 					catch
 					{
@@ -191,11 +191,11 @@ namespace PSTConverterWizard
 					}
 					try
 					{
-						r = r + q + contact.PhysicalAddresses.HomeAddress.Address + q + p;
-						r = r + q + contact.PhysicalAddresses.HomeAddress.City + q + p;
-						r = r + q + contact.PhysicalAddresses.HomeAddress.StateOrProvince + q + p;
-						r = r + q + contact.PhysicalAddresses.HomeAddress.PostalCode + q + p;
-						r = r + q + contact.PhysicalAddresses.HomeAddress.Country + q + p;
+						r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.Address) + q + p;
+						r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.City) + q + p;
+						r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.StateOrProvince) + q + p;
+						r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.PostalCode) + q + p;
+						r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.Country) + q + p;
 					}
 					catch
 					{
@@ -238,13 +238,13 @@ namespace PSTConverterWizard
 					{
 						try
 						{
-							r = r + q + contact.NameInfo.GivenName + q + p;
+							r = r + q + DoubleQuotes(contact.NameInfo.GivenName) + q + p;
 							// In this layout the surname comes before the middle name. Columns are
 							// positional, so keep this order.
-							r = r + q + contact.NameInfo.Surname + q + p;
-							r = r + q + contact.NameInfo.MiddleName + q + p;
-							r = r + q + contact.NameInfo.DisplayName + q + p;
-							r = r + q + contact.NameInfo.Nickname + q + p;
+							r = r + q + DoubleQuotes(contact.NameInfo.Surname) + q + p;
+							r = r + q + DoubleQuotes(contact.NameInfo.MiddleName) + q + p;
+							r = r + q + DoubleQuotes(contact.NameInfo.DisplayName) + q + p;
+							r = r + q + DoubleQuotes(contact.NameInfo.Nickname) + q + p;
 						}
 						catch
 						{
@@ -256,7 +256,7 @@ namespace PSTConverterWizard
 						}
 						try
 						{
-							r = r + q + contact.ElectronicAddresses.Email1.EmailAddress + q + p;
+							r = r + q + DoubleQuotes(contact.ElectronicAddresses.Email1.EmailAddress) + q + p;
 						}
 						catch
 						{
@@ -264,12 +264,12 @@ namespace PSTConverterWizard
 						}
 						try
 						{
-							r = r + q + contact.PhysicalAddresses.HomeAddress.Street + q + p;
-							r = r + q + contact.PhysicalAddresses.HomeAddress.City + q + p;
+							r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.Street) + q + p;
+							r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.City) + q + p;
 							// Postal code comes before state here, the reverse of layouts 2 and 4.
-							r = r + q + contact.PhysicalAddresses.HomeAddress.PostalCode + q + p;
-							r = r + q + contact.PhysicalAddresses.HomeAddress.StateOrProvince + q + p;
-							r = r + q + contact.PhysicalAddresses.HomeAddress.Country + q + p;
+							r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.PostalCode) + q + p;
+							r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.StateOrProvince) + q + p;
+							r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.Country) + q + p;
 						}
 						catch
 						{
@@ -281,7 +281,7 @@ namespace PSTConverterWizard
 						}
 						try
 						{
-							r = r + q + contact.Telephones.HomeTelephoneNumber + q + p;
+							r = r + q + DoubleQuotes(contact.Telephones.HomeTelephoneNumber) + q + p;
 						}
 						catch
 						{
@@ -289,7 +289,7 @@ namespace PSTConverterWizard
 						}
 						try
 						{
-							r = r + q + contact.ElectronicAddresses.HomeFax.FaxNumber + q + p;
+							r = r + q + DoubleQuotes(contact.ElectronicAddresses.HomeFax.FaxNumber) + q + p;
 						}
 						catch
 						{
@@ -297,34 +297,10 @@ namespace PSTConverterWizard
 						}
 						try
 						{
-							r = r + q + contact.Telephones.MobileTelephoneNumber + q + p;
+							r = r + q + DoubleQuotes(contact.Telephones.MobileTelephoneNumber) + q + p;
 						}
 						catch
 						{
-							r = r + q + q + p;
-						}
-						try
-						{
-							r = r + q + q + p;
-						}
-						catch
-						{
-							r = r + q + q + p;
-						}
-						try
-						{
-							r = r + q + contact.PhysicalAddresses.WorkAddress.Street + q + p;
-							r = r + q + contact.PhysicalAddresses.WorkAddress.City + q + p;
-							r = r + q + contact.PhysicalAddresses.WorkAddress.PostalCode + q + p;
-							r = r + q + contact.PhysicalAddresses.WorkAddress.StateOrProvince + q + p;
-							r = r + q + contact.PhysicalAddresses.WorkAddress.Country + q + p;
-						}
-						catch
-						{
-							r = r + q + q + p;
-							r = r + q + q + p;
-							r = r + q + q + p;
-							r = r + q + q + p;
 							r = r + q + q + p;
 						}
 						try
@@ -337,7 +313,23 @@ namespace PSTConverterWizard
 						}
 						try
 						{
-							r = r + q + contact.Telephones.BusinessTelephoneNumber + q + p;
+							r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.Street) + q + p;
+							r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.City) + q + p;
+							r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.PostalCode) + q + p;
+							r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.StateOrProvince) + q + p;
+							r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.Country) + q + p;
+						}
+						catch
+						{
+							r = r + q + q + p;
+							r = r + q + q + p;
+							r = r + q + q + p;
+							r = r + q + q + p;
+							r = r + q + q + p;
+						}
+						try
+						{
+							r = r + q + q + p;
 						}
 						catch
 						{
@@ -345,7 +337,7 @@ namespace PSTConverterWizard
 						}
 						try
 						{
-							r = r + q + contact.ElectronicAddresses.BusinessFax.FaxNumber + q + p;
+							r = r + q + DoubleQuotes(contact.Telephones.BusinessTelephoneNumber) + q + p;
 						}
 						catch
 						{
@@ -353,7 +345,7 @@ namespace PSTConverterWizard
 						}
 						try
 						{
-							r = r + q + contact.Telephones.PagerTelephoneNumber + q + p;
+							r = r + q + DoubleQuotes(contact.ElectronicAddresses.BusinessFax.FaxNumber) + q + p;
 						}
 						catch
 						{
@@ -361,9 +353,17 @@ namespace PSTConverterWizard
 						}
 						try
 						{
-							r = r + q + contact.ProfessionalInfo.CompanyName + q + p;
-							r = r + q + contact.ProfessionalInfo.Title + q + p;
-							r = r + q + contact.ProfessionalInfo.DepartmentName + q + p;
+							r = r + q + DoubleQuotes(contact.Telephones.PagerTelephoneNumber) + q + p;
+						}
+						catch
+						{
+							r = r + q + q + p;
+						}
+						try
+						{
+							r = r + q + DoubleQuotes(contact.ProfessionalInfo.CompanyName) + q + p;
+							r = r + q + DoubleQuotes(contact.ProfessionalInfo.Title) + q + p;
+							r = r + q + DoubleQuotes(contact.ProfessionalInfo.DepartmentName) + q + p;
 						}
 						catch
 						{
@@ -375,7 +375,7 @@ namespace PSTConverterWizard
 						r = r + p;
 						try
 						{
-							r = r + q + contact.PersonalInfo.Notes + q + p;
+							r = r + q + DoubleQuotes(contact.PersonalInfo.Notes) + q + p;
 						}
 						catch
 						{
@@ -389,10 +389,10 @@ namespace PSTConverterWizard
 						{
 							try
 							{
-								r = r + q + contact.NameInfo.GivenName + q + p;
-								r = r + q + contact.NameInfo.Surname + q + p;
-								r = r + q + contact.NameInfo.DisplayName + q + p;
-								r = r + q + contact.NameInfo.Nickname + q + p;
+								r = r + q + DoubleQuotes(contact.NameInfo.GivenName) + q + p;
+								r = r + q + DoubleQuotes(contact.NameInfo.Surname) + q + p;
+								r = r + q + DoubleQuotes(contact.NameInfo.DisplayName) + q + p;
+								r = r + q + DoubleQuotes(contact.NameInfo.Nickname) + q + p;
 							}
 							catch
 							{
@@ -403,7 +403,7 @@ namespace PSTConverterWizard
 							}
 							try
 							{
-								r = r + q + contact.ElectronicAddresses.Email1.EmailAddress + q + p;
+								r = r + q + DoubleQuotes(contact.ElectronicAddresses.Email1.EmailAddress) + q + p;
 							}
 							catch
 							{
@@ -411,7 +411,7 @@ namespace PSTConverterWizard
 							}
 							try
 							{
-								r = r + q + contact.ElectronicAddresses.Email2.EmailAddress + q + p;
+								r = r + q + DoubleQuotes(contact.ElectronicAddresses.Email2.EmailAddress) + q + p;
 							}
 							catch
 							{
@@ -429,8 +429,8 @@ namespace PSTConverterWizard
 							{
 								// Both phones share one guard, so a missing Telephones object
 								// empties both columns together.
-								r = r + q + contact.Telephones.BusinessTelephoneNumber + q + p;
-								r = r + q + contact.Telephones.HomeTelephoneNumber + q + p;
+								r = r + q + DoubleQuotes(contact.Telephones.BusinessTelephoneNumber) + q + p;
+								r = r + q + DoubleQuotes(contact.Telephones.HomeTelephoneNumber) + q + p;
 							}
 							catch
 							{
@@ -439,7 +439,7 @@ namespace PSTConverterWizard
 							}
 							try
 							{
-								r = r + q + contact.ElectronicAddresses.BusinessFax.FaxNumber + q + p;
+								r = r + q + DoubleQuotes(contact.ElectronicAddresses.BusinessFax.FaxNumber) + q + p;
 							}
 							catch
 							{
@@ -455,7 +455,7 @@ namespace PSTConverterWizard
 							}
 							try
 							{
-								r = r + q + contact.Telephones.MobileTelephoneNumber + q + p;
+								r = r + q + DoubleQuotes(contact.Telephones.MobileTelephoneNumber) + q + p;
 							}
 							catch
 							{
@@ -463,27 +463,11 @@ namespace PSTConverterWizard
 							}
 							try
 							{
-								r = r + q + contact.PhysicalAddresses.HomeAddress.Address + q + p;
-								r = r + q + contact.PhysicalAddresses.HomeAddress.City + q + p;
-								r = r + q + contact.PhysicalAddresses.HomeAddress.StateOrProvince + q + p;
-								r = r + q + contact.PhysicalAddresses.HomeAddress.PostalCode + q + p;
-								r = r + q + contact.PhysicalAddresses.HomeAddress.Country + q + p;
-							}
-							catch
-							{
-								r = r + q + q + p;
-								r = r + q + q + p;
-								r = r + q + q + p;
-								r = r + q + q + p;
-								r = r + q + q + p;
-							}
-							try
-							{
-								r = r + q + contact.PhysicalAddresses.WorkAddress.Address + q + p;
-								r = r + q + contact.PhysicalAddresses.WorkAddress.City + q + p;
-								r = r + q + contact.PhysicalAddresses.WorkAddress.StateOrProvince + q + p;
-								r = r + q + contact.PhysicalAddresses.WorkAddress.PostalCode + q + p;
-								r = r + q + contact.PhysicalAddresses.WorkAddress.Country + q + p;
+								r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.Address) + q + p;
+								r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.City) + q + p;
+								r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.StateOrProvince) + q + p;
+								r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.PostalCode) + q + p;
+								r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.Country) + q + p;
 							}
 							catch
 							{
@@ -495,9 +479,25 @@ namespace PSTConverterWizard
 							}
 							try
 							{
-								r = r + q + contact.ProfessionalInfo.Title + q + p;
-								r = r + q + contact.ProfessionalInfo.DepartmentName + q + p;
-								r = r + q + contact.ProfessionalInfo.CompanyName + q + p;
+								r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.Address) + q + p;
+								r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.City) + q + p;
+								r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.StateOrProvince) + q + p;
+								r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.PostalCode) + q + p;
+								r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.Country) + q + p;
+							}
+							catch
+							{
+								r = r + q + q + p;
+								r = r + q + q + p;
+								r = r + q + q + p;
+								r = r + q + q + p;
+								r = r + q + q + p;
+							}
+							try
+							{
+								r = r + q + DoubleQuotes(contact.ProfessionalInfo.Title) + q + p;
+								r = r + q + DoubleQuotes(contact.ProfessionalInfo.DepartmentName) + q + p;
+								r = r + q + DoubleQuotes(contact.ProfessionalInfo.CompanyName) + q + p;
 							}
 							catch
 							{
@@ -515,7 +515,7 @@ namespace PSTConverterWizard
 							r = r + p;
 							try
 							{
-								r = r + q + contact.PersonalInfo.Notes + q + p;
+								r = r + q + DoubleQuotes(contact.PersonalInfo.Notes) + q + p;
 							}
 							catch
 							{
@@ -530,11 +530,11 @@ namespace PSTConverterWizard
 							{
 								try
 								{
-									r = r + q + contact.NameInfo.DisplayNamePrefix + q + p;
-									r = r + q + contact.NameInfo.GivenName + q + p;
-									r = r + q + contact.NameInfo.MiddleName + q + p;
-									r = r + q + contact.NameInfo.Surname + q + p;
-									r = r + q + contact.NameInfo.Generation + q + p;
+									r = r + q + DoubleQuotes(contact.NameInfo.DisplayNamePrefix) + q + p;
+									r = r + q + DoubleQuotes(contact.NameInfo.GivenName) + q + p;
+									r = r + q + DoubleQuotes(contact.NameInfo.MiddleName) + q + p;
+									r = r + q + DoubleQuotes(contact.NameInfo.Surname) + q + p;
+									r = r + q + DoubleQuotes(contact.NameInfo.Generation) + q + p;
 								}
 								catch
 								{
@@ -546,9 +546,9 @@ namespace PSTConverterWizard
 								}
 								try
 								{
-									r = r + q + contact.ProfessionalInfo.CompanyName + q + p;
-									r = r + q + contact.ProfessionalInfo.DepartmentName + q + p;
-									r = r + q + contact.ProfessionalInfo.Title + q + p;
+									r = r + q + DoubleQuotes(contact.ProfessionalInfo.CompanyName) + q + p;
+									r = r + q + DoubleQuotes(contact.ProfessionalInfo.DepartmentName) + q + p;
+									r = r + q + DoubleQuotes(contact.ProfessionalInfo.Title) + q + p;
 								}
 								catch
 								{
@@ -558,7 +558,7 @@ namespace PSTConverterWizard
 								}
 								try
 								{
-									r = r + q + contact.PhysicalAddresses.WorkAddress.Street + q + p;
+									r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.Street) + q + p;
 								}
 								catch
 								{
@@ -569,10 +569,10 @@ namespace PSTConverterWizard
 								r = r + p;
 								try
 								{
-									r = r + q + contact.PhysicalAddresses.WorkAddress.City + q + p;
-									r = r + q + contact.PhysicalAddresses.WorkAddress.StateOrProvince + q + p;
-									r = r + q + contact.PhysicalAddresses.WorkAddress.PostalCode + q + p;
-									r = r + q + contact.PhysicalAddresses.WorkAddress.Country + q + p;
+									r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.City) + q + p;
+									r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.StateOrProvince) + q + p;
+									r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.PostalCode) + q + p;
+									r = r + q + DoubleQuotes(contact.PhysicalAddresses.WorkAddress.Country) + q + p;
 								}
 								catch
 								{
@@ -583,7 +583,7 @@ namespace PSTConverterWizard
 								}
 								try
 								{
-									r = r + q + contact.PhysicalAddresses.HomeAddress.Street + q + p;
+									r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.Street) + q + p;
 								}
 								catch
 								{
@@ -594,10 +594,10 @@ namespace PSTConverterWizard
 								r = r + p;
 								try
 								{
-									r = r + q + contact.PhysicalAddresses.HomeAddress.City + q + p;
-									r = r + q + contact.PhysicalAddresses.HomeAddress.StateOrProvince + q + p;
-									r = r + q + contact.PhysicalAddresses.HomeAddress.PostalCode + q + p;
-									r = r + q + contact.PhysicalAddresses.HomeAddress.Country + q + p;
+									r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.City) + q + p;
+									r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.StateOrProvince) + q + p;
+									r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.PostalCode) + q + p;
+									r = r + q + DoubleQuotes(contact.PhysicalAddresses.HomeAddress.Country) + q + p;
 								}
 								catch
 								{
@@ -616,7 +616,7 @@ namespace PSTConverterWizard
 								r = r + p;
 								try
 								{
-									r = r + q + contact.ElectronicAddresses.BusinessFax.FaxNumber + q + p;
+									r = r + q + DoubleQuotes(contact.ElectronicAddresses.BusinessFax.FaxNumber) + q + p;
 								}
 								catch
 								{
@@ -624,7 +624,7 @@ namespace PSTConverterWizard
 								}
 								try
 								{
-									r = r + q + contact.Telephones.BusinessTelephoneNumber + q + p;
+									r = r + q + DoubleQuotes(contact.Telephones.BusinessTelephoneNumber) + q + p;
 								}
 								catch
 								{
@@ -637,7 +637,7 @@ namespace PSTConverterWizard
 								r = r + p;
 								try
 								{
-									r = r + q + contact.Telephones.HomeTelephoneNumber + q + p;
+									r = r + q + DoubleQuotes(contact.Telephones.HomeTelephoneNumber) + q + p;
 								}
 								catch
 								{
@@ -647,7 +647,7 @@ namespace PSTConverterWizard
 								r = r + p;
 								try
 								{
-									r = r + q + contact.Telephones.MobileTelephoneNumber + q + p;
+									r = r + q + DoubleQuotes(contact.Telephones.MobileTelephoneNumber) + q + p;
 								}
 								catch
 								{
@@ -673,7 +673,7 @@ namespace PSTConverterWizard
 								r = r + p;
 								try
 								{
-									r = r + q + contact.ElectronicAddresses.Email1.EmailAddress + q + p;
+									r = r + q + DoubleQuotes(contact.ElectronicAddresses.Email1.EmailAddress) + q + p;
 								}
 								catch
 								{
@@ -708,7 +708,7 @@ namespace PSTConverterWizard
 								r = r + p;
 								try
 								{
-									r = r + q + contact.PersonalInfo.Notes + q + p;
+									r = r + q + DoubleQuotes(contact.PersonalInfo.Notes) + q + p;
 								}
 								catch
 								{
@@ -730,6 +730,14 @@ namespace PSTConverterWizard
 
 			return r;
 
+		}
+
+		/// <summary>
+		/// The text with each double quote doubled, as a quoted CSV field needs; null stays null.
+		/// </summary>
+		private static string DoubleQuotes(string value)
+		{
+			return value == null ? null : value.Replace("\"", "\"\"");
 		}
 		}
 	}

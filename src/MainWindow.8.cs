@@ -30,7 +30,7 @@ namespace PSTConverterWizard
         /// <summary>
         /// Column position depends only on how many delimiters come before a field, so adding or
         /// removing any append shifts every later column. Each field is quoted and followed by a
-        /// comma, so the line ends with a trailing comma.
+        /// comma, so the line ends with a trailing comma. A quote inside a value is doubled.
         /// </summary>
         string BuildContactRecord(MapiContact argContact)
         {
@@ -43,29 +43,29 @@ namespace PSTConverterWizard
 
                 // If reading a field throws, for example because a sub-object is null, the catch
                 // still writes an empty quoted cell so the later columns stay aligned.
-                try { value += "\"" + argContact.NameInfo.DisplayNamePrefix + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.NameInfo.GivenName + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.NameInfo.MiddleName + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.NameInfo.Surname + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.NameInfo.Generation + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.ProfessionalInfo.CompanyName + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.ProfessionalInfo.DepartmentName + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.ProfessionalInfo.Title + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.PhysicalAddresses.WorkAddress.Street + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.NameInfo.DisplayNamePrefix) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.NameInfo.GivenName) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.NameInfo.MiddleName) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.NameInfo.Surname) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.NameInfo.Generation) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.ProfessionalInfo.CompanyName) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.ProfessionalInfo.DepartmentName) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.ProfessionalInfo.Title) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.PhysicalAddresses.WorkAddress.Street) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
                 // Street 2 and street 3 are written as bare empty cells.
                 value += demiliter; // nothing.  needed to cater for street 2 and 3
                 value += demiliter;
-                try { value += "\"" + argContact.PhysicalAddresses.WorkAddress.City + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.PhysicalAddresses.WorkAddress.StateOrProvince + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.PhysicalAddresses.WorkAddress.PostalCode + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.PhysicalAddresses.WorkAddress.Country + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.PhysicalAddresses.HomeAddress.Street + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.PhysicalAddresses.WorkAddress.City) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.PhysicalAddresses.WorkAddress.StateOrProvince) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.PhysicalAddresses.WorkAddress.PostalCode) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.PhysicalAddresses.WorkAddress.Country) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.PhysicalAddresses.HomeAddress.Street) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
                 value += demiliter; // nothing.  needed to cater for street 2 and 3
                 value += demiliter;
-                try { value += "\"" + argContact.PhysicalAddresses.HomeAddress.City + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.PhysicalAddresses.HomeAddress.StateOrProvince + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.PhysicalAddresses.HomeAddress.PostalCode + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.PhysicalAddresses.HomeAddress.Country + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.PhysicalAddresses.HomeAddress.City) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.PhysicalAddresses.HomeAddress.StateOrProvince) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.PhysicalAddresses.HomeAddress.PostalCode) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.PhysicalAddresses.HomeAddress.Country) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
                 // These eight empty cells keep the business fax in its column after the home
                 // address.
                 value += demiliter;
@@ -76,17 +76,17 @@ namespace PSTConverterWizard
                 value += demiliter;
                 value += demiliter;
                 value += demiliter;
-                try { value += "\"" + argContact.ElectronicAddresses.BusinessFax.FaxNumber + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
-                try { value += "\"" + argContact.Telephones.BusinessTelephoneNumber + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.ElectronicAddresses.BusinessFax.FaxNumber) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.Telephones.BusinessTelephoneNumber) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
                 value += demiliter;
                 value += demiliter;
                 value += demiliter;
                 value += demiliter;
                 value += demiliter;
-                try { value += "\"" + argContact.Telephones.HomeTelephoneNumber + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.Telephones.HomeTelephoneNumber) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
                 value += demiliter;
                 value += demiliter;
-                try { value += "\"" + argContact.Telephones.MobileTelephoneNumber + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.Telephones.MobileTelephoneNumber) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
                 value += demiliter;
                 value += demiliter;
                 value += demiliter;
@@ -103,7 +103,7 @@ namespace PSTConverterWizard
                 value += demiliter;
                 value += demiliter;
                 value += demiliter;
-                try { value += "\"" + argContact.ElectronicAddresses.Email1.EmailAddress + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.ElectronicAddresses.Email1.EmailAddress) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
                 value += "\"" + Localization.StringDecoder.Decode(20689) + "\"" + demiliter;
                 value += "\"" + "" + "\"" + demiliter;
                 value += demiliter;
@@ -125,7 +125,7 @@ namespace PSTConverterWizard
                 value += demiliter;
                 value += demiliter;
 
-                try { value += "\"" + argContact.PersonalInfo.Notes + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
+                try { value += "\"" + DoubleQuotes(argContact.PersonalInfo.Notes) + "\"" + demiliter; } catch { value += "\"" + "\"" + demiliter; }
             }
             catch
             {

@@ -112,7 +112,7 @@ namespace PSTConverterWizard {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
                 try {
-                    strCSV += tangChar + message.Subject + tangChar + kanmaChar;
+                    strCSV += tangChar + DoubleQuotes(message.Subject) + tangChar + kanmaChar;
                 } catch (Exception) {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
@@ -222,7 +222,7 @@ namespace PSTConverterWizard {
         /// <summary>
         /// Builds one calendar CSV row in the fixed order Subject, Start, End, AllDay, Reminder,
         /// ReminderFileParameter, two blank columns, Billing, first category, Location and Mileage.
-        /// Any failing field becomes "".
+        /// Any failing field becomes "", and a quote inside a text is doubled.
         /// </summary>
         private string CalendarToCsvLine(Aspose.Email.Mapi.MapiCalendar message) {
             string strCSV = string.Empty;
@@ -230,7 +230,7 @@ namespace PSTConverterWizard {
                 char tangChar = '"';
                 char kanmaChar = ',';
                 try {
-                    strCSV += tangChar + message.Subject + tangChar + kanmaChar;
+                    strCSV += tangChar + DoubleQuotes(message.Subject) + tangChar + kanmaChar;
                 } catch {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
@@ -263,7 +263,7 @@ namespace PSTConverterWizard {
                 }
                 try {
                     string tmpStr = message.ReminderFileParameter;
-                    strCSV += tangChar + tmpStr + tangChar + kanmaChar;
+                    strCSV += tangChar + DoubleQuotes(tmpStr) + tangChar + kanmaChar;
                 } catch {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
@@ -275,7 +275,7 @@ namespace PSTConverterWizard {
 
                 try {
                     string tmpStr = message.Billing;
-                    strCSV += tangChar + tmpStr + tangChar + kanmaChar;
+                    strCSV += tangChar + DoubleQuotes(tmpStr) + tangChar + kanmaChar;
                 } catch {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
@@ -283,19 +283,19 @@ namespace PSTConverterWizard {
                     string[] tmpStr = message.Categories;
                     // Only the first category is written; a null or empty array throws and yields
                     // "".
-                    strCSV += tangChar + tmpStr[0] + tangChar + kanmaChar;
+                    strCSV += tangChar + DoubleQuotes(tmpStr[0]) + tangChar + kanmaChar;
                 } catch {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
                 try {
                     string tmpStr = message.Location;
-                    strCSV += tangChar + tmpStr + tangChar + kanmaChar;
+                    strCSV += tangChar + DoubleQuotes(tmpStr) + tangChar + kanmaChar;
                 } catch {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
                 try {
                     string tmpStr = message.Mileage;
-                    strCSV += tangChar + tmpStr + tangChar + kanmaChar;
+                    strCSV += tangChar + DoubleQuotes(tmpStr) + tangChar + kanmaChar;
                 } catch {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }

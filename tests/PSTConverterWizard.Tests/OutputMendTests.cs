@@ -55,4 +55,19 @@ public class OutputMendTests
         Assert.Equal(new[] { "first", "second" }, saved);
         Assert.Equal(2, File.ReadAllText(folder + "/message.xml").Split(new[] { "<Attachment>" }, StringSplitOptions.None).Length - 1);
     }
+
+    [Fact]
+    public void CsvRowsDoubleAQuoteInsideAField()
+    {
+        MapiContact contact = NewContact();
+        Put(contact.PersonalInfo, "Notes", "say \"hi\"");
+        MailMessage mail = PlainMessageWithTwoAttachmentsOfOneName();
+        using (var driver = new WindowDriver())
+        {
+            Assert.EndsWith(",\"say \"\"hi\"\"\",", (string)driver.Call("BuildContactLine", contact, 2));
+            Assert.EndsWith(",\"say \"\"hi\"\"\",", (string)driver.Call("BuildContactRecord", contact));
+            string row = (string)driver.Call("MessageToCsvLine", MapiMessage.FromMailMessage(mail, MapiConversionOptions.UnicodeFormat), mail, WindowDriver.NewFolder());
+            Assert.Contains(",\"Say \"\"hi\"\"\",\"hello", row);
+        }
+    }
 }
