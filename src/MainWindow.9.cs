@@ -54,9 +54,8 @@ namespace PSTConverterWizard
                             // In these verbatim literals each doubled backslash in the body is
                             // collapsed to a single one.
                             strBody = strBody.Replace(@"\\", @"\");
-                            // No line break is added between the body and END:VNOTE, so they share
-                            // a line unless the body itself ends with one.
-                            strToInsert = strTag +  @":" + strBody + strData;
+                            // The body gets a line of its own between BEGIN:VNOTE and END:VNOTE.
+                            strToInsert = strTag + "\r\n" + strBody + "\r\n" + strData;
                             vCard=vCard.Insert(tagBegin, strToInsert);
                         }                      
                     }
@@ -83,7 +82,7 @@ namespace PSTConverterWizard
                                 string strToInsert = string.Empty;
                                 strTemp = strTemp.Replace(@"""", "''");
                                 strTemp = strTemp.Replace(@"\\", @"\");
-                                strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                                strToInsert = m_strBodyTag + "\r\n" + strTemp + "\r\n" + m_strBodyTagEnd;
                                 vCard=vCard.Insert(tagBegin, strToInsert);
 
                             }
@@ -111,24 +110,22 @@ namespace PSTConverterWizard
                     {
                         strTemp = strTemp.Replace(@"""", "''");
                         string m_strBodyTag = "X-ANNIVERSARY:";
-                        string m_strBodyTagEnd = "END:VCARD";
+                        string m_strBodyTagEnd = "\r\n";
 
-                        // Each block below searches the card as the blocks before it left it. A
-                        // tag that sat after an already used tag no longer exists, so IndexOf
-                        // returns -1, Remove throws, and the empty catch skips the field.
-                        // Reordering these blocks or the tags in the template changes which fields
-                        // end up in the card.
+                        // Each block below replaces only its tag's line of the template. A tag
+                        // missing from the template gives IndexOf -1, Remove throws, and the empty
+                        // catch skips the field.
                         int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
                         int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
-                        // Worked example: with the tag at index 100 and END:VCARD found at 120,
-                        // tagEnd becomes 129 and Remove(100, 29) cuts from the tag through the
-                        // closing END:VCARD. The insert then puts back the tag, ":", the value and
-                        // END:VCARD, so all template text that stood after the tag is gone.
+                        // Worked example: with the tag at index 100 and its line break found at
+                        // 114, tagEnd becomes 116 and Remove(100, 16) cuts the tag's line. The
+                        // insert then puts back the tag, the value and the line break, so the rest
+                        // of the template stays.
                         tagEnd = tagEnd + m_strBodyTagEnd.Length;
                         vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
 
                         string strToInsert = string.Empty;
-                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        strToInsert = m_strBodyTag + strTemp + m_strBodyTagEnd;
                         vCard = vCard.Insert(tagBegin, strToInsert);
                     }
                    
@@ -146,7 +143,7 @@ namespace PSTConverterWizard
                     {
                         strTemp = strTemp.Replace(@"""", "''");
                         string m_strBodyTag = "ORG:";
-                        string m_strBodyTagEnd = "END:VCARD";
+                        string m_strBodyTagEnd = "\r\n";
 
                         int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
                         int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
@@ -154,7 +151,7 @@ namespace PSTConverterWizard
                         vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
 
                         string strToInsert = string.Empty;
-                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        strToInsert = m_strBodyTag + strTemp + m_strBodyTagEnd;
                         vCard = vCard.Insert(tagBegin, strToInsert);
                     }
                     
@@ -171,7 +168,7 @@ namespace PSTConverterWizard
                     {
                         strTemp = strTemp.Replace(@"""", "''");
                         string m_strBodyTag = "COUNTRY:";
-                        string m_strBodyTagEnd = "END:VCARD";
+                        string m_strBodyTagEnd = "\r\n";
 
                         int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
                         int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
@@ -179,7 +176,7 @@ namespace PSTConverterWizard
                         vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
 
                         string strToInsert = string.Empty;
-                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        strToInsert = m_strBodyTag + strTemp + m_strBodyTagEnd;
                         vCard = vCard.Insert(tagBegin, strToInsert);
                     }
                     
@@ -196,7 +193,7 @@ namespace PSTConverterWizard
                     {
                         strTemp = strTemp.Replace(@"""", "''");
                         string m_strBodyTag = "FAX:";
-                        string m_strBodyTagEnd = "END:VCARD";
+                        string m_strBodyTagEnd = "\r\n";
 
                         int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
                         int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
@@ -204,7 +201,7 @@ namespace PSTConverterWizard
                         vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
 
                         string strToInsert = string.Empty;
-                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        strToInsert = m_strBodyTag + strTemp + m_strBodyTagEnd;
                         vCard = vCard.Insert(tagBegin, strToInsert);
                     }
                     
@@ -222,7 +219,7 @@ namespace PSTConverterWizard
                     {
                         strTemp = strTemp.Replace(@"""", "''");
                         string m_strBodyTag = "X-ABRELATEDNAMES:";
-                        string m_strBodyTagEnd = "END:VCARD";
+                        string m_strBodyTagEnd = "\r\n";
 
                         int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
                         int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
@@ -230,7 +227,7 @@ namespace PSTConverterWizard
                         vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
 
                         string strToInsert = string.Empty;
-                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        strToInsert = m_strBodyTag + strTemp + m_strBodyTagEnd;
                         vCard = vCard.Insert(tagBegin, strToInsert);
                     }
                    
@@ -248,7 +245,7 @@ namespace PSTConverterWizard
                     {
                         strTemp = strTemp.Replace(@"""", "''");
                         string m_strBodyTag = "MOBILE:";
-                        string m_strBodyTagEnd = "END:VCARD";
+                        string m_strBodyTagEnd = "\r\n";
 
                         int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
                         int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
@@ -256,7 +253,7 @@ namespace PSTConverterWizard
                         vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
 
                         string strToInsert = string.Empty;
-                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        strToInsert = m_strBodyTag + strTemp + m_strBodyTagEnd;
                         vCard = vCard.Insert(tagBegin, strToInsert);
                     }
                    
@@ -274,7 +271,7 @@ namespace PSTConverterWizard
                     {
                         strTemp = strTemp.Replace(@"""", "''");
                         string m_strBodyTag = "X-ASSISTANTPHONE:";
-                        string m_strBodyTagEnd = "END:VCARD";
+                        string m_strBodyTagEnd = "\r\n";
 
                         int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
                         int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
@@ -282,7 +279,7 @@ namespace PSTConverterWizard
                         vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
 
                         string strToInsert = string.Empty;
-                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        strToInsert = m_strBodyTag + strTemp + m_strBodyTagEnd;
                         vCard = vCard.Insert(tagBegin, strToInsert);
                     }
                    
@@ -300,7 +297,7 @@ namespace PSTConverterWizard
                     {
                         strTemp = strTemp.Replace(@"""", "''");
                         string m_strBodyTag = "X-MANAGER:";
-                        string m_strBodyTagEnd = "END:VCARD";
+                        string m_strBodyTagEnd = "\r\n";
 
                         int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
                         int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
@@ -308,7 +305,7 @@ namespace PSTConverterWizard
                         vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
 
                         string strToInsert = string.Empty;
-                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        strToInsert = m_strBodyTag + strTemp + m_strBodyTagEnd;
                         vCard = vCard.Insert(tagBegin, strToInsert);
                     }
                     
@@ -326,7 +323,7 @@ namespace PSTConverterWizard
                     {
                         strTemp = strTemp.Replace(@"""", "''");
                         string m_strBodyTag = "ROLE:";
-                        string m_strBodyTagEnd = "END:VCARD";
+                        string m_strBodyTagEnd = "\r\n";
 
                         int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
                         int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
@@ -334,7 +331,7 @@ namespace PSTConverterWizard
                         vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
 
                         string strToInsert = string.Empty;
-                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        strToInsert = m_strBodyTag + strTemp + m_strBodyTagEnd;
                         vCard = vCard.Insert(tagBegin, strToInsert);
                     }
                     
@@ -352,7 +349,7 @@ namespace PSTConverterWizard
                     {
                         strTemp = strTemp.Replace(@"""", "''");
                         string m_strBodyTag = "NOTE:";
-                        string m_strBodyTagEnd = "END:VCARD";
+                        string m_strBodyTagEnd = "\r\n";
 
                         int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
                         int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
@@ -360,14 +357,14 @@ namespace PSTConverterWizard
                         vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
 
                         string strToInsert = string.Empty;
-                        // The NOTE: tag is not written back here. From the tag on, the card is
-                        // replaced by this EMAIL line, the decoded pieces and a closing END:VCARD.
+                        // The NOTE: tag is not written back here. Its line is replaced by this
+                        // EMAIL line with the decoded pieces and a closing line break.
                         strToInsert = "EMAIL;type=INTERNET;type=WORK;type=pref:";
                         strToInsert += Localization.StringDecoder.Decode(22475);
                         strToInsert = strToInsert + Localization.StringDecoder.Decode(22560) + Localization.StringDecoder.Decode(20630) + strTemp + Localization.StringDecoder.Decode(20630) + Localization.StringDecoder.Decode(19620);
                         strToInsert += Localization.StringDecoder.Decode(22621);
                         strToInsert += Localization.StringDecoder.Decode(22757);
-                        strToInsert += "END:VCARD";
+                        strToInsert += m_strBodyTagEnd;
                         vCard = vCard.Insert(tagBegin, strToInsert);
                     }
                    
@@ -385,7 +382,7 @@ namespace PSTConverterWizard
                     {
                         strTemp = strTemp.Replace(@"""", "''");
                         string m_strBodyTag = "X-ABUID:";
-                        string m_strBodyTagEnd = "END:VCARD";
+                        string m_strBodyTagEnd = "\r\n";
 
                         int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
                         int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
@@ -393,7 +390,7 @@ namespace PSTConverterWizard
                         vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
 
                         string strToInsert = string.Empty;
-                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        strToInsert = m_strBodyTag + strTemp + m_strBodyTagEnd;
                         vCard = vCard.Insert(tagBegin, strToInsert);
                     }
                     
@@ -411,7 +408,7 @@ namespace PSTConverterWizard
                     {
                         strTemp = strTemp.Replace(@"""", "''");
                         string m_strBodyTag = "X-RADIO:";
-                        string m_strBodyTagEnd = "END:VCARD";
+                        string m_strBodyTagEnd = "\r\n";
 
                         int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
                         int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
@@ -419,7 +416,7 @@ namespace PSTConverterWizard
                         vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
 
                         string strToInsert = string.Empty;
-                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        strToInsert = m_strBodyTag + strTemp + m_strBodyTagEnd;
                         vCard = vCard.Insert(tagBegin, strToInsert);
                     }
                    
@@ -437,7 +434,7 @@ namespace PSTConverterWizard
                     {
                         strTemp = strTemp.Replace(@"""", "''");
                         string m_strBodyTag = "X-BLACKBERRY-PROFILE-IMAGE-DATA:";
-                        string m_strBodyTagEnd = "END:VCARD";
+                        string m_strBodyTagEnd = "\r\n";
 
                         int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
                         int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
@@ -445,7 +442,7 @@ namespace PSTConverterWizard
                         vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
 
                         string strToInsert = string.Empty;
-                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        strToInsert = m_strBodyTag + strTemp + m_strBodyTagEnd;
                         vCard = vCard.Insert(tagBegin, strToInsert);
                     }
                     
@@ -463,7 +460,7 @@ namespace PSTConverterWizard
                     {
                         strTemp = strTemp.Replace(@"""", "''");
                         string m_strBodyTag = "X-BLACKBERRY-PROFILE-IMAGE-URL:";
-                        string m_strBodyTagEnd = "END:VCARD";
+                        string m_strBodyTagEnd = "\r\n";
 
                         int tagBegin = vCard.IndexOf(m_strBodyTag, 0);
                         int tagEnd = vCard.IndexOf(m_strBodyTagEnd, tagBegin);
@@ -471,7 +468,7 @@ namespace PSTConverterWizard
                         vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
 
                         string strToInsert = string.Empty;
-                        strToInsert = m_strBodyTag + @":" + strTemp + m_strBodyTagEnd;
+                        strToInsert = m_strBodyTag + strTemp + m_strBodyTagEnd;
                         vCard = vCard.Insert(tagBegin, strToInsert);
                     }
                     

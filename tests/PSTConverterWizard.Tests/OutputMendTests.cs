@@ -70,4 +70,24 @@ public class OutputMendTests
             Assert.Contains(",\"Say \"\"hi\"\"\",\"hello", row);
         }
     }
+
+    [Fact]
+    public void AVCardFillsEachTagOnItsOwnLine()
+    {
+        string folder = WindowDriver.NewFolder();
+        File.WriteAllText(folder + "/vCardSample.vcf", "BEGIN:VCARD\r\nBEGIN:VNOTE\r\nEND:VNOTE\r\nORG:\r\nCOUNTRY:\r\nROLE:\r\nEND:VCARD\r\n");
+        MapiContact contact = NewContact();
+        Put(contact, "BodyHtml", "<p>hi</p>");
+        Put(contact, "BodyType", BodyContentType.Html);
+        Put(contact.ProfessionalInfo, "CompanyName", "Acme");
+        Put(contact.ProfessionalInfo, "Title", "Boss");
+        Put(contact.PhysicalAddresses.WorkAddress, "Country", "Norway");
+        using (var driver = new WindowDriver())
+        {
+            driver.Window.strInstallationPath = folder;
+            driver.Call("ExportContactToFile", contact, folder + "/out.vcf");
+        }
+        Assert.Equal("BEGIN:VCARD\r\nBEGIN:VNOTE\r\n<p>hi</p>\r\nEND:VNOTE\r\nORG:Acme\r\nCOUNTRY:Norway\r\nROLE:Boss\r\nEND:VCARD\r\n",
+            File.ReadAllText(folder + "/out.vcf"));
+    }
 }
