@@ -16,7 +16,9 @@ namespace PSTConverterWizard {
         /// <summary>
         /// Starts a new PST once the current output file is larger than the chosen limit.
         /// folderInfo_Write is passed by ref so the caller keeps writing into the matching folder
-        /// of the new file. Any failure is swallowed and the current file stays in use.
+        /// of the new file. Any failure is swallowed and the current file stays in use: the old
+        /// storage is disposed, and pstStorage and outputPath moved on, only once the new file and
+        /// its top folder exist.
         /// </summary>
         public void CheckPstSize(ref Aspose.Email.Storage.Pst.FolderInfo folderInfo_Write, string strTreePath, string strCurrentFolder) {
             
@@ -38,28 +40,32 @@ namespace PSTConverterWizard {
                 if ((intCurrentFileSize > intFileMaxSize)) {
                     isPstLoaded = true;
                     pstItemCount = (pstItemCount + 1);
-                    // The old storage is disposed before the new one is created; pstStorage then
-                    // refers only to the new file.
-                    pstStorage.Dispose();
+                    Aspose.Email.Storage.Pst.PersonalStorage oldStorage = pstStorage;
                     string strtmpFilePath = sourcePath;
                     // Drops the last four characters of sourcePath and appends the counter, e.g.
                     // "C:\mail\box.pst" with pstItemCount 2 gives "C:\mail\box(2)". A path shorter
                     // than four characters throws and the outer catch abandons the rollover.
                     strtmpFilePath = strtmpFilePath.Remove(strtmpFilePath.Length - 4, 4);
                     strtmpFilePath = (strtmpFilePath + (@"(" + (pstItemCount.ToString() + ")")));
-                    outputPath = strtmpFilePath;
-                    pstStorage = Aspose.Email.Storage.Pst.PersonalStorage.Create(strtmpFilePath, Aspose.Email.Storage.Pst.FileFormatVersion.Unicode);
-                    string tmpTreePath = (logPath + (@"(" + pstItemCount.ToString()));
-                    pstStorage.Store.ChangeDisplayName(tmpTreePath);
+                    Aspose.Email.Storage.Pst.PersonalStorage newStorage = Aspose.Email.Storage.Pst.PersonalStorage.Create(strtmpFilePath, Aspose.Email.Storage.Pst.FileFormatVersion.Unicode);
+                    string tmpTreePath = (logPath + (@"(" + (pstItemCount.ToString() + ")")));
+                    newStorage.Store.ChangeDisplayName(tmpTreePath);
                     string strCurrentFolderName = string.Empty;
                     int num = exportFolderPath.LastIndexOf('\\');
                     // With no backslash in exportFolderPath the top folder name stays empty.
                     if ((num != -1)) strCurrentFolderName = exportFolderPath.Substring((num + 1));
                     try {
-                        Aspose.Email.Storage.Pst.FolderInfo folderInfo_Write_Sub = pstStorage.RootFolder.AddSubFolder(strCurrentFolderName);
+                        Aspose.Email.Storage.Pst.FolderInfo folderInfo_Write_Sub = newStorage.RootFolder.AddSubFolder(strCurrentFolderName);
+                        oldStorage.Dispose();
+                        pstStorage = newStorage;
+                        outputPath = strtmpFilePath;
                         folderInfo_Write = folderInfo_Write_Sub;
                         pstFolder = folderInfo_Write;
                     } catch (Exception) {
+                        // Without its top folder the new file is closed again and the caller
+                        // goes on in the current file.
+                        newStorage.Dispose();
+                        return;
                     }
                     try {
                         string tmpstrCurrentFolder = strCurrentFolder;

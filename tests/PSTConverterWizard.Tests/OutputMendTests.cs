@@ -90,4 +90,28 @@ public class OutputMendTests
         Assert.Equal("BEGIN:VCARD\r\nBEGIN:VNOTE\r\n<p>hi</p>\r\nEND:VNOTE\r\nORG:Acme\r\nCOUNTRY:Norway\r\nROLE:Boss\r\nEND:VCARD\r\n",
             File.ReadAllText(folder + "/out.vcf"));
     }
+
+    [Fact]
+    public void AFailedPstRolloverGoesOnWritingIntoTheCurrentFile()
+    {
+        string folder = WindowDriver.NewFolder();
+        PersonalStorage storage = PersonalStorage.Create(folder + "/box.pst", FileFormatVersion.Unicode);
+        FolderInfo inbox = storage.RootFolder.AddSubFolder("Inbox");
+        using (FileStream big = File.Create(folder + "/big.pst"))
+            big.SetLength(2147483649L);
+        // The name of the new file is taken by a folder, so it cannot be created.
+        Directory.CreateDirectory(folder + "/box(1)");
+        using (var driver = new WindowDriver())
+        {
+            driver.Set("pstStorage", storage);
+            driver.Set("outputPath", folder + "/big.pst");
+            driver.Set("sourcePath", folder + "/box.pst");
+            driver.Set("exportFolderPath", "x\\Inbox");
+            driver.Window.CheckPstSize(ref inbox, "", "Inbox");
+            inbox.AddMapiMessageItem(MapiMessage.FromMailMessage(PlainMessageWithTwoAttachmentsOfOneName(), MapiConversionOptions.UnicodeFormat));
+            driver.Get<PersonalStorage>("pstStorage").Dispose();
+        }
+        File.Delete(folder + "/big.pst");
+        Assert.Contains("IPM.Note", File.ReadAllText(folder + "/box.pst"));
+    }
 }
