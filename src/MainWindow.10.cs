@@ -12,16 +12,18 @@ namespace PSTConverterWizard
     {
         private void CreateZipArchive(string sourceFolder, string zipFilePath)
         {
-            // An exception outside the per-entry handlers ends the method without any message.
+            // An exception outside the per-entry handlers ends the method: the archive file is
+            // closed and the error shown.
+            FileStream writeFile = null;
             try
             {
-                // One local-header offset is added per entry, in directory-listing order; the
-                // second loop reads them back by position, so both loops must visit the same
-                // entries in the same order.
+                // One local-header offset is added per entry, in directory-listing order, or -1
+                // for an entry that could not be written; the second loop reads them back by the
+                // entry's index, so both loops must visit the same entries in the same order.
                 List<long> list = new List<long>();
                 string[] fileSystemEntries = System.IO.Directory.GetFileSystemEntries(sourceFolder, StringDecoder.Decode(23198), SearchOption.AllDirectories);
                 // Creates the archive, replacing any existing file at zipFilePath.
-                FileStream writeFile = System.IO.File.Create(zipFilePath);
+                writeFile = System.IO.File.Create(zipFilePath);
                 // Local header: "PK\3\4" signature, version 45 (required for ZIP64), flag bit 11
                 // for UTF-8 names, and method 0 (stored, uncompressed).
                 byte[] array = new byte[]
@@ -41,6 +43,7 @@ namespace PSTConverterWizard
                 for (int i = 0; i < array2.Length; i++)
                 {
                     string file = array2[i];
+                    int count = list.Count;
                     try
                     {
                         System.IO.FileInfo fileInfo = new System.IO.FileInfo(file);
@@ -111,6 +114,8 @@ namespace PSTConverterWizard
                         }
                         catch
                         {
+                            // Without its CRC the entry cannot be written; the catch below drops it.
+                            throw;
                         }
                         // 0xFFFFFFFF for both compressed and uncompressed size tells readers the
                         // real sizes are in the ZIP64 extra field.
@@ -178,6 +183,16 @@ namespace PSTConverterWizard
                     }
                     catch
                     {
+                        // An entry that fails part way is cut off the archive again, and its
+                        // offset is -1, so the central directory leaves it out.
+                        if (list.Count > count)
+                        {
+                            writeFile.SetLength(list[count]);
+                            writeFile.Position = list[count];
+                            list[count] = -1;
+                        }
+                        else
+                            list.Add(-1);
                         continue;
                     }
                 }
@@ -206,6 +221,9 @@ namespace PSTConverterWizard
                 for (int i = 0; i < array2.Length; i++)
                 {
                     string file = array2[i];
+                    if (list[i] < 0)
+                        continue;
+                    long position4 = writeFile.Position;
                     try
                     {
                         System.IO.FileInfo fileInfo2 = new System.IO.FileInfo(file);
@@ -261,6 +279,8 @@ namespace PSTConverterWizard
                         }
                         catch
                         {
+                            // Without its CRC the record cannot be written; the catch below drops it.
+                            throw;
                         }
                         byte[] bytes13 = new byte[]
                         {
@@ -327,25 +347,29 @@ namespace PSTConverterWizard
                         writeFile.Write(bytes19, 0, 4);
                         writeFile.Write(bytes20, 0, 4);
                         // Eight-byte little-endian offset of this entry's local header, taken from
-                        // the offset list in the same order the local headers were written.
+                        // the offset list at this entry's index.
                         byte[] bytes21 = new byte[]
                         {
-                            (byte)(list[num4] & 255L),
-                            (byte)((list[num4] >> 8) & 255L),
-                            (byte)((list[num4] >> 16) & 255L),
-                            (byte)((list[num4] >> 24) & 255L),
-                            (byte)((list[num4] >> 32) & 255L),
-                            (byte)((list[num4] >> 40) & 255L),
-                            (byte)((list[num4] >> 48) & 255L),
-                            (byte)((list[num4] >> 56) & 255L)
+                            (byte)(list[i] & 255L),
+                            (byte)((list[i] >> 8) & 255L),
+                            (byte)((list[i] >> 16) & 255L),
+                            (byte)((list[i] >> 24) & 255L),
+                            (byte)((list[i] >> 32) & 255L),
+                            (byte)((list[i] >> 40) & 255L),
+                            (byte)((list[i] >> 48) & 255L),
+                            (byte)((list[i] >> 56) & 255L)
                         };
                         writeFile.Write(bytes21, 0, 8);
-                        // Advanced only after the whole central record is written, so the next
-                        // entry reads the next stored offset.
+                        // Counts the central records written in full; the end records give this
+                        // count.
                         num4++;
                     }
                     catch
                     {
+                        // A record that fails part way is cut off again; its local entry stays
+                        // unlisted.
+                        writeFile.SetLength(position4);
+                        writeFile.Position = position4;
                         continue;
                     }
                 }
@@ -382,14 +406,14 @@ namespace PSTConverterWizard
                 // Eight zero bytes, reused below as zero fill of 8, 4 or 3 bytes.
                 byte[] bytes22 = new byte[8];
                 writeFile.Write(bytes22, 0, 8);
-                // Entry count is the number of recorded local headers. It is written as eight
-                // bytes for this disk and again for the total.
+                // Entry count is the number of central records. It is written as eight bytes for
+                // this disk and again for the total.
                 byte[] bytes23 = new byte[]
                 {
-                    (byte)(list.Count & 255),
-                    (byte)((list.Count >> 8) & 255),
-                    (byte)((list.Count >> 16) & 255),
-                    (byte)((list.Count >> 24) & 255)
+                    (byte)(num4 & 255),
+                    (byte)((num4 >> 8) & 255),
+                    (byte)((num4 >> 16) & 255),
+                    (byte)((num4 >> 24) & 255)
                 };
                 writeFile.Write(bytes23, 0, 4);
                 writeFile.Write(bytes22, 0, 4);
@@ -499,8 +523,11 @@ namespace PSTConverterWizard
                 }
                 writeFile.Close();
             }
-            catch
+            catch (Exception ex)
             {
+                DialogResult dialogResult = MessageBox.Show(ex.Message);
+                if (writeFile != null)
+                    writeFile.Close();
             }
         }
     }

@@ -114,4 +114,16 @@ public class OutputMendTests
         File.Delete(folder + "/big.pst");
         Assert.Contains("IPM.Note", File.ReadAllText(folder + "/box.pst"));
     }
+
+    [Fact]
+    public void ArchivingAMissingFolderShowsTheError()
+    {
+        string folder = WindowDriver.NewFolder();
+        using (var driver = new WindowDriver())
+        {
+            int shown = driver.DialogsClosed;
+            driver.Call("CreateZipArchive", folder + "/missing", folder + "/a.zip");
+            Assert.Equal(shown + 1, driver.DialogsClosed);
+        }
+    }
 }
