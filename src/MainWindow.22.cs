@@ -10,7 +10,8 @@ namespace PSTConverterWizard
         /// <summary>
         /// Exports each selected calendar file in turn, then writes a log entry, resets the form,
         /// reports completion and opens the log and target folder. A failure on one file is
-        /// swallowed so the remaining files still run.
+        /// written to the log and the remaining files still run; the completion message then
+        /// says the source was not completely migrated.
         /// </summary>
         private async void start_Click(object sender, EventArgs e)
         {
@@ -18,6 +19,7 @@ namespace PSTConverterWizard
             string targetFolder;
             int lastSeparatorIndex;
             string currentFile;
+            bool exportFailed = false;
 
             try
             {
@@ -89,8 +91,10 @@ namespace PSTConverterWizard
                         fileName = null;
                         targetFolder = null;
                     }
-                    catch
+                    catch (Exception excp)
                     {
+                        exportFailed = true;
+                        WriteLog(excp.Message);
                     }
                 }
 
@@ -98,7 +102,9 @@ namespace PSTConverterWizard
                 // A cancelled run still reaches this point, because the loop only breaks out, so
                 // the completion message and log are produced for partial runs too.
                 if (cancelRequested == true)
-                    message = "Selected TAR file has been Successfully imported to '";
+                    message = "Export has been cancelled; the selected source has been partly migrated to '";
+                else if (exportFailed == true)
+                    message = "Selected source has not been completely migrated to '";
                 else
                     message = "Selected source has been Successfully Migrated to '";
 
@@ -112,7 +118,7 @@ namespace PSTConverterWizard
                     WriteLog(logLine);
 
                     if (cancelRequested == true)
-                        WriteLog("TAR Calendar : ");
+                        WriteLog("Cancelled Calendar : ");
                     else
                         WriteLog("Calendar : ");
                     logLine = null;
@@ -128,10 +134,11 @@ namespace PSTConverterWizard
 
                 TopMostMessageBox.Show(message, dialogCaption);
 
+                DialogResult openResult = DialogResult.Yes;
                 if (useDefaultSettings == true)
                 {
                     message = "Do you want to open target directory?";
-                    TopMostMessageBox.Show(message, dialogCaption);
+                    openResult = TopMostMessageBox.Show(message, dialogCaption, MessageBoxButtons.YesNo);
                 }
 
                 // The log is looked up in exportDirectory, not in the target folder, and Notepad
@@ -145,7 +152,7 @@ namespace PSTConverterWizard
                     Process.Start("notepad.exe", "\"" + logPath + "\"");
                 }
 
-                if (System.IO.Directory.Exists(outputFolder))
+                if (openResult == DialogResult.Yes && System.IO.Directory.Exists(outputFolder))
                     Process.Start("explorer.exe", "\"" + outputFolder + "\"");
 
                 message = null;
@@ -168,6 +175,7 @@ namespace PSTConverterWizard
             string targetFolder;
             int lastSeparatorIndex;
             string currentFile;
+            bool exportFailed = false;
 
             try
             {
@@ -223,20 +231,24 @@ namespace PSTConverterWizard
                         }
 
                         // srchItemDB must have an entry for each index of srcMboxFiles, or the
-                        // exception is swallowed and the file is silently skipped.
+                        // file is skipped and the exception written to the log.
                         await this.ReadFolderStructure(19, null, targetFolder,
                                         srcMboxFiles[fileIndex].ToString(), "", null, null, null, this.archiveDirectory, this.srchItemDB[fileIndex]);
                         fileName = null;
                         targetFolder = null;
                     }
-                    catch
+                    catch (Exception excp)
                     {
+                        exportFailed = true;
+                        WriteLog(excp.Message);
                     }
                 }
 
                 string message;
                 if (cancelRequested == true)
-                    message = "Selected TAR file has been Successfully imported to '";
+                    message = "Export has been cancelled; the selected source has been partly migrated to '";
+                else if (exportFailed == true)
+                    message = "Selected source has not been completely migrated to '";
                 else
                     message = "Selected source has been Successfully Migrated to '";
 
@@ -248,7 +260,7 @@ namespace PSTConverterWizard
                     WriteLog(logLine);
 
                     if (cancelRequested == true)
-                        WriteLog("TAR Contacts : ");
+                        WriteLog("Cancelled Contacts : ");
                     else
                         WriteLog("Contacts : ");
                     logLine = null;
@@ -263,10 +275,11 @@ namespace PSTConverterWizard
 
                 TopMostMessageBox.Show(message, dialogCaption);
 
+                DialogResult summaryResult = DialogResult.Yes;
                 if (useDefaultSettings == true)
                 {
                     message = "Do you want to open target directory?";
-                    DialogResult summaryResult = TopMostMessageBox.Show(message, dialogCaption);
+                    summaryResult = TopMostMessageBox.Show(message, dialogCaption, MessageBoxButtons.YesNo);
                 }
 
                 // The contacts run writes its log to a separate file from the calendar run.
@@ -277,7 +290,7 @@ namespace PSTConverterWizard
                     Process.Start("notepad.exe", "\"" + logPath + "\"");
                 }
 
-                if (System.IO.Directory.Exists(outputFolder))
+                if (summaryResult == DialogResult.Yes && System.IO.Directory.Exists(outputFolder))
                 {
                     Process.Start("explorer.exe", "\"" + outputFolder + "\"");
                 }

@@ -116,6 +116,32 @@ public class OutputMendTests
     }
 
     [Fact]
+    public void CalendarAndContactsRunsReportAFailedOrCancelledRunAsSuch()
+    {
+        string error = null;
+        try { new List<TreeNode>()[0].ToString(); } catch (Exception e) { error = e.Message.Split('\n')[0]; }
+        foreach (string handler in new[] { "start_Click", "buttonStart_Click" })
+            foreach (bool cancel in new[] { false, true })
+            {
+                string folder = WindowDriver.NewFolder();
+                using (var driver = new WindowDriver())
+                {
+                    driver.Set("exportDirectory", folder);
+                    driver.Get<TextBox>("mailboxTextBox").Text = folder;
+                    // The store has no tree node, so its export call fails.
+                    driver.Window.srcMboxFiles.Add("x\\cal.edb");
+                    driver.Set("cancelRequested", cancel);
+                    driver.Call(handler, driver.Window, EventArgs.Empty);
+                }
+                string log = File.ReadAllText(folder + "/debug.txt");
+                if (cancel)
+                    Assert.DoesNotContain("TAR", log);
+                else
+                    Assert.Contains(error, log);
+            }
+    }
+
+    [Fact]
     public void ArchivingAMissingFolderShowsTheError()
     {
         string folder = WindowDriver.NewFolder();
