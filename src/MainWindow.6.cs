@@ -190,10 +190,11 @@ namespace PSTConverterWizard
       } else if (nameOrder == 4) {
         result = year + Localization.StringDecoder.Decode(12619) + month + Localization.StringDecoder.Decode(12619) + day + Localization.StringDecoder.Decode(19620) + hour + Localization.StringDecoder.Decode(15006) + minute + Localization.StringDecoder.Decode(15006) + second + Localization.StringDecoder.Decode(15006) + sender + Localization.StringDecoder.Decode(15006) + subject;
       } else if (nameOrder == 5) {
-        // Hour and minute are joined with no separator, so 9:07 gives "97" and 10:30 gives "1030".
-        result = year + Localization.StringDecoder.Decode(12619) + month + Localization.StringDecoder.Decode(12619) + day + Localization.StringDecoder.Decode(12619) + hour + minute;
+        // Hour and minute are joined with no separator but padded to two digits each, so 9:07
+        // gives "0907" and 10:30 gives "1030".
+        result = year + Localization.StringDecoder.Decode(12619) + month + Localization.StringDecoder.Decode(12619) + day + Localization.StringDecoder.Decode(12619) + hour.PadLeft(2, '0') + minute.PadLeft(2, '0');
       } else if (nameOrder == 6) {
-        result = sender + Localization.StringDecoder.Decode(15006) + year + Localization.StringDecoder.Decode(12619) + month + Localization.StringDecoder.Decode(12619) + day + Localization.StringDecoder.Decode(12619) + hour + minute;
+        result = sender + Localization.StringDecoder.Decode(15006) + year + Localization.StringDecoder.Decode(12619) + month + Localization.StringDecoder.Decode(12619) + day + Localization.StringDecoder.Decode(12619) + hour.PadLeft(2, '0') + minute.PadLeft(2, '0');
       } else if (nameOrder == 7) {
         result = month + Localization.StringDecoder.Decode(12619) + day + Localization.StringDecoder.Decode(12619) + year + Localization.StringDecoder.Decode(15006) + subject + Localization.StringDecoder.Decode(15006) + sender;
       } else if (nameOrder == 8) {
