@@ -46,9 +46,7 @@ namespace PSTConverterWizard
 
                         string subFolderName = this.mailboxTextBox.Text.ToString() + @"\" + srcMdbFileLogName;
                         this.archiveDirectory = string.Empty;
-                        // IndexOf(...) == 0 is true only when the file name starts with ".edb",
-                        // not when it merely contains it.
-                        if (isLoadingTree || srcMdbFileLogName.IndexOf(@".edb", StringComparison.OrdinalIgnoreCase) == 0)
+                        if (isLoadingTree || srcMdbFileLogName.EndsWith(@".edb", StringComparison.OrdinalIgnoreCase))
                         {
                             try
                             {
@@ -216,8 +214,11 @@ namespace PSTConverterWizard
                                 ewsClientForFolder = null;
                                 rootFolderUri = null;
                             }
-                            catch
+                            catch (Exception ex)
                             {
+                                MessageBox.Show(ex.Message);
+                                ResetUiState();
+                                return;
                             }
                         }
 

@@ -261,8 +261,11 @@ namespace PSTConverterWizard
                                 ewsClientForFolder = null;
                                 rootFolderUri2 = null;
                             }
-                            catch
+                            catch (Exception folderError)
                             {
+                                DialogResult dlgRslt = System.Windows.Forms.MessageBox.Show(folderError.Message);
+                                ResetUiState();
+                                return;
                             }
                         }
 
