@@ -92,7 +92,7 @@ namespace PSTConverterWizard
                                                 this.archiveDirectory = this.srcMboxFiles[fileIndex].ToString().Substring(depth);
                                                 // What remains after the mailbox name is the entry's
                                                 // relative folder path inside that mailbox.
-                                                this.archiveDirectory = this.archiveDirectory.Replace(folderPath, "");
+                                                this.archiveDirectory = this.archiveDirectory.Substring(folderPath.Length);
 
                                                 if (this.archiveDirectory.IndexOf(StringDecoder.Decode(3353)) == 0)
                                                 {
@@ -134,16 +134,14 @@ namespace PSTConverterWizard
 
                                         if (File.Exists(displayName2))
                                         {
-                                            // Tries up to 100 numbered names until one is free.
-                                            // The suffix is appended to folderPath on every pass
-                                            // instead of replacing it, so later tries grow as 0,
-                                            // then 0 and 1, and so on; if all 100 exist, the last
+                                            // Tries up to 100 numbered names (mailbox name, separator,
+                                            // 0 to 99) until one is free; if all 100 exist, the last
                                             // name is used anyway.
                                             for (var messageCount = 0; messageCount < 100; messageCount++)
                                             {
                                                 displayName2 = this.mailboxTextBox.Text.Substring(0, this.mailboxTextBox.Text.Length - 4);
 
-                                                folderPath = folderPath + StringDecoder.Decode(12619) + messageCount;
+                                                folderPath = currentMailbox + StringDecoder.Decode(12619) + messageCount;
 
                                                 displayName2 = displayName2 + StringDecoder.Decode(12619) + folderPath + StringDecoder.Decode(15009);
 
@@ -172,8 +170,11 @@ namespace PSTConverterWizard
                                         folderInfo = this.pstStorage.RootFolder;
                                     }
                                 }
-                                catch
+                                catch (Exception mailboxException)
                                 {
+                                    System.Windows.Forms.MessageBox.Show(mailboxException.Message);
+                                    this.ResetUiState();
+                                    return;
                                 }
                             }
                             else
@@ -206,8 +207,11 @@ namespace PSTConverterWizard
                         folderInfo = null;
                         folderPath = null;
                     }
-                    catch
+                    catch (Exception entryException)
                     {
+                        System.Windows.Forms.MessageBox.Show(entryException.Message);
+                        this.ResetUiState();
+                        return;
                     }
                 }
 
