@@ -23,10 +23,10 @@ namespace PSTConverterWizard
         /// returns 1 when processing ran to the end. Index 0 adds items to a PST folder, 9 writes
         /// ICS files, 10 creates Notes documents, 11 and 24 go to an Exchange mailbox through
         /// Client, 12 opens an mbox writer, and 19 appends CalendarToCsvLine output to a file. It
-        /// returns 0 early when FileName already exists, when Index is 18 or 21, or when the
-        /// storage database cannot be found. The folder arguments are copied into locals and
-        /// written back after the folder tree is built, so everything below uses the resolved
-        /// target folder.
+        /// returns 0 early when FileName already exists, when Index is 18 or 21, when the
+        /// storage database cannot be found, or after logging an error that ends it. The folder
+        /// arguments are copied into locals and written back after the folder tree is built, so
+        /// everything below uses the resolved target folder.
         /// </summary>
         async Task<int> accessAddressBook(string FileName, string MailboxName, int Index, FolderInfo PstFolder, string FolderPath, ExchangeFolderInfo ExchangeFolder)
         {
@@ -71,8 +71,8 @@ namespace PSTConverterWizard
                 FileStream OutputStream = null;
                 string MessageId = string.Empty;
                 // This reads the attributes of strSourceDirectory. If that path does not exist,
-                // the exception skips the whole method through the outer catch and the method
-                // returns 1 without converting anything.
+                // the exception skips the whole method through the outer catch, which logs it and
+                // returns 0 without converting anything.
                 FileAttributes FileAttributeFlags = File.GetAttributes(strSourceDirectory);
                 string TargetDirectory = string.Empty;
                 // ItemCount is first used as a character index and is reused further down as the
@@ -648,9 +648,8 @@ namespace PSTConverterWizard
                                             {
                                                 // Slash separation is switched off only around this
                                                 // CreateFolder call that takes a folder type, and it
-                                                // is set back to true straight afterwards. If
-                                                // CreateFolder throws, the flag stays false for
-                                                // every later call on Client.
+                                                // is set back to true straight afterwards, or by the
+                                                // catch when CreateFolder throws.
                                                 Client.UseSlashAsFolderSeparator = false;
                                                 ExchangeSourceFolder = Client.CreateFolder(currentMailboxInfo.CalendarUri, HostName, ExchangeFolderType.Appointment);
                                                 Client.UseSlashAsFolderSeparator = true;
@@ -717,6 +716,7 @@ namespace PSTConverterWizard
                                                     }
                                                     catch
                                                     {
+                                                        Client.UseSlashAsFolderSeparator = true;
                                                         Client.FolderExists(currentMailboxInfo.RootUri, SenderAddress, out ExchangeSourceFolder);
                                                         if (ExchangeSourceFolder == null)
                                                         {
@@ -741,6 +741,7 @@ namespace PSTConverterWizard
                                                     }
                                                     catch
                                                     {
+                                                        Client.UseSlashAsFolderSeparator = true;
                                                         Client.FolderExists(currentMailboxInfo.RootUri, SenderAddress, out ExchangeSourceFolder);
                                                         if (ExchangeSourceFolder == null)
                                                         {
@@ -756,6 +757,7 @@ namespace PSTConverterWizard
                                 }
                                 catch
                                 {
+                                    Client.UseSlashAsFolderSeparator = true;
                                 }
                             }
                             else
@@ -861,6 +863,7 @@ namespace PSTConverterWizard
                         }
                         catch (Exception ConversionError)
                         {
+                            Client.UseSlashAsFolderSeparator = true;
                         }
                     }
                     else if (Index == 22)
@@ -1019,12 +1022,14 @@ namespace PSTConverterWizard
                                 }
                                 else
                                 {
+                                    FileStream ArchiveStream = null;
                                     try
                                     {
                                         // For an existing file, the file is briefly opened with a
                                         // reader and closed again before it is reopened for
-                                        // appending. Any error during that check is ignored.
-                                        FileStream ArchiveStream = new FileStream(selectedFolderPath, FileMode.Open, FileAccess.Read);
+                                        // appending. Any error during that check is ignored, but
+                                        // the read stream is still closed.
+                                        ArchiveStream = new FileStream(selectedFolderPath, FileMode.Open, FileAccess.Read);
                                         MboxrdStorageReader MboxReader = new MboxrdStorageReader(ArchiveStream, false);
                                         if (ArchiveStream != null)
                                         {
@@ -1039,6 +1044,7 @@ namespace PSTConverterWizard
                                     }
                                     catch
                                     {
+                                        if (ArchiveStream != null) ArchiveStream.Close();
                                     }
                                     OutputStream = new FileStream(selectedFolderPath, FileMode.Append, FileAccess.Write);
                                     mboxWriter = new MboxrdStorageWriter(OutputStream, false);
@@ -1120,13 +1126,20 @@ namespace PSTConverterWizard
                         ItemSubject = BccText;
                     }
                     // The resolved folders are written back here. An exception earlier in the try
-                    // skips this write-back and leaves the values passed in.
+                    // is logged and ends the call with 0, so no item goes to a partly resolved
+                    // folder. The Notes target (10) writes to its database, not to this folder,
+                    // which lies below the database file and so cannot be made; it goes on.
                     SourceFolder = PstFolder;
                     FolderName = FolderPath;
                     ExchangeFolder = ExchangeSourceFolder;
                 }
-                catch
+                catch (Exception FolderError)
                 {
+                    if (Index != 10)
+                    {
+                        WriteLog(FolderError.Message);
+                        return 0;
+                    }
                 }
 
                 List<string> PendingPaths = new List<string>();
@@ -1427,11 +1440,11 @@ namespace PSTConverterWizard
                                         try
                                         {
                                             // MapiMessageItem is replaced with a message read back
-                                            // from MSG bytes of the calendar item. The stream is
-                                            // not rewound, so if FromStream throws, the message
-                                            // from 1237 is kept.
+                                            // from MSG bytes of the calendar item. If FromStream
+                                            // throws, the message made above is kept.
                                             MemoryStream AttachmentStream = new MemoryStream();
                                             MapiCalendarItem.Save(AttachmentStream, AppointmentSaveFormat.Msg);
+                                            AttachmentStream.Position = 0;
                                             MapiMessageItem = MapiMessage.FromStream(AttachmentStream);
                                         }
                                         catch
@@ -2020,8 +2033,10 @@ namespace PSTConverterWizard
                     }
                 }
             }
-            catch
+            catch (Exception SetupError)
             {
+                WriteLog(SetupError.Message);
+                return 0;
             }
 
             return 1;
