@@ -397,8 +397,11 @@ namespace PSTConverterWizard
                             UpdateSearchProgress(1);
                             return;
                         }
-                        catch
+                        catch (Exception listError)
                         {
+                            MessageBox.Show(listError.Message, dialogCaption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            ResetUiState();
+                            return;
                         }
 
 
@@ -419,7 +422,7 @@ namespace PSTConverterWizard
                         ResetUiState();
                         return;
                     }
-
+                    throw;
                 }
                 StartOffice365Worker();
 
@@ -550,8 +553,11 @@ namespace PSTConverterWizard
                             UpdateSearchProgress(1);
                             return;
                         }
-                        catch
+                        catch (Exception listError)
                         {
+                            MessageBox.Show(listError.Message, dialogCaption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            ResetUiState();
+                            return;
                         }
                     }
                     else
@@ -568,6 +574,7 @@ namespace PSTConverterWizard
                         ResetUiState();
                         return;
                     }
+                    throw;
                 }
 
                 StartExchangeWorker();
