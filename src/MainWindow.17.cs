@@ -244,8 +244,10 @@ namespace PSTConverterWizard
 						str1 = Convert.ToBase64String(bytes);
 						File.WriteAllBytes(fileName, Encoding.UTF8.GetBytes(str1));
 					}
-					catch
+					catch (Exception ex)
 					{
+						MessageBox.Show(ex.Message, dialogCaption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						return;
 					}
 					string str3 = StringDecoder.Decode(31101);
 					DialogResult dialogResult = MessageBox.Show(str3, dialogCaption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);

@@ -450,6 +450,7 @@ namespace PSTConverterWizard
 										index += 1;
 									}
 								}
+								searchDialog.Dispose();
 							}
 
 							// If the dialog was not shown, was dismissed or returned nothing,
@@ -571,12 +572,12 @@ namespace PSTConverterWizard
 												}
 												if (!(separatorIndex == -1))
 												{
-													fileName = fileName.Substring(0, separatorIndex);
-													if (candidate.Contains(fileName))
+													string shortName = fileName.Substring(0, separatorIndex);
+													if (candidate.Contains(shortName))
 													{
 														this.pathsDataGridView.Rows[fileIndex].Cells[1].Value = candidate;
 													}
-													else if ((candidate.IndexOf(fileName, 0, StringComparison.OrdinalIgnoreCase) != -1))
+													else if ((candidate.IndexOf(shortName, 0, StringComparison.OrdinalIgnoreCase) != -1))
 													{
 														this.pathsDataGridView.Rows[fileIndex].Cells[1].Value = candidate;
 													}
