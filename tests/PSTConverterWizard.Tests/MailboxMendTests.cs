@@ -86,4 +86,58 @@ public class MailboxMendTests
             Assert.DoesNotContain(pst, Log(driver));
         }
     }
+
+    [Fact]
+    public void AnExchangeRunTakesAStoreEndingInEdbAsAnArchiveWithTheTreeFlagOff()
+    {
+        string root = WindowDriver.NewFolder();
+        Directory.CreateDirectory(root + "/alice@example.com");
+        Environment.SetEnvironmentVariable("EWS_ROOT", root);
+        using (var driver = new WindowDriver())
+        {
+            driver.ToTargetStep(6, WindowDriver.NewStore(WindowDriver.NewFolder(), "cal.edb", "2024-01-02T10:00:00"));
+            driver.Get<TextBox>("sourcePathTextBox").Text = "alice@example.com";
+            driver.Get<TextBox>("outputPathTextBox").Text = "secret";
+            driver.Get<TextBox>("domainTextBox").Text = "localhost";
+            driver.Get<TextBox>("mailboxTextBox").Text = "Imported";
+            driver.Set("exportDirectory", WindowDriver.NewFolder());
+            driver.Set("isLoadingTree", false);
+            driver.Run();
+        }
+        Assert.Single(Directory.GetFiles(root + "/alice@example.com/Imported", "*.eml"));
+    }
+
+    [Fact]
+    public void SavingTheSettingsWhereTheyCannotBeWrittenShowsTheErrorNotSuccess()
+    {
+        string target = "/proc/settings.cfg";
+        var texts = new System.Collections.Generic.List<string>();
+        using (var driver = new WindowDriver())
+        {
+            ((System.Windows.Forms.Timer)typeof(WindowDriver).GetField("dialogCloser", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(driver)).Stop();
+            SaveFileDialog save = driver.Get<SaveFileDialog>("saveConfigDialog");
+            Func<string, object> field = name => typeof(FileDialog).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(save);
+            var answer = new System.Windows.Forms.Timer { Interval = 20 };
+            answer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms)
+                    if (form == field("form") && form.Visible)
+                    {
+                        ((ComboBox)field("fileNameComboBox")).Text = target;
+                        ((Button)field("openSaveButton")).PerformClick();
+                        return;
+                    }
+                    else if (form.Modal && form != field("form"))
+                    {
+                        texts.Add((string)form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form));
+                        form.BeginInvoke(new MethodInvoker(form.Close));
+                        return;
+                    }
+            };
+            answer.Start();
+            driver.Call("ExportNotesToFile", driver.Window, EventArgs.Empty);
+            answer.Stop();
+        }
+        Assert.Contains(target, Assert.Single(texts));
+    }
 }
