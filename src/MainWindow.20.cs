@@ -42,6 +42,7 @@ namespace PSTConverterWizard
                 var includeSubfolders = true;
 
                 var currentMailbox = string.Empty;
+                string entryError = null;
                 for (int fileIndex = 0; fileIndex < this.srcMboxFiles.Count; fileIndex++)
                 {
                     if (this.cancelRequested)
@@ -209,9 +210,10 @@ namespace PSTConverterWizard
                     }
                     catch (Exception entryException)
                     {
-                        System.Windows.Forms.MessageBox.Show(entryException.Message);
-                        this.ResetUiState();
-                        return;
+                        // The entry is left out; its error is logged and replaces the completion
+                        // message.
+                        entryError = entryException.Message;
+                        this.WriteLog(entryException.Message);
                     }
                 }
 
@@ -226,6 +228,10 @@ namespace PSTConverterWizard
                 if (this.cancelRequested)
                 {
                     messageText = StringDecoder.Decode(36510);
+                }
+                else if (entryError != null)
+                {
+                    messageText = entryError;
                 }
                 else
                 {
@@ -251,7 +257,7 @@ namespace PSTConverterWizard
 
                     if (this.cancelRequested)
                         this.WriteLog(StringDecoder.Decode(36724));
-                    else
+                    else if (entryError == null)
                         this.WriteLog(StringDecoder.Decode(36779));
 
                     childName = null;

@@ -71,7 +71,7 @@ public class MailboxMendTests
     }
 
     [Fact]
-    public void APstRunWhoseStoreCannotBeReadReportsNoCompletion()
+    public void APstRunLogsAStoreThatCannotBeRead()
     {
         string store = WindowDriver.NewStore(WindowDriver.NewFolder(), "cal.edb", "2024-01-02T10:00:00");
         string pst = WindowDriver.NewFolder() + "/calendar.pst";
@@ -83,7 +83,7 @@ public class MailboxMendTests
             File.Delete(store);
             driver.Run();
             Assert.True(driver.DialogsClosed > 0);
-            Assert.DoesNotContain(pst, Log(driver));
+            Assert.Contains("cal.edb", Log(driver));
         }
     }
 
