@@ -81,6 +81,7 @@ namespace PSTConverterWizard
 		private bool ScanFile(TreeNode node, string filePath, bool checkOnly)
 		{
 			bool result;
+			FileStream fileStream = null;
 			try
 			{
 				bool foundMarker = false;
@@ -95,7 +96,7 @@ namespace PSTConverterWizard
 				FileAttributes attributes = File.GetAttributes(filePath);
 				if ((attributes & FileAttributes.Directory) != FileAttributes.Directory)
 				{
-					FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
+					fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
 					BinaryReader binaryReader = new BinaryReader(fileStream);
 					MboxrdStorageReader mboxrdStorageReader = new MboxrdStorageReader(fileStream, false);
 					MailMessage mailMessage = mboxrdStorageReader.ReadNextMessage();
@@ -263,13 +264,18 @@ namespace PSTConverterWizard
 			catch
 			{
 				// ResetUiState is retried here because the failure may have skipped the call
-				// above. Its own errors are ignored so that false is still returned.
+				// above. Its own errors are ignored so that false is still returned. The file is
+				// closed again.
 				try
 				{
 					this.ResetUiState();
 				}
 				catch
 				{
+				}
+				if (fileStream != null)
+				{
+					fileStream.Close();
 				}
 				result = false;
 			}
