@@ -73,18 +73,7 @@ public class MailboxMendTests
     [Fact]
     public void APstRunLogsAStoreThatCannotBeRead()
     {
-        string store = WindowDriver.NewStore(WindowDriver.NewFolder(), "cal.edb", "2024-01-02T10:00:00");
-        string pst = WindowDriver.NewFolder() + "/calendar.pst";
-        using (var driver = new WindowDriver())
-        {
-            driver.ToTargetStep(2, store);
-            driver.Get<TextBox>("mailboxTextBox").Text = pst;
-            driver.Set("exportDirectory", Path.GetDirectoryName(pst));
-            File.Delete(store);
-            driver.Run();
-            Assert.True(driver.DialogsClosed > 0);
-            Assert.Contains("cal.edb", Log(driver));
-        }
+        Assert.Contains("cal.edb", TargetTests.RunTarget(2, WindowDriver.NewFolder() + "/calendar.pst", true, "2024-01-02T10:00:00"));
     }
 
     [Fact]

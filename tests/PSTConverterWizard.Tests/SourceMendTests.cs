@@ -144,16 +144,6 @@ public class SourceMendTests
     [Fact]
     public void ATarRunLogsAStoreThatFailsToRead()
     {
-        string store = WindowDriver.NewStore(WindowDriver.NewFolder(), "cal.edb", "2024-01-02T10:00:00");
-        string output = WindowDriver.NewFolder() + "/out";
-        using (var driver = new WindowDriver())
-        {
-            driver.ToTargetStep(4, store);
-            File.Delete(store);
-            driver.Get<TextBox>("mailboxTextBox").Text = output;
-            driver.Set("exportDirectory", Path.GetDirectoryName(output));
-            driver.Run();
-        }
-        Assert.Contains("cal.edb", File.ReadAllText(Path.GetDirectoryName(output) + "/debug.txt"));
+        Assert.Contains("cal.edb", TargetTests.RunTarget(4, WindowDriver.NewFolder() + "/out", true, "2024-01-02T10:00:00"));
     }
 }

@@ -16,10 +16,18 @@ public class TargetTests
 {
     static string RunTarget(int exportMode, string target, params string[] starts)
     {
+        return RunTarget(exportMode, target, false, starts);
+    }
+
+    /// <summary>With deleteStore the picked store is gone before the run, so reading it fails.</summary>
+    internal static string RunTarget(int exportMode, string target, bool deleteStore, params string[] starts)
+    {
         string store = WindowDriver.NewStore(WindowDriver.NewFolder(), "cal.edb", starts);
         using (var driver = new WindowDriver())
         {
             driver.ToTargetStep(exportMode, store);
+            if (deleteStore)
+                File.Delete(store);
             driver.Get<TextBox>("mailboxTextBox").Text = target;
             driver.Set("exportDirectory", Path.GetDirectoryName(target));
             driver.Run();
