@@ -16,7 +16,7 @@ namespace Localization
 				byte[] array = Convert.FromBase64String(text);
 				text = Encoding.UTF8.GetString(array, 0, array.Length);
 				Stream manifestResourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream(text);
-				EncodedData = cabdffdb3bd575b73015e6fb2b97007db.c67ba97ed4d09e8a92eaecbbf4aa37622(97u, manifestResourceStream);
+				EncodedData = EncodedStringTable.Read(97u, manifestResourceStream);
 			}
 		}
 		/// <summary>

@@ -6,11 +6,11 @@ using System.Text;
 
 namespace Localization
 {
-    internal static class cabdffdb3bd575b73015e6fb2b97007db
+    internal static class EncodedStringTable
     {
         private static readonly int[] ResourceKeys = { 8906, 9449, 9542, 9896, 11164, 14751, 14899 };
 
-        internal static byte[] c67ba97ed4d09e8a92eaecbbf4aa37622(uint key, Stream resource)
+        internal static byte[] Read(uint key, Stream resource)
         {
             byte[] table = new byte[40000];
             foreach (int index in ResourceKeys)
