@@ -39,20 +39,18 @@ namespace PSTConverterWizard
                     0,
                     0
                 };
-                string[] array2 = fileSystemEntries;
-                for (int i = 0; i < array2.Length; i++)
+                for (int i = 0; i < fileSystemEntries.Length; i++)
                 {
-                    string file = array2[i];
+                    string file = fileSystemEntries[i];
                     int count = list.Count;
                     try
                     {
                         System.IO.FileInfo fileInfo = new System.IO.FileInfo(file);
                         string fileEntry = string.Empty;
-                        string text = file;
                         // Strips the folder path and one separator, so sourceFolder must be passed
                         // without a trailing separator. For example, "C:\out" and "C:\out\a\b.ics"
                         // give "a\b.ics" before the replacement.
-                        fileEntry = text.Remove(0, sourceFolder.Length + 1);
+                        fileEntry = file.Remove(0, sourceFolder.Length + 1);
                         // Decoded strings rewrite the relative path into its entry-name form. The
                         // central loop applies the same pair so both names match byte for byte.
                         fileEntry = fileEntry.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
@@ -65,8 +63,7 @@ namespace PSTConverterWizard
                         // Records where this local header starts so the central directory can
                         // point to it. A 100-byte file with a 5-byte name takes 30 + 5 + 20 + 100
                         // = 155 bytes, so the next header starts 155 bytes later.
-                        long position = writeFile.Position;
-                        list.Add(position);
+                        list.Add(writeFile.Position);
                         writeFile.Write(array, 0, 10);
                         try
                         {
@@ -83,16 +80,14 @@ namespace PSTConverterWizard
                         }
                         catch (Exception ex)
                         {
-                            DialogResult dialogResult = MessageBox.Show(ex.Message);
+                            MessageBox.Show(ex.Message);
                         }
                         int num = 0;
                         try
                         {
-                            bool flag2 = !flag;
-                            if (flag2)
+                            if (!flag)
                             {
-                                string text2 = file;
-                                byte[] array3 = System.IO.File.ReadAllBytes(text2);
+                                byte[] array3 = System.IO.File.ReadAllBytes(file);
                                 uint num2 = Crc32.Compute(array3);
                                 byte[] bytes2 = new byte[]
                                 {
@@ -131,15 +126,12 @@ namespace PSTConverterWizard
                             255
                         };
                         writeFile.Write(bytes4, 0, 8);
-                        string text3 = fileEntry;
-                        byte[] bytes6 = Encoding.UTF8.GetBytes(text3);
+                        byte[] bytes6 = Encoding.UTF8.GetBytes(fileEntry);
                         // Name length in two bytes, low byte first. For example, a 7-byte UTF-8
                         // name gives 7, 0.
                         short num3 = (short)bytes6.Length;
-                        byte value2 = (byte)num3;
-                        writeFile.WriteByte(value2);
-                        byte value3 = (byte)(num3 >> 8);
-                        writeFile.WriteByte(value3);
+                        writeFile.WriteByte((byte)num3);
+                        writeFile.WriteByte((byte)(num3 >> 8));
                         byte[] bytes5 = new byte[]
                         {
                             20,
@@ -171,13 +163,11 @@ namespace PSTConverterWizard
                         writeFile.Write(bytes9, 0, 4);
                         writeFile.Write(bytes8, 0, 4);
                         writeFile.Write(bytes9, 0, 4);
-                        bool flag3 = !flag;
-                        if (flag3)
+                        if (!flag)
                         {
                             // The file is read again to store its bytes. They must match the CRC
                             // and size written above, because there is no data descriptor.
-                            string text4 = file;
-                            byte[] array4 = System.IO.File.ReadAllBytes(text4);
+                            byte[] array4 = System.IO.File.ReadAllBytes(file);
                             writeFile.Write(array4, 0, array4.Length);
                         }
                     }
@@ -217,10 +207,9 @@ namespace PSTConverterWizard
                     0
                 };
                 int num4 = 0;
-                array2 = fileSystemEntries;
-                for (int i = 0; i < array2.Length; i++)
+                for (int i = 0; i < fileSystemEntries.Length; i++)
                 {
-                    string file = array2[i];
+                    string file = fileSystemEntries[i];
                     if (list[i] < 0)
                         continue;
                     long position4 = writeFile.Position;
@@ -228,8 +217,7 @@ namespace PSTConverterWizard
                     {
                         System.IO.FileInfo fileInfo2 = new System.IO.FileInfo(file);
                         string fileEntry = string.Empty;
-                        string text5 = file;
-                        fileEntry = text5.Remove(0, sourceFolder.Length + 1);
+                        fileEntry = file.Remove(0, sourceFolder.Length + 1);
                         fileEntry = fileEntry.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
                         bool flag4 = (fileInfo2.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
                         if (flag4)
@@ -248,18 +236,16 @@ namespace PSTConverterWizard
                             };
                             writeFile.Write(bytes10, 0, 4);
                         }
-                        catch (Exception ex2)
+                        catch (Exception ex)
                         {
-                            DialogResult dialogResult2 = MessageBox.Show(ex2.Message);
+                            MessageBox.Show(ex.Message);
                         }
                         int num5 = 0;
                         try
                         {
-                            bool flag5 = !flag4;
-                            if (flag5)
+                            if (!flag4)
                             {
-                                string text6 = file;
-                                byte[] array6 = System.IO.File.ReadAllBytes(text6);
+                                byte[] array6 = System.IO.File.ReadAllBytes(file);
                                 uint num6 = Crc32.Compute(array6);
                                 byte[] bytes11 = new byte[]
                                 {
@@ -294,13 +280,10 @@ namespace PSTConverterWizard
                             255
                         };
                         writeFile.Write(bytes13, 0, 8);
-                        string text7 = fileEntry;
-                        byte[] bytes17 = Encoding.UTF8.GetBytes(text7);
+                        byte[] bytes17 = Encoding.UTF8.GetBytes(fileEntry);
                         short num7 = (short)bytes17.Length;
-                        byte value5 = (byte)num7;
-                        writeFile.WriteByte(value5);
-                        byte value6 = (byte)(num7 >> 8);
-                        writeFile.WriteByte(value6);
+                        writeFile.WriteByte((byte)num7);
+                        writeFile.WriteByte((byte)(num7 >> 8));
                         byte[] bytes14 = new byte[]
                         {
                             28,
@@ -525,7 +508,7 @@ namespace PSTConverterWizard
             }
             catch (Exception ex)
             {
-                DialogResult dialogResult = MessageBox.Show(ex.Message);
+                MessageBox.Show(ex.Message);
                 if (writeFile != null)
                     writeFile.Close();
             }
