@@ -20,13 +20,13 @@ namespace PSTConverterWizard
                 // One local-header offset is added per entry, in directory-listing order, or -1
                 // for an entry that could not be written; the second loop reads them back by the
                 // entry's index, so both loops must visit the same entries in the same order.
-                List<long> list = new List<long>();
+                List<long> localHeaderOffsets = new List<long>();
                 string[] fileSystemEntries = System.IO.Directory.GetFileSystemEntries(sourceFolder, StringDecoder.Decode(23198), SearchOption.AllDirectories);
                 // Creates the archive, replacing any existing file at zipFilePath.
                 writeFile = System.IO.File.Create(zipFilePath);
                 // Local header: "PK\3\4" signature, version 45 (required for ZIP64), flag bit 11
                 // for UTF-8 names, and method 0 (stored, uncompressed).
-                byte[] array = new byte[]
+                byte[] localHeaderStart = new byte[]
                 {
                     80,
                     75,
@@ -42,7 +42,7 @@ namespace PSTConverterWizard
                 for (int i = 0; i < fileSystemEntries.Length; i++)
                 {
                     string file = fileSystemEntries[i];
-                    int count = list.Count;
+                    int entryIndex = localHeaderOffsets.Count;
                     try
                     {
                         System.IO.FileInfo fileInfo = new System.IO.FileInfo(file);
@@ -54,8 +54,8 @@ namespace PSTConverterWizard
                         // Decoded strings rewrite the relative path into its entry-name form. The
                         // central loop applies the same pair so both names match byte for byte.
                         fileEntry = fileEntry.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
-                        bool flag = (fileInfo.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
-                        if (flag)
+                        bool isDirectory = (fileInfo.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
+                        if (isDirectory)
                         {
                             // Directory entries get the decoded marker appended and carry no data.
                             fileEntry += StringDecoder.Decode(19500);
@@ -63,8 +63,8 @@ namespace PSTConverterWizard
                         // Records where this local header starts so the central directory can
                         // point to it. A 100-byte file with a 5-byte name takes 30 + 5 + 20 + 100
                         // = 155 bytes, so the next header starts 155 bytes later.
-                        list.Add(writeFile.Position);
-                        writeFile.Write(array, 0, 10);
+                        localHeaderOffsets.Add(writeFile.Position);
+                        writeFile.Write(localHeaderStart, 0, 10);
                         try
                         {
                             // Fixed DOS time and date for every entry. The central record repeats
@@ -82,26 +82,26 @@ namespace PSTConverterWizard
                         {
                             MessageBox.Show(ex.Message);
                         }
-                        int num = 0;
+                        int dataSize = 0;
                         try
                         {
-                            if (!flag)
+                            if (!isDirectory)
                             {
-                                byte[] array3 = System.IO.File.ReadAllBytes(file);
-                                uint num2 = Crc32.Compute(array3);
-                                byte[] bytes2 = new byte[]
+                                byte[] fileData = System.IO.File.ReadAllBytes(file);
+                                uint crc = Crc32.Compute(fileData);
+                                byte[] crcBytes = new byte[]
                                 {
-                                    (byte)(num2 & 255u),
-                                    (byte)((num2 >> 8) & 255u),
-                                    (byte)((num2 >> 16) & 255u),
-                                    (byte)((num2 >> 24) & 255u)
+                                    (byte)(crc & 255u),
+                                    (byte)((crc >> 8) & 255u),
+                                    (byte)((crc >> 16) & 255u),
+                                    (byte)((crc >> 24) & 255u)
                                 };
-                                writeFile.Write(bytes2, 0, 4);
-                                num = array3.Length;
+                                writeFile.Write(crcBytes, 0, 4);
+                                dataSize = fileData.Length;
                             }
                             else
                             {
-                                // Directories get a CRC of zero, and num stays 0, so both recorded
+                                // Directories get a CRC of zero, and dataSize stays 0, so both recorded
                                 // sizes are zero.
                                 byte[] bytes3 = new byte[4];
                                 writeFile.Write(bytes3, 0, 4);
@@ -126,19 +126,19 @@ namespace PSTConverterWizard
                             255
                         };
                         writeFile.Write(bytes4, 0, 8);
-                        byte[] bytes6 = Encoding.UTF8.GetBytes(fileEntry);
+                        byte[] nameBytes = Encoding.UTF8.GetBytes(fileEntry);
                         // Name length in two bytes, low byte first. For example, a 7-byte UTF-8
                         // name gives 7, 0.
-                        short num3 = (short)bytes6.Length;
-                        writeFile.WriteByte((byte)num3);
-                        writeFile.WriteByte((byte)(num3 >> 8));
-                        byte[] bytes5 = new byte[]
+                        short nameLength = (short)nameBytes.Length;
+                        writeFile.WriteByte((byte)nameLength);
+                        writeFile.WriteByte((byte)(nameLength >> 8));
+                        byte[] extraFieldLength = new byte[]
                         {
                             20,
                             0
                         };
-                        writeFile.Write(bytes5, 0, 2);
-                        writeFile.Write(bytes6, 0, bytes6.Length);
+                        writeFile.Write(extraFieldLength, 0, 2);
+                        writeFile.Write(nameBytes, 0, nameBytes.Length);
                         // ZIP64 extra field: header ID 0x0001 and a 16-byte body holding the
                         // uncompressed and the compressed size, which are equal for stored data.
                         byte[] bytes7 = new byte[]
@@ -149,49 +149,49 @@ namespace PSTConverterWizard
                             0
                         };
                         writeFile.Write(bytes7, 0, 4);
-                        byte[] bytes8 = new byte[]
+                        byte[] sizeLowBytes = new byte[]
                         {
-                            (byte)(num & 255),
-                            (byte)((num >> 8) & 255),
-                            (byte)((num >> 16) & 255),
-                            (byte)((num >> 24) & 255)
+                            (byte)(dataSize & 255),
+                            (byte)((dataSize >> 8) & 255),
+                            (byte)((dataSize >> 16) & 255),
+                            (byte)((dataSize >> 24) & 255)
                         };
                         // Size as eight bytes with the upper four always zero, because the length
                         // comes from an int byte-array length.
-                        writeFile.Write(bytes8, 0, 4);
+                        writeFile.Write(sizeLowBytes, 0, 4);
                         byte[] bytes9 = new byte[4];
                         writeFile.Write(bytes9, 0, 4);
-                        writeFile.Write(bytes8, 0, 4);
+                        writeFile.Write(sizeLowBytes, 0, 4);
                         writeFile.Write(bytes9, 0, 4);
-                        if (!flag)
+                        if (!isDirectory)
                         {
                             // The file is read again to store its bytes. They must match the CRC
                             // and size written above, because there is no data descriptor.
-                            byte[] array4 = System.IO.File.ReadAllBytes(file);
-                            writeFile.Write(array4, 0, array4.Length);
+                            byte[] fileData = System.IO.File.ReadAllBytes(file);
+                            writeFile.Write(fileData, 0, fileData.Length);
                         }
                     }
                     catch
                     {
                         // An entry that fails part way is cut off the archive again, and its
                         // offset is -1, so the central directory leaves it out.
-                        if (list.Count > count)
+                        if (localHeaderOffsets.Count > entryIndex)
                         {
-                            writeFile.SetLength(list[count]);
-                            writeFile.Position = list[count];
-                            list[count] = -1;
+                            writeFile.SetLength(localHeaderOffsets[entryIndex]);
+                            writeFile.Position = localHeaderOffsets[entryIndex];
+                            localHeaderOffsets[entryIndex] = -1;
                         }
                         else
-                            list.Add(-1);
+                            localHeaderOffsets.Add(-1);
                         continue;
                     }
                 }
                 // Start of the central directory, needed for its size and its offset in the ZIP64
                 // end record.
-                long position2 = writeFile.Position;
+                long centralDirectoryStart = writeFile.Position;
                 // Central header: signature, version made by 45, version needed 10, UTF-8 flag and
                 // stored method, matching the local header.
-                byte[] array5 = new byte[]
+                byte[] centralHeaderStart = new byte[]
                 {
                     80,
                     75,
@@ -206,25 +206,25 @@ namespace PSTConverterWizard
                     0,
                     0
                 };
-                int num4 = 0;
+                int centralRecordCount = 0;
                 for (int i = 0; i < fileSystemEntries.Length; i++)
                 {
                     string file = fileSystemEntries[i];
-                    if (list[i] < 0)
+                    if (localHeaderOffsets[i] < 0)
                         continue;
-                    long position4 = writeFile.Position;
+                    long recordStart = writeFile.Position;
                     try
                     {
-                        System.IO.FileInfo fileInfo2 = new System.IO.FileInfo(file);
+                        System.IO.FileInfo fileInfo = new System.IO.FileInfo(file);
                         string fileEntry = string.Empty;
                         fileEntry = file.Remove(0, sourceFolder.Length + 1);
                         fileEntry = fileEntry.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
-                        bool flag4 = (fileInfo2.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
-                        if (flag4)
+                        bool isDirectory = (fileInfo.Attributes & FileAttributes.Directory) == FileAttributes.Directory;
+                        if (isDirectory)
                         {
                             fileEntry += StringDecoder.Decode(19500);
                         }
-                        writeFile.Write(array5, 0, 12);
+                        writeFile.Write(centralHeaderStart, 0, 12);
                         try
                         {
                             byte[] bytes10 = new byte[]
@@ -240,22 +240,22 @@ namespace PSTConverterWizard
                         {
                             MessageBox.Show(ex.Message);
                         }
-                        int num5 = 0;
+                        int dataSize = 0;
                         try
                         {
-                            if (!flag4)
+                            if (!isDirectory)
                             {
-                                byte[] array6 = System.IO.File.ReadAllBytes(file);
-                                uint num6 = Crc32.Compute(array6);
-                                byte[] bytes11 = new byte[]
+                                byte[] fileData = System.IO.File.ReadAllBytes(file);
+                                uint crc = Crc32.Compute(fileData);
+                                byte[] crcBytes = new byte[]
                                 {
-                                    (byte)(num6 & 255u),
-                                    (byte)((num6 >> 8) & 255u),
-                                    (byte)((num6 >> 16) & 255u),
-                                    (byte)((num6 >> 24) & 255u)
+                                    (byte)(crc & 255u),
+                                    (byte)((crc >> 8) & 255u),
+                                    (byte)((crc >> 16) & 255u),
+                                    (byte)((crc >> 24) & 255u)
                                 };
-                                writeFile.Write(bytes11, 0, 4);
-                                num5 = array6.Length;
+                                writeFile.Write(crcBytes, 0, 4);
+                                dataSize = fileData.Length;
                             }
                             else
                             {
@@ -280,18 +280,18 @@ namespace PSTConverterWizard
                             255
                         };
                         writeFile.Write(bytes13, 0, 8);
-                        byte[] bytes17 = Encoding.UTF8.GetBytes(fileEntry);
-                        short num7 = (short)bytes17.Length;
-                        writeFile.WriteByte((byte)num7);
-                        writeFile.WriteByte((byte)(num7 >> 8));
-                        byte[] bytes14 = new byte[]
+                        byte[] nameBytes = Encoding.UTF8.GetBytes(fileEntry);
+                        short nameLength = (short)nameBytes.Length;
+                        writeFile.WriteByte((byte)nameLength);
+                        writeFile.WriteByte((byte)(nameLength >> 8));
+                        byte[] extraFieldLength = new byte[]
                         {
                             28,
                             0
                         };
                         // Extra field length 28: a 4-byte header plus 24 bytes for both sizes and
                         // the local header offset.
-                        writeFile.Write(bytes14, 0, 2);
+                        writeFile.Write(extraFieldLength, 0, 2);
                         // Comment length, starting disk, internal attributes and the lower half of
                         // the external attributes, all zero.
                         byte[] bytes15 = new byte[8];
@@ -308,7 +308,7 @@ namespace PSTConverterWizard
                             255
                         };
                         writeFile.Write(bytes16, 0, 6);
-                        writeFile.Write(bytes17, 0, bytes17.Length);
+                        writeFile.Write(nameBytes, 0, nameBytes.Length);
                         byte[] bytes18 = new byte[]
                         {
                             1,
@@ -317,47 +317,47 @@ namespace PSTConverterWizard
                             0
                         };
                         writeFile.Write(bytes18, 0, 4);
-                        byte[] bytes19 = new byte[]
+                        byte[] sizeLowBytes = new byte[]
                         {
-                            (byte)(num5 & 255),
-                            (byte)((num5 >> 8) & 255),
-                            (byte)((num5 >> 16) & 255),
-                            (byte)((num5 >> 24) & 255)
+                            (byte)(dataSize & 255),
+                            (byte)((dataSize >> 8) & 255),
+                            (byte)((dataSize >> 16) & 255),
+                            (byte)((dataSize >> 24) & 255)
                         };
-                        writeFile.Write(bytes19, 0, 4);
+                        writeFile.Write(sizeLowBytes, 0, 4);
                         byte[] bytes20 = new byte[4];
                         writeFile.Write(bytes20, 0, 4);
-                        writeFile.Write(bytes19, 0, 4);
+                        writeFile.Write(sizeLowBytes, 0, 4);
                         writeFile.Write(bytes20, 0, 4);
                         // Eight-byte little-endian offset of this entry's local header, taken from
                         // the offset list at this entry's index.
                         byte[] bytes21 = new byte[]
                         {
-                            (byte)(list[i] & 255L),
-                            (byte)((list[i] >> 8) & 255L),
-                            (byte)((list[i] >> 16) & 255L),
-                            (byte)((list[i] >> 24) & 255L),
-                            (byte)((list[i] >> 32) & 255L),
-                            (byte)((list[i] >> 40) & 255L),
-                            (byte)((list[i] >> 48) & 255L),
-                            (byte)((list[i] >> 56) & 255L)
+                            (byte)(localHeaderOffsets[i] & 255L),
+                            (byte)((localHeaderOffsets[i] >> 8) & 255L),
+                            (byte)((localHeaderOffsets[i] >> 16) & 255L),
+                            (byte)((localHeaderOffsets[i] >> 24) & 255L),
+                            (byte)((localHeaderOffsets[i] >> 32) & 255L),
+                            (byte)((localHeaderOffsets[i] >> 40) & 255L),
+                            (byte)((localHeaderOffsets[i] >> 48) & 255L),
+                            (byte)((localHeaderOffsets[i] >> 56) & 255L)
                         };
                         writeFile.Write(bytes21, 0, 8);
                         // Counts the central records written in full; the end records give this
                         // count.
-                        num4++;
+                        centralRecordCount++;
                     }
                     catch
                     {
                         // A record that fails part way is cut off again; its local entry stays
                         // unlisted.
-                        writeFile.SetLength(position4);
-                        writeFile.Position = position4;
+                        writeFile.SetLength(recordStart);
+                        writeFile.Position = recordStart;
                         continue;
                     }
                 }
                 // End of the central directory, and the offset stored in the ZIP64 locator.
-                long position3 = writeFile.Position;
+                long centralDirectoryEnd = writeFile.Position;
                 // ZIP64 end record. The size field 44 excludes the signature and the size field
                 // itself.
                 byte[] array7 = new byte[]
@@ -387,24 +387,24 @@ namespace PSTConverterWizard
                 {
                 }
                 // Eight zero bytes, reused below as zero fill of 8, 4 or 3 bytes.
-                byte[] bytes22 = new byte[8];
-                writeFile.Write(bytes22, 0, 8);
+                byte[] zeroBytes = new byte[8];
+                writeFile.Write(zeroBytes, 0, 8);
                 // Entry count is the number of central records. It is written as eight bytes for
                 // this disk and again for the total.
-                byte[] bytes23 = new byte[]
+                byte[] entryCountBytes = new byte[]
                 {
-                    (byte)(num4 & 255),
-                    (byte)((num4 >> 8) & 255),
-                    (byte)((num4 >> 16) & 255),
-                    (byte)((num4 >> 24) & 255)
+                    (byte)(centralRecordCount & 255),
+                    (byte)((centralRecordCount >> 8) & 255),
+                    (byte)((centralRecordCount >> 16) & 255),
+                    (byte)((centralRecordCount >> 24) & 255)
                 };
-                writeFile.Write(bytes23, 0, 4);
-                writeFile.Write(bytes22, 0, 4);
-                writeFile.Write(bytes23, 0, 4);
-                writeFile.Write(bytes22, 0, 4);
+                writeFile.Write(entryCountBytes, 0, 4);
+                writeFile.Write(zeroBytes, 0, 4);
+                writeFile.Write(entryCountBytes, 0, 4);
+                writeFile.Write(zeroBytes, 0, 4);
                 // Central directory size is the span between its start and the ZIP64 end record.
                 // For two entries with 5-byte names: 2 × (46 + 5 + 28) = 158 bytes.
-                long centralDirectorySize = position3 - position2;
+                long centralDirectorySize = centralDirectoryEnd - centralDirectoryStart;
                 byte[] bytes24 = new byte[]
                 {
                     (byte)(centralDirectorySize & 255L),
@@ -417,18 +417,18 @@ namespace PSTConverterWizard
                     (byte)((centralDirectorySize >> 56) & 255L)
                 };
                 writeFile.Write(bytes24, 0, 8);
-                byte[] bytes25 = new byte[]
+                byte[] offsetBytes = new byte[]
                 {
-                    (byte)(position2 & 255L),
-                    (byte)((position2 >> 8) & 255L),
-                    (byte)((position2 >> 16) & 255L),
-                    (byte)((position2 >> 24) & 255L),
-                    (byte)((position2 >> 32) & 255L),
-                    (byte)((position2 >> 40) & 255L),
-                    (byte)((position2 >> 48) & 255L),
-                    (byte)((position2 >> 56) & 255L)
+                    (byte)(centralDirectoryStart & 255L),
+                    (byte)((centralDirectoryStart >> 8) & 255L),
+                    (byte)((centralDirectoryStart >> 16) & 255L),
+                    (byte)((centralDirectoryStart >> 24) & 255L),
+                    (byte)((centralDirectoryStart >> 32) & 255L),
+                    (byte)((centralDirectoryStart >> 40) & 255L),
+                    (byte)((centralDirectoryStart >> 48) & 255L),
+                    (byte)((centralDirectoryStart >> 56) & 255L)
                 };
-                writeFile.Write(bytes25, 0, 8);
+                writeFile.Write(offsetBytes, 0, 8);
                 // ZIP64 locator: the disk holding the ZIP64 end record, its offset, and a total
                 // disk count of 1.
                 byte[] array8 = new byte[]
@@ -445,21 +445,21 @@ namespace PSTConverterWizard
                 catch
                 {
                 }
-                writeFile.Write(bytes22, 0, 4);
-                bytes25 = new byte[]
+                writeFile.Write(zeroBytes, 0, 4);
+                offsetBytes = new byte[]
                 {
-                    (byte)(position3 & 255L),
-                    (byte)((position3 >> 8) & 255L),
-                    (byte)((position3 >> 16) & 255L),
-                    (byte)((position3 >> 24) & 255L),
-                    (byte)((position3 >> 32) & 255L),
-                    (byte)((position3 >> 40) & 255L),
-                    (byte)((position3 >> 48) & 255L),
-                    (byte)((position3 >> 56) & 255L)
+                    (byte)(centralDirectoryEnd & 255L),
+                    (byte)((centralDirectoryEnd >> 8) & 255L),
+                    (byte)((centralDirectoryEnd >> 16) & 255L),
+                    (byte)((centralDirectoryEnd >> 24) & 255L),
+                    (byte)((centralDirectoryEnd >> 32) & 255L),
+                    (byte)((centralDirectoryEnd >> 40) & 255L),
+                    (byte)((centralDirectoryEnd >> 48) & 255L),
+                    (byte)((centralDirectoryEnd >> 56) & 255L)
                 };
-                writeFile.Write(bytes25, 0, 8);
+                writeFile.Write(offsetBytes, 0, 8);
                 writeFile.WriteByte(1);
-                writeFile.Write(bytes22, 0, 3);
+                writeFile.Write(zeroBytes, 0, 3);
                 // Classic end record. Its 0xFFFF counts and 0xFFFFFFFF size and offset point
                 // readers to the ZIP64 records. The final two zero bytes are the comment length.
                 byte[] array9 = new byte[]
