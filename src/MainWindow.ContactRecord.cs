@@ -20,7 +20,7 @@ namespace PSTConverterWizard
             {
                 // NextDouble is in [0, 1), so 26 times it, floored, gives 0–25, and adding 0x41
                 // gives 'A'–'Z'. For example, 0.5 gives 13, which is 0x4E, 'N'.
-                ch = Convert.ToChar(Convert.ToInt32(Math.Floor((double)(0x1a * this.randomGenerator.NextDouble())) + 0x41));
+                ch = Convert.ToChar(Convert.ToInt32(Math.Floor(0x1a * this.randomGenerator.NextDouble()) + 0x41));
                 builder.Append(ch);
             }
             return builder.ToString().ToUpper();
