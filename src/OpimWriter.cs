@@ -25,7 +25,7 @@ namespace PSTConverterWizard
             #region Write Contents
             string mac_folder = pathToRGEFolder + "Contents";
             // Creating a folder that already exists does not fail.
-            DirectoryInfo di= Directory.CreateDirectory(mac_folder);
+            Directory.CreateDirectory(mac_folder);
             WriteOPIM(mac_folder, OPIMType.Directory);
 
             FileStream file3 = new FileStream(mac_folder + "\\Info.plist", FileMode.Create, FileAccess.Write);
