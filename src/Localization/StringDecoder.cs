@@ -28,24 +28,24 @@ namespace Localization
 		internal static string Decode(int index)
 		{ 
 			int num = 0;
-			if ((EncodedData[(int)index] & 128) == 0)
+			if ((EncodedData[index] & 128) == 0)
 			{ 
-				num = (int)EncodedData[(int)(index++)];
+				num = EncodedData[index++];
 			}
 			else
 			{ 
-				if ((EncodedData[(int)index] & 64) == 0)
+				if ((EncodedData[index] & 64) == 0)
 				{ 
-					num = ((int)(EncodedData[(int)index] & 127) << 8);
-					num |= (int)EncodedData[(int)(index + 1)];
+					num = ((EncodedData[index] & 127) << 8);
+					num |= EncodedData[index + 1];
 					index += 2;
 				}
 				else
 				{ 
-					num = ((int)(EncodedData[(int)index] & 63) << 24);
-					num |= (int)EncodedData[(int)(index + 1)] << 16;
-					num |= (int)EncodedData[(int)(index + 2)] << 8;
-					num |= (int)EncodedData[(int)(index + 3)] << 0;
+					num = ((EncodedData[index] & 63) << 24);
+					num |= EncodedData[index + 1] << 16;
+					num |= EncodedData[index + 2] << 8;
+					num |= EncodedData[index + 3] << 0;
 					index += 4;
 				}
 			}
@@ -54,7 +54,7 @@ namespace Localization
 			{ 
 				return string.Empty;
 			}
-			string @string = Encoding.Unicode.GetString(EncodedData, (int)index, num);
+			string @string = Encoding.Unicode.GetString(EncodedData, index, num);
 			return string.Intern(@string);
 		}
 	}
