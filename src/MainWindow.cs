@@ -296,7 +296,7 @@ namespace PSTConverterWizard
             ShowStep(currentStep);
             // The registry is read after ShowStep, so the first wizard step is already shown when
             // the title and button visibility are changed.
-            bool settingsLoaded = LoadRegistrySettings();
+            LoadRegistrySettings();
 
             // The grid columns are added only after the registry settings have been loaded.
             // Columns appear in the order listed here.
@@ -370,7 +370,7 @@ namespace PSTConverterWizard
                             if (!Directory.Exists(exportDirectory))
                             {
                                 //create the directory if not exists
-                                DirectoryInfo dir = Directory.CreateDirectory(exportDirectory);
+                                Directory.CreateDirectory(exportDirectory);
                             }
                         }
                     }
