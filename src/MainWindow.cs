@@ -182,15 +182,15 @@ namespace PSTConverterWizard
         private CheckBox minimizeCheckBox;
         private CheckBox optionEightCheck;
         private CheckBox optionSevenCheck;
-        private Button applyButton;
-        private Button closeButton;
+        private Button saveFilterSettingsButton;
+        private Button loadFilterSettingsButton;
         private TextBox attachmentsBox;
         private CheckBox attachmentsFilterCheck;
         private Label prefixLabel;
         private TextBox bccBox;
         private CheckBox bccFilterCheck;
         private Label suffixLabel;
-        private Button helpButton;
+        private Button clearCcButton;
         private TextBox ccBox;
         private CheckBox ccFilterCheck;
         private Label dateLabel;
