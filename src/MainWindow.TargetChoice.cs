@@ -308,7 +308,7 @@ namespace PSTConverterWizard
 					// becomes C:\mail. A path with no backslash is used whole.
 					if ((this.includeSubfoldersCheckBox.Checked))
 					{
-						int separatorIndex = this.strSourceDirectory.ToString().LastIndexOf('\\');
+						int separatorIndex = this.strSourceDirectory.LastIndexOf('\\');
 
 						if (!(separatorIndex == -1))
 						{
@@ -421,7 +421,7 @@ namespace PSTConverterWizard
 								catch
 								{
 								}
-								DialogResult result = searchDialog.ShowDialog();
+								searchDialog.ShowDialog();
 
 								if ((searchDialog.iButtonPressed == 2))
 								{
@@ -466,16 +466,15 @@ namespace PSTConverterWizard
 										// The first address is used unless it starts with the
 										// decoded prefix and a second address exists. A contact
 										// with no addresses throws and is skipped.
-										string address = ((Aspose.Email.MailAddress)(this.contacts[contactIndex].EmailAddresses[0])).Address;
+										string address = this.contacts[contactIndex].EmailAddresses[0].Address;
 										if ((address.IndexOf(StringDecoder.Decode(15538), 0, StringComparison.OrdinalIgnoreCase) == 0))
 										{
 											if ((this.contacts[contactIndex].EmailAddresses.Count > 1))
 											{
-												address = ((Aspose.Email.MailAddress)(this.contacts[contactIndex].EmailAddresses[1])).Address;
+												address = this.contacts[contactIndex].EmailAddresses[1].Address;
 											}
 										}
-										string addressText = address;
-										string[] addressParts = addressText.Split(new char[] {','});
+										string[] addressParts = address.Split(new char[] {','});
 										string displayEntry = this.contacts[contactIndex].DisplayName + StringDecoder.Decode(15530) + addressParts[0]
 							+ StringDecoder.Decode(15535);
 
@@ -645,7 +644,7 @@ namespace PSTConverterWizard
 						new MainWindow.SetBusyIndicatorVisibleDelegate(this.SetBusyIndicatorVisible);
 					object[] args = new object[] {visible};
 
-					object result = this.Invoke(handler, args);
+					this.Invoke(handler, args);
 				}
 			}
 			catch
