@@ -46,7 +46,7 @@ namespace PSTConverterWizard
                     ProgressHandler d = new ProgressHandler(SetStatusMessage);
 
                     object[] paramArr = new object[] { progress };
-                    object result = this.Invoke(d, paramArr);
+                    this.Invoke(d, paramArr);
                 }
                 else
                 {
@@ -141,7 +141,7 @@ namespace PSTConverterWizard
                     ProgressDelegate d = new ProgressDelegate(SetProgressState);
 
                     object[] paramArr = new object[] { progress };
-                    object result = this.Invoke(d, paramArr);
+                    this.Invoke(d, paramArr);
                 }
                 else
                 {
@@ -221,7 +221,7 @@ namespace PSTConverterWizard
                 {
                     MessageDelegate dd = new MessageDelegate(SetMessageText);
                     object[] paramArr = new object[] { message, isFolder };
-                    object dialog_result = this.Invoke(dd, paramArr);
+                    this.Invoke(dd, paramArr);
 
                 }
             }
@@ -242,7 +242,7 @@ namespace PSTConverterWizard
                 {
                     MailboxTextDelegate updateCallback = new MailboxTextDelegate(SetMailboxText);
                     object[] paramArr = new object[] { text };
-                    object dialog_result = this.Invoke(updateCallback, paramArr);
+                    this.Invoke(updateCallback, paramArr);
                 }
             }
             catch { }
@@ -618,7 +618,7 @@ namespace PSTConverterWizard
                 else
                 {
                     CompleteHandler completeHandler = new CompleteHandler(this.StartExchangeWorker);
-                    object invokeResult = this.Invoke(completeHandler, new object[0]);
+                    this.Invoke(completeHandler, new object[0]);
 
                 }
             }
