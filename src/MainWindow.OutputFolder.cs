@@ -7,18 +7,14 @@ namespace PSTConverterWizard
 {
   public partial class MainWindow:Form {
     void BrowseOutput(object sender, EventArgs args) {
-      string stamp;
-      string path;
-      DateTime now;
       // Modes 2 and 3 pick a file through the save dialog. Every other mode value, including 0 and
       // 1, picks a folder through the folder browser.
       if (exportMode != 2 && !(exportMode == 3)) {
         if (folderBrowser.ShowDialog() == DialogResult.OK) {
-          now = DateTime.Now;
-          // The same Decode(4025) format string stamps the name here, at 29, at 39 and at 65, so
+          // The same Decode(4025) format string stamps the name here, below and in InitializeDefaults, so
           // all default names from one mode follow the same layout.
-          stamp = now.ToString(Localization.StringDecoder.Decode(4025));
-          path = folderBrowser.SelectedPath;
+          string stamp = DateTime.Now.ToString(Localization.StringDecoder.Decode(4025));
+          string path = folderBrowser.SelectedPath;
           // The result is the chosen folder plus Decode(3353), then exportFolderName, then
           // Decode(15006), then the time stamp. Because the stamp comes from DateTime.Now, each
           // browse yields a fresh subfolder name.
@@ -30,8 +26,7 @@ namespace PSTConverterWizard
           defaultFolderPath = Localization.StringDecoder.Decode(4635);
         }
       } else if (exportMode == 2) {
-        now = DateTime.Now;
-        string fileStamp = now.ToString(Localization.StringDecoder.Decode(4025));
+        string fileStamp = DateTime.Now.ToString(Localization.StringDecoder.Decode(4025));
         string fileName = exportFolderName + Localization.StringDecoder.Decode(15006) + fileStamp;
         // The dialog opens with the stamped name already filled in. If the user cancels, the text
         // box keeps its earlier value.
@@ -42,8 +37,7 @@ namespace PSTConverterWizard
           defaultFolderPath = Localization.StringDecoder.Decode(4697);
         }
       } else if (exportMode == 3) {
-        now = DateTime.Now;
-        string fileStamp = now.ToString(Localization.StringDecoder.Decode(4025));
+        string fileStamp = DateTime.Now.ToString(Localization.StringDecoder.Decode(4025));
         string fileName = exportFolderName + Localization.StringDecoder.Decode(15006) + fileStamp;
         saveFileDialog.FileName = fileName;
         // Only mode 3 assigns a Filter here. Mode 2 shows whatever Filter the dialog currently
@@ -75,11 +69,8 @@ namespace PSTConverterWizard
         // This runs before the stamped path replaces the text box, so the save dialog starts in
         // the bare desktop folder.
         saveFileDialog.InitialDirectory = mailboxTextBox.Text;
-        string stamp;
-        string path;
-        DateTime now = DateTime.Now;
-        stamp = now.ToString(Localization.StringDecoder.Decode(4025));
-        path = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+        string stamp = DateTime.Now.ToString(Localization.StringDecoder.Decode(4025));
+        string path = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
         path = path + Localization.StringDecoder.Decode(3353) + exportFolderName + Localization.StringDecoder.Decode(15006) + stamp;
         // lastError receives the same default path that is shown in the text box.
         lastError = path;
