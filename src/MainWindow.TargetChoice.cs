@@ -76,8 +76,7 @@ namespace PSTConverterWizard
                 this.defaultFolderPath = StringDecoder.Decode(4697);
 				this.saveFileDialog.Filter = StringDecoder.Decode(14397);
 
-				DateTime now = DateTime.Now;
-				string timestamp = now.ToString(StringDecoder.Decode(4025));
+				string timestamp = DateTime.Now.ToString(StringDecoder.Decode(4025));
 
 				string fileName = this.exportFolderName + StringDecoder.Decode(15006) + timestamp;
 
@@ -216,8 +215,7 @@ namespace PSTConverterWizard
 					this.outputLabel.Visible = true;
 					this.outputPathTextBox.Visible = true;
 
-					DateTime now = DateTime.Now;
-					string timestamp = now.ToString(StringDecoder.Decode(4025));
+					string timestamp = DateTime.Now.ToString(StringDecoder.Decode(4025));
 					this.mailboxTextBox.Text = timestamp;
 					// Only modes 6 and 7 show the domain field. Mode 5 just enables the
 					// all-mailboxes option.
@@ -269,9 +267,7 @@ namespace PSTConverterWizard
 
                     this.defaultFolderPath = StringDecoder.Decode(4697);
 
-					DateTime now = DateTime.Now;
-					string timestamp;
-					timestamp = now.ToString(StringDecoder.Decode(4025));
+					string timestamp = DateTime.Now.ToString(StringDecoder.Decode(4025));
 
 					string fileName = this.exportFolderName + StringDecoder.Decode(15006) + timestamp;
 					this.saveFileDialog.FileName = fileName;
@@ -323,8 +319,7 @@ namespace PSTConverterWizard
 					}
 					else
 					{
-						DateTime now = DateTime.Now;
-						string timestamp = now.ToString(StringDecoder.Decode(4025));
+						string timestamp = DateTime.Now.ToString(StringDecoder.Decode(4025));
 
 						string outputPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 						// Mode 20 builds the output name with a different separator and suffix
