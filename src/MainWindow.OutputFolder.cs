@@ -114,8 +114,8 @@ namespace PSTConverterWizard
         // A null Subject throws here and is swallowed, which leaves subject empty. The
         // replacements turn characters that Windows forbids in file names, plus tab and newline,
         // into underscores.
-        if (mailMessage.Subject.ToString().Length > 0) {
-          subject = mailMessage.Subject.ToString();
+        if (mailMessage.Subject.Length > 0) {
+          subject = mailMessage.Subject;
           subject = subject.Replace(':', '_');
           subject = subject.Replace('*', '_');
           subject = subject.Replace('?', '_');
