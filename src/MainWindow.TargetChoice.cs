@@ -76,8 +76,7 @@ namespace PSTConverterWizard
                 this.defaultFolderPath = StringDecoder.Decode(4697);
 				this.saveFileDialog.Filter = StringDecoder.Decode(14397);
 
-				DateTime now = DateTime.Now;
-				string timestamp = now.ToString(StringDecoder.Decode(4025));
+				string timestamp = DateTime.Now.ToString(StringDecoder.Decode(4025));
 
 				string fileName = this.exportFolderName + StringDecoder.Decode(15006) + timestamp;
 
@@ -216,8 +215,7 @@ namespace PSTConverterWizard
 					this.outputLabel.Visible = true;
 					this.outputPathTextBox.Visible = true;
 
-					DateTime now = DateTime.Now;
-					string timestamp = now.ToString(StringDecoder.Decode(4025));
+					string timestamp = DateTime.Now.ToString(StringDecoder.Decode(4025));
 					this.mailboxTextBox.Text = timestamp;
 					// Only modes 6 and 7 show the domain field. Mode 5 just enables the
 					// all-mailboxes option.
@@ -269,9 +267,7 @@ namespace PSTConverterWizard
 
                     this.defaultFolderPath = StringDecoder.Decode(4697);
 
-					DateTime now = DateTime.Now;
-					string timestamp;
-					timestamp = now.ToString(StringDecoder.Decode(4025));
+					string timestamp = DateTime.Now.ToString(StringDecoder.Decode(4025));
 
 					string fileName = this.exportFolderName + StringDecoder.Decode(15006) + timestamp;
 					this.saveFileDialog.FileName = fileName;
@@ -308,7 +304,7 @@ namespace PSTConverterWizard
 					// becomes C:\mail. A path with no backslash is used whole.
 					if ((this.includeSubfoldersCheckBox.Checked))
 					{
-						int separatorIndex = this.strSourceDirectory.ToString().LastIndexOf('\\');
+						int separatorIndex = this.strSourceDirectory.LastIndexOf('\\');
 
 						if (!(separatorIndex == -1))
 						{
@@ -323,8 +319,7 @@ namespace PSTConverterWizard
 					}
 					else
 					{
-						DateTime now = DateTime.Now;
-						string timestamp = now.ToString(StringDecoder.Decode(4025));
+						string timestamp = DateTime.Now.ToString(StringDecoder.Decode(4025));
 
 						string outputPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 						// Mode 20 builds the output name with a different separator and suffix
@@ -421,7 +416,7 @@ namespace PSTConverterWizard
 								catch
 								{
 								}
-								DialogResult result = searchDialog.ShowDialog();
+								searchDialog.ShowDialog();
 
 								if ((searchDialog.iButtonPressed == 2))
 								{
@@ -466,16 +461,15 @@ namespace PSTConverterWizard
 										// The first address is used unless it starts with the
 										// decoded prefix and a second address exists. A contact
 										// with no addresses throws and is skipped.
-										string address = ((Aspose.Email.MailAddress)(this.contacts[contactIndex].EmailAddresses[0])).Address;
+										string address = this.contacts[contactIndex].EmailAddresses[0].Address;
 										if ((address.IndexOf(StringDecoder.Decode(15538), 0, StringComparison.OrdinalIgnoreCase) == 0))
 										{
 											if ((this.contacts[contactIndex].EmailAddresses.Count > 1))
 											{
-												address = ((Aspose.Email.MailAddress)(this.contacts[contactIndex].EmailAddresses[1])).Address;
+												address = this.contacts[contactIndex].EmailAddresses[1].Address;
 											}
 										}
-										string addressText = address;
-										string[] addressParts = addressText.Split(new char[] {','});
+										string[] addressParts = address.Split(new char[] {','});
 										string displayEntry = this.contacts[contactIndex].DisplayName + StringDecoder.Decode(15530) + addressParts[0]
 							+ StringDecoder.Decode(15535);
 
@@ -645,7 +639,7 @@ namespace PSTConverterWizard
 						new MainWindow.SetBusyIndicatorVisibleDelegate(this.SetBusyIndicatorVisible);
 					object[] args = new object[] {visible};
 
-					object result = this.Invoke(handler, args);
+					this.Invoke(handler, args);
 				}
 			}
 			catch
