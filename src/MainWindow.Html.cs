@@ -15,18 +15,18 @@ namespace PSTConverterWizard
     {
         #region Private Methods
         //Save the eml file
-        private void ExportMessageToHtml(MailMessage emlMessage, MapiMessage msgWrapper, string strNeoBookMessagePath, string strTargetFolder)
+        private void ExportMessageToHtml(MailMessage emlMessage, MapiMessage msgWrapper, string strMessageFilePath, string strTargetFolder)
         {
             try
             {
                 // The template overwrites any earlier file at the target path. Every field below
                 // is therefore replaced starting from the template, never from a previous run's
                 // output.
-                string strInstallPath = strInstallationPath + "\\" + "Data\\NSF.eml";
-                File.Copy(strInstallPath, strNeoBookMessagePath, true);
+                string strTemplatePath = strInstallationPath + "\\" + "Data\\NSF.eml";
+                File.Copy(strTemplatePath, strMessageFilePath, true);
 
                 // The file is read as UTF-8 and written back as UTF-8 at the end.
-                byte[] byteArray = File.ReadAllBytes(strNeoBookMessagePath);
+                byte[] byteArray = File.ReadAllBytes(strMessageFilePath);
                 string strData = Encoding.UTF8.GetString(byteArray);
 
                 //Attachments START
@@ -499,7 +499,7 @@ namespace PSTConverterWizard
                 }
                 //HTMLTagFix End
 
-                File.WriteAllBytes(strNeoBookMessagePath, Encoding.UTF8.GetBytes(strData));
+                File.WriteAllBytes(strMessageFilePath, Encoding.UTF8.GetBytes(strData));
             }
             catch
             {
