@@ -33,15 +33,15 @@ namespace PSTConverterWizard
                 try
                 {
                     string strNotesAttachmentDBRows = string.Empty;
-                    string strLogInformationPathAttachments = strTargetFolder + "\\" + "LandingPage";
+                    string strAttachmentsFolder = strTargetFolder + "\\" + "LandingPage";
                     // The landing folder and the list header are made only when either collection
                     // has attachments. The closing tag further down uses the same condition, so
                     // the two appear together.
                     if (emlMessage.Attachments.Count > 0 || msgWrapper.Attachments.Count > 0)
                     {
-                        if (Directory.Exists(strLogInformationPathAttachments) == false)
+                        if (Directory.Exists(strAttachmentsFolder) == false)
                         {
-                            DirectoryInfo directory1 = Directory.CreateDirectory(strLogInformationPathAttachments);
+                            Directory.CreateDirectory(strAttachmentsFolder);
                         }
 
                         try
@@ -98,7 +98,7 @@ namespace PSTConverterWizard
                                 else if (mapMsgINLineAttachments.FileName != null)
                                     strAttachmentName = mapMsgINLineAttachments.FileName;
 
-                                string strMasterAttachmentPath = GetAttachmentSavePath(strLogInformationPathAttachments, strAttachmentName);
+                                string strMasterAttachmentPath = GetAttachmentSavePath(strAttachmentsFolder, strAttachmentName);
                                 mapMsgINLineAttachments.Save(strMasterAttachmentPath);
 
                                 // An entry is written only when the file exists after Save, so the
@@ -174,7 +174,7 @@ namespace PSTConverterWizard
                         {
                             // Regular attachments take their name only from Name. A null Name
                             // throws here and the attachment is skipped.
-                            string strMasterAttachmentPath = GetAttachmentSavePath(strLogInformationPathAttachments, mapMsgOtherAttachments.Name);
+                            string strMasterAttachmentPath = GetAttachmentSavePath(strAttachmentsFolder, mapMsgOtherAttachments.Name);
                             mapMsgOtherAttachments.Save(strMasterAttachmentPath);
 
                             if (File.Exists(strMasterAttachmentPath) == true)
