@@ -129,8 +129,8 @@ namespace PSTConverterWizard
 
                                     // The size is formatted with a decoded format string, the same
                                     // one the regular attachments use.
-                                    string strFileAccesstime = length.ToString(StringDecoder.Decode(23543));
-                                    strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<FileSize>" + "" + strFileAccesstime + "" + "\r\n";
+                                    string strFileSize = length.ToString(StringDecoder.Decode(23543));
+                                    strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<FileSize>" + "" + strFileSize + "" + "\r\n";
 
                                     // A <ContentID> line is added only when an ID was read.
                                     // Regular attachments never get one.
@@ -189,8 +189,8 @@ namespace PSTConverterWizard
                                     strExtention = mapMsgOtherAttachments.Name.Substring(dotLocation + 1);
                                 }
                                 strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<Extension>" + "" + strExtention + "" + "\r\n";
-                                string strFileAccesstime = length.ToString(StringDecoder.Decode(23543));
-                                strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<FileSize>" + "" + strFileAccesstime + "" + "\r\n";
+                                string strFileSize = length.ToString(StringDecoder.Decode(23543));
+                                strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<FileSize>" + "" + strFileSize + "" + "\r\n";
                                 strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<ContentType>" + "" + mapMsgOtherAttachments.ContentType.MediaType.ToString() + "" + "\r\n";
                                 strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<Name>" + "" + mapMsgOtherAttachments.Name + "" + "\r\n";
                                 string strAttachmentPath = string.Empty;
