@@ -57,10 +57,10 @@ namespace PSTConverterWizard
                     //Save Inline Attachments
                     #region Save Inline attachments
                     MapiAttachment mapMsgINLineAttachments;
-                    MapiAttachmentCollection msgINLineAttachmentsX1 = msgWrapper.Attachments;
-                    for (int i = 0; i < msgINLineAttachmentsX1.Count; i++)
+                    MapiAttachmentCollection msgAttachments = msgWrapper.Attachments;
+                    for (int i = 0; i < msgAttachments.Count; i++)
                     {
-                        mapMsgINLineAttachments = msgINLineAttachmentsX1[i];
+                        mapMsgINLineAttachments = msgAttachments[i];
 
                         // Only MAPI attachments whose display name appears in the HTML body count
                         // as inline. A message without an HTML body, or an attachment without a
@@ -215,12 +215,12 @@ namespace PSTConverterWizard
                     if (emlMessage.Attachments.Count > 0 || msgWrapper.Attachments.Count > 0)
                     {
                         strNotesAttachmentDBRows = strNotesAttachmentDBRows + "</Attachments>" + "\r\n";//Attachments
-                        string strSearchExpressionSet1END = "<Body>";
-                        int startIndexSet1End = strData.IndexOf(strSearchExpressionSet1END, 0);
+                        string strSearchExpressionAttachmentsEND = "<Body>";
+                        int startIndexAttachmentsEnd = strData.IndexOf(strSearchExpressionAttachmentsEND, 0);
                         // The attachment list goes just before the first "<Body>" in the template.
                         // If no "<Body>" exists, Insert(-1) throws and the list is lost, but the
                         // saved files stay in the folder.
-                        strData = strData.Insert(startIndexSet1End, strNotesAttachmentDBRows);
+                        strData = strData.Insert(startIndexAttachmentsEnd, strNotesAttachmentDBRows);
                     }
                 }
                 catch
