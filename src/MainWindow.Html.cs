@@ -141,7 +141,6 @@ namespace PSTConverterWizard
                                     strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<Name>" + "" + strAttachmentName + "" + "\r\n";
 
                                     string strAttachmentPath = string.Empty;
-                                    string strPath = strMasterAttachmentPath;
                                     // This turns the saved path into one relative to the mailbox
                                     // folder by cutting its text plus one separator. For example,
                                     // with mailbox "C:\Mail" and a saved file
@@ -150,7 +149,7 @@ namespace PSTConverterWizard
                                     // If the saved path is shorter than the cut, Remove throws and
                                     // the catch below drops this entry, even though the file is
                                     // already saved.
-                                    strAttachmentPath = strPath.Remove(0, mailboxTextBox.Text.ToString().Length + 1);
+                                    strAttachmentPath = strMasterAttachmentPath.Remove(0, mailboxTextBox.Text.Length + 1);
                                     strAttachmentPath = strAttachmentPath.Replace("\\", "/");
 
                                     strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<Path>" + "" + strAttachmentPath + "" + "</Path>" + "\r\n";
@@ -194,8 +193,7 @@ namespace PSTConverterWizard
                                 strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<ContentType>" + "" + mapMsgOtherAttachments.ContentType.MediaType.ToString() + "" + "\r\n";
                                 strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<Name>" + "" + mapMsgOtherAttachments.Name + "" + "\r\n";
                                 string strAttachmentPath = string.Empty;
-                                string strPath = strMasterAttachmentPath;
-                                strAttachmentPath = strPath.Remove(0, mailboxTextBox.Text.ToString().Length + 1);
+                                strAttachmentPath = strMasterAttachmentPath.Remove(0, mailboxTextBox.Text.Length + 1);
                                 strAttachmentPath = strAttachmentPath.Replace("\\", "/");
 
                                 strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<Path>" + "" + strAttachmentPath + "" + "</Path>" + "\r\n";
