@@ -63,11 +63,11 @@ namespace PSTConverterWizard
                     //Adding note to vcard
                     try
                     {
-                        // Body is read through the base type. This is the only field checked for
+                        // Body is the only field checked for
                         // null before use, so a null body skips the note without an exception.
-                        if(((MapiMessageItemBase)mapiContact).Body!=null)
+                        if(mapiContact.Body!=null)
                         {                       
-                            strTemp = ((MapiMessageItemBase)mapiContact).Body;
+                            strTemp = mapiContact.Body;
                             if (strTemp.Length > 0)
                             {
                                 strTemp = strTemp.Replace(@"""", "''");
