@@ -29,7 +29,7 @@ namespace PSTConverterWizard
                 // HTML part also skips the note.
                 try
                 {
-                    string strData = "", strTag = "";
+                    string strTagEnd = "", strTag = "";
                     if (mapiContact.BodyType == BodyContentType.Html)
                     {
                         string strBody = mapiContact.BodyHtml;
@@ -39,14 +39,14 @@ namespace PSTConverterWizard
                             // it goes into the card.
                             strBody = strBody.Replace(@"""", "''");
                             strTag = "BEGIN:VNOTE";
-                            strData = "END:VNOTE";
+                            strTagEnd = "END:VNOTE";
 
                             int tagBegin = vCard.IndexOf(strTag, 0);
                             // Searching from tagBegin ties the end marker to this BEGIN. If
                             // BEGIN:VNOTE is missing, tagBegin is -1 and this call throws, which
                             // also skips the note block below.
-                            int tagEnd = vCard.IndexOf(strData, tagBegin);
-                            tagEnd = tagEnd + strData.Length;
+                            int tagEnd = vCard.IndexOf(strTagEnd, tagBegin);
+                            tagEnd = tagEnd + strTagEnd.Length;
                             vCard = vCard.Remove(tagBegin, tagEnd - tagBegin);
   
                             string strToInsert = string.Empty;
@@ -55,7 +55,7 @@ namespace PSTConverterWizard
                             // collapsed to a single one.
                             strBody = strBody.Replace(@"\\", @"\");
                             // The body gets a line of its own between BEGIN:VNOTE and END:VNOTE.
-                            strToInsert = strTag + "\r\n" + strBody + "\r\n" + strData;
+                            strToInsert = strTag + "\r\n" + strBody + "\r\n" + strTagEnd;
                             vCard=vCard.Insert(tagBegin, strToInsert);
                         }                      
                     }
