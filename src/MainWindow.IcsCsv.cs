@@ -275,11 +275,11 @@ namespace PSTConverterWizard
 
                 TopMostMessageBox.Show(message, dialogCaption);
 
-                DialogResult summaryResult = DialogResult.Yes;
+                DialogResult openResult = DialogResult.Yes;
                 if (useDefaultSettings == true)
                 {
                     message = "Do you want to open target directory?";
-                    summaryResult = TopMostMessageBox.Show(message, dialogCaption, MessageBoxButtons.YesNo);
+                    openResult = TopMostMessageBox.Show(message, dialogCaption, MessageBoxButtons.YesNo);
                 }
 
                 // The contacts run writes its log to a separate file from the calendar run.
@@ -290,7 +290,7 @@ namespace PSTConverterWizard
                     Process.Start("notepad.exe", "\"" + logPath + "\"");
                 }
 
-                if (summaryResult == DialogResult.Yes && System.IO.Directory.Exists(outputFolder))
+                if (openResult == DialogResult.Yes && System.IO.Directory.Exists(outputFolder))
                 {
                     Process.Start("explorer.exe", "\"" + outputFolder + "\"");
                 }
