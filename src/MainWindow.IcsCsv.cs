@@ -78,8 +78,7 @@ namespace PSTConverterWizard
 
                                 // CreateDirectory does nothing if the folder already exists, so
                                 // running the export again does not fail here.
-                                System.IO.DirectoryInfo createdDirectory = System.IO.Directory.CreateDirectory(targetFolder);
-                                createdDirectory = null;
+                                System.IO.Directory.CreateDirectory(targetFolder);
                             }
                         }
 
@@ -225,8 +224,7 @@ namespace PSTConverterWizard
                             {
                                 targetFolder = mailboxTextBox.Text + "\\" + fileName;
 
-                                System.IO.DirectoryInfo createdDirectory = System.IO.Directory.CreateDirectory(targetFolder);
-                                createdDirectory = null;
+                                System.IO.Directory.CreateDirectory(targetFolder);
                             }
                         }
 
