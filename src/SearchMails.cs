@@ -41,7 +41,7 @@ namespace PSTConverterWizard
             foreach (int index in mailboxList.CheckedIndices)
             {
                 strUserName.Add(contacts[index].DisplayName);
-                strAccountsSelected.Add(((Aspose.Email.MailAddress)contacts[index].EmailAddresses[0]).Address);
+                strAccountsSelected.Add(contacts[index].EmailAddresses[0].Address);
             }
             iButtonPressed = 2;
             DialogResult = DialogResult.OK;
