@@ -15,33 +15,33 @@ namespace PSTConverterWizard
     {
         #region Private Methods
         //Save the eml file
-        private void ExportMessageToHtml(MailMessage emlMessage, MapiMessage msgWrapper, string strNeoBookMessagePath, string strTargetFolder)
+        private void ExportMessageToHtml(MailMessage emlMessage, MapiMessage msgWrapper, string strMessageFilePath, string strTargetFolder)
         {
             try
             {
                 // The template overwrites any earlier file at the target path. Every field below
                 // is therefore replaced starting from the template, never from a previous run's
                 // output.
-                string strInstallPath = strInstallationPath + "\\" + "Data\\NSF.eml";
-                File.Copy(strInstallPath, strNeoBookMessagePath, true);
+                string strTemplatePath = strInstallationPath + "\\" + "Data\\NSF.eml";
+                File.Copy(strTemplatePath, strMessageFilePath, true);
 
                 // The file is read as UTF-8 and written back as UTF-8 at the end.
-                byte[] byteArray = File.ReadAllBytes(strNeoBookMessagePath);
+                byte[] byteArray = File.ReadAllBytes(strMessageFilePath);
                 string strData = Encoding.UTF8.GetString(byteArray);
 
                 //Attachments START
                 try
                 {
                     string strNotesAttachmentDBRows = string.Empty;
-                    string strLogInformationPathAttachments = strTargetFolder + "\\" + "LandingPage";
+                    string strAttachmentsFolder = strTargetFolder + "\\" + "LandingPage";
                     // The landing folder and the list header are made only when either collection
                     // has attachments. The closing tag further down uses the same condition, so
                     // the two appear together.
                     if (emlMessage.Attachments.Count > 0 || msgWrapper.Attachments.Count > 0)
                     {
-                        if (Directory.Exists(strLogInformationPathAttachments) == false)
+                        if (Directory.Exists(strAttachmentsFolder) == false)
                         {
-                            DirectoryInfo directory1 = Directory.CreateDirectory(strLogInformationPathAttachments);
+                            Directory.CreateDirectory(strAttachmentsFolder);
                         }
 
                         try
@@ -57,10 +57,10 @@ namespace PSTConverterWizard
                     //Save Inline Attachments
                     #region Save Inline attachments
                     MapiAttachment mapMsgINLineAttachments;
-                    MapiAttachmentCollection msgINLineAttachmentsX1 = msgWrapper.Attachments;
-                    for (int i = 0; i < msgINLineAttachmentsX1.Count; i++)
+                    MapiAttachmentCollection msgAttachments = msgWrapper.Attachments;
+                    for (int i = 0; i < msgAttachments.Count; i++)
                     {
-                        mapMsgINLineAttachments = msgINLineAttachmentsX1[i];
+                        mapMsgINLineAttachments = msgAttachments[i];
 
                         // Only MAPI attachments whose display name appears in the HTML body count
                         // as inline. A message without an HTML body, or an attachment without a
@@ -98,7 +98,7 @@ namespace PSTConverterWizard
                                 else if (mapMsgINLineAttachments.FileName != null)
                                     strAttachmentName = mapMsgINLineAttachments.FileName;
 
-                                string strMasterAttachmentPath = GetAttachmentSavePath(strLogInformationPathAttachments, strAttachmentName);
+                                string strMasterAttachmentPath = GetAttachmentSavePath(strAttachmentsFolder, strAttachmentName);
                                 mapMsgINLineAttachments.Save(strMasterAttachmentPath);
 
                                 // An entry is written only when the file exists after Save, so the
@@ -129,8 +129,8 @@ namespace PSTConverterWizard
 
                                     // The size is formatted with a decoded format string, the same
                                     // one the regular attachments use.
-                                    string strFileAccesstime = length.ToString(StringDecoder.Decode(23543));
-                                    strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<FileSize>" + "" + strFileAccesstime + "" + "\r\n";
+                                    string strFileSize = length.ToString(StringDecoder.Decode(23543));
+                                    strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<FileSize>" + "" + strFileSize + "" + "\r\n";
 
                                     // A <ContentID> line is added only when an ID was read.
                                     // Regular attachments never get one.
@@ -141,7 +141,6 @@ namespace PSTConverterWizard
                                     strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<Name>" + "" + strAttachmentName + "" + "\r\n";
 
                                     string strAttachmentPath = string.Empty;
-                                    string strPath = strMasterAttachmentPath;
                                     // This turns the saved path into one relative to the mailbox
                                     // folder by cutting its text plus one separator. For example,
                                     // with mailbox "C:\Mail" and a saved file
@@ -150,7 +149,7 @@ namespace PSTConverterWizard
                                     // If the saved path is shorter than the cut, Remove throws and
                                     // the catch below drops this entry, even though the file is
                                     // already saved.
-                                    strAttachmentPath = strPath.Remove(0, mailboxTextBox.Text.ToString().Length + 1);
+                                    strAttachmentPath = strMasterAttachmentPath.Remove(0, mailboxTextBox.Text.Length + 1);
                                     strAttachmentPath = strAttachmentPath.Replace("\\", "/");
 
                                     strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<Path>" + "" + strAttachmentPath + "" + "</Path>" + "\r\n";
@@ -174,7 +173,7 @@ namespace PSTConverterWizard
                         {
                             // Regular attachments take their name only from Name. A null Name
                             // throws here and the attachment is skipped.
-                            string strMasterAttachmentPath = GetAttachmentSavePath(strLogInformationPathAttachments, mapMsgOtherAttachments.Name);
+                            string strMasterAttachmentPath = GetAttachmentSavePath(strAttachmentsFolder, mapMsgOtherAttachments.Name);
                             mapMsgOtherAttachments.Save(strMasterAttachmentPath);
 
                             if (File.Exists(strMasterAttachmentPath) == true)
@@ -189,13 +188,12 @@ namespace PSTConverterWizard
                                     strExtention = mapMsgOtherAttachments.Name.Substring(dotLocation + 1);
                                 }
                                 strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<Extension>" + "" + strExtention + "" + "\r\n";
-                                string strFileAccesstime = length.ToString(StringDecoder.Decode(23543));
-                                strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<FileSize>" + "" + strFileAccesstime + "" + "\r\n";
+                                string strFileSize = length.ToString(StringDecoder.Decode(23543));
+                                strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<FileSize>" + "" + strFileSize + "" + "\r\n";
                                 strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<ContentType>" + "" + mapMsgOtherAttachments.ContentType.MediaType.ToString() + "" + "\r\n";
                                 strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<Name>" + "" + mapMsgOtherAttachments.Name + "" + "\r\n";
                                 string strAttachmentPath = string.Empty;
-                                string strPath = strMasterAttachmentPath;
-                                strAttachmentPath = strPath.Remove(0, mailboxTextBox.Text.ToString().Length + 1);
+                                strAttachmentPath = strMasterAttachmentPath.Remove(0, mailboxTextBox.Text.Length + 1);
                                 strAttachmentPath = strAttachmentPath.Replace("\\", "/");
 
                                 strNotesAttachmentCaptureInformation = strNotesAttachmentCaptureInformation + "<Path>" + "" + strAttachmentPath + "" + "</Path>" + "\r\n";
@@ -215,12 +213,12 @@ namespace PSTConverterWizard
                     if (emlMessage.Attachments.Count > 0 || msgWrapper.Attachments.Count > 0)
                     {
                         strNotesAttachmentDBRows = strNotesAttachmentDBRows + "</Attachments>" + "\r\n";//Attachments
-                        string strSearchExpressionSet1END = "<Body>";
-                        int startIndexSet1End = strData.IndexOf(strSearchExpressionSet1END, 0);
+                        string strSearchExpressionAttachmentsEND = "<Body>";
+                        int startIndexAttachmentsEnd = strData.IndexOf(strSearchExpressionAttachmentsEND, 0);
                         // The attachment list goes just before the first "<Body>" in the template.
                         // If no "<Body>" exists, Insert(-1) throws and the list is lost, but the
                         // saved files stay in the folder.
-                        strData = strData.Insert(startIndexSet1End, strNotesAttachmentDBRows);
+                        strData = strData.Insert(startIndexAttachmentsEnd, strNotesAttachmentDBRows);
                     }
                 }
                 catch
@@ -499,7 +497,7 @@ namespace PSTConverterWizard
                 }
                 //HTMLTagFix End
 
-                File.WriteAllBytes(strNeoBookMessagePath, Encoding.UTF8.GetBytes(strData));
+                File.WriteAllBytes(strMessageFilePath, Encoding.UTF8.GetBytes(strData));
             }
             catch
             {
