@@ -66,8 +66,8 @@ namespace PSTConverterWizard
                 FolderInfo SourceFolder = PstFolder;
                 string FolderName = FolderPath;
                 ExchangeFolderInfo ExchangeSourceFolder = ExchangeFolder;
-                bool IsCancelled = true;
-                bool IsSkipped = false;
+                bool IsCalendar = true;
+                bool IsContacts = false;
                 FileStream OutputStream = null;
                 string MessageId = string.Empty;
                 // This reads the attributes of strSourceDirectory. If that path does not exist,
@@ -106,7 +106,7 @@ namespace PSTConverterWizard
 
                 try
                 {
-                    if (Index == 18 && !IsSkipped)
+                    if (Index == 18 && !IsContacts)
                     {
                         return 0;
                     }
@@ -679,10 +679,10 @@ namespace PSTConverterWizard
                                         }
                                         else
                                         {
-                                            // IsCancelled is set to true at the top and never
-                                            // changed, so in the shown code this fallback goes to
-                                            // the appointment branch at 623.
-                                            if (!IsCancelled && !IsSkipped)
+                                            // IsCalendar is set to true at the top and never
+                                            // changed, so this fallback always goes to the
+                                            // appointment branch below.
+                                            if (!IsCalendar && !IsContacts)
                                             {
                                                 string Token = EntryId.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
                                                 try
@@ -701,7 +701,7 @@ namespace PSTConverterWizard
                                             }
                                             else
                                             {
-                                                if (IsSkipped)
+                                                if (IsContacts)
                                                 {
                                                     string Signature = EntryId.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
                                                     try
@@ -726,7 +726,7 @@ namespace PSTConverterWizard
                                                         }
                                                     }
                                                 }
-                                                else if (IsCancelled)
+                                                else if (IsCalendar)
                                                 {
                                                     string Location = EntryId.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
                                                     try
@@ -834,7 +834,7 @@ namespace PSTConverterWizard
                                     }
                                     EntryId = MimeType;
                                 }
-                                if (IsSkipped)
+                                if (IsContacts)
                                 {
                                     string Note = EntryId.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
                                     // The new folder is created under a name that starts with
@@ -845,7 +845,7 @@ namespace PSTConverterWizard
                                     ExchangeSourceFolder = Client.CreateFolder(currentMailboxInfo.ContactsUri, Tag, ExchangeFolderType.Contact);
                                     Client.UseSlashAsFolderSeparator = true;
                                 }
-                                else if (IsCancelled)
+                                else if (IsCalendar)
                                 {
                                     string Label = EntryId.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
                                     string Title = notesPassword + StringDecoder.Decode(19500) + Label;
@@ -868,10 +868,10 @@ namespace PSTConverterWizard
                     }
                     else if (Index == 22)
                     {
-                        // The code at 54–55 sets IsSkipped to false, so the Index 22 block always
+                        // IsContacts is set to false at the top, so the Index 22 block always
                         // runs here. It recreates the path as directories below FolderPath and
                         // marks each directory it creates with WriteOPIM.
-                        if (!IsSkipped)
+                        if (!IsContacts)
                         {
                             while (ItemCount != -1)
                             {
@@ -1058,7 +1058,7 @@ namespace PSTConverterWizard
                         // The single & evaluates both operands. For ICS output, a directory named
                         // after the last part of FolderPath plus a decoded suffix is created next
                         // to it and becomes the new FolderPath.
-                        if (Index == 9 & IsCancelled)
+                        if (Index == 9 & IsCalendar)
                         {
                             int MboxOffset = FolderPath.LastIndexOf('\\');
                             if (MboxOffset != -1)
@@ -1143,9 +1143,9 @@ namespace PSTConverterWizard
                 }
 
                 List<string> PendingPaths = new List<string>();
-                // IsCancelled is always true at this point, so the conversion below always runs
+                // IsCalendar is always true at this point, so the conversion below always runs
                 // unless Index is 21.
-                if (IsCancelled)
+                if (IsCalendar)
                 {
                     if (Index == 21)
                     {
