@@ -62,7 +62,6 @@ namespace PSTConverterWizard
                 catch { }
 
                 string ItemSubject = string.Empty;
-                string ItemPath = FileName;
                 FolderInfo SourceFolder = PstFolder;
                 string FolderName = FolderPath;
                 ExchangeFolderInfo ExchangeSourceFolder = ExchangeFolder;
@@ -98,10 +97,6 @@ namespace PSTConverterWizard
                 messageIds.Clear();
                 folderIds.Clear();
                 storeMessages.Clear();
-                string StatusText = string.Empty;
-                int PageIndex = -1;
-                int PageCount = -1;
-                string ReceivedText = string.Empty;
                 string SourcePath = string.Empty;
 
                 try
@@ -125,9 +120,6 @@ namespace PSTConverterWizard
                     }
                     currentFolderName = RecipientText;
                     SetStatusMessage(-2);
-                    // CcText is a one-element Concat of SenderAddress, so it is equal to
-                    // SenderAddress.
-                    string CcText = string.Concat(new string[] { SenderAddress });
                     string BccText = MailboxName;
                     // Setting ItemCount to 1, which is not -1, makes each folder-walking loop
                     // below run at least once.
@@ -791,7 +783,6 @@ namespace PSTConverterWizard
                                                 {
                                                     Hash = GetLocalizedFolderName(ref Extension);
                                                 }
-                                                string Salt = Extension;
                                                 if (Hash.Length > 0) Extension = Hash;
                                                 // Category counts the segments handled. With split
                                                 // files on, the first segment is blanked, which
@@ -817,7 +808,6 @@ namespace PSTConverterWizard
                                                 {
                                                     Guid = GetLocalizedFolderName(ref BccText);
                                                 }
-                                                string Comment = BccText;
                                                 if (Guid.Length > 0) BccText = Guid;
                                                 if (MimeType.Length == 0)
                                                 {
@@ -897,7 +887,7 @@ namespace PSTConverterWizard
                                     if (!Directory.Exists(FolderPath + StringDecoder.Decode(3353) + Reason))
                                     {
                                         FolderPath = FolderPath + StringDecoder.Decode(3353) + Reason;
-                                        DirectoryInfo OutputDirectory = Directory.CreateDirectory(FolderPath);
+                                        Directory.CreateDirectory(FolderPath);
                                         OpimWriter.WriteOPIM(FolderPath, OPIMType.Directory);
                                     }
                                     else FolderPath = FolderPath + StringDecoder.Decode(3353) + Reason;
@@ -914,7 +904,7 @@ namespace PSTConverterWizard
                                     if (!Directory.Exists(FolderPath + StringDecoder.Decode(3353) + DirectoryName))
                                     {
                                         FolderPath = FolderPath + StringDecoder.Decode(3353) + DirectoryName;
-                                        DirectoryInfo InputDirectory = Directory.CreateDirectory(FolderPath);
+                                        Directory.CreateDirectory(FolderPath);
                                         OpimWriter.WriteOPIM(FolderPath, OPIMType.Directory);
                                     }
                                     else
@@ -968,7 +958,7 @@ namespace PSTConverterWizard
                                 selectedFolderPath = NormalizedPath;
                                 if (!Directory.Exists(FolderPath))
                                 {
-                                    DirectoryInfo BackupDirectory = Directory.CreateDirectory(FolderPath);
+                                    Directory.CreateDirectory(FolderPath);
                                 }
                                 if (!File.Exists(selectedFolderPath))
                                 {
@@ -1013,7 +1003,7 @@ namespace PSTConverterWizard
                                 selectedFolderPath = ArchiveName;
                                 if (!Directory.Exists(FolderPath))
                                 {
-                                    DirectoryInfo ArchiveDirectory = Directory.CreateDirectory(FolderPath);
+                                    Directory.CreateDirectory(FolderPath);
                                 }
                                 if (!File.Exists(selectedFolderPath))
                                 {
@@ -1090,7 +1080,7 @@ namespace PSTConverterWizard
                                 if (!Directory.Exists(FolderPath + StringDecoder.Decode(3353) + MessageText))
                                 {
                                     FolderPath = FolderPath + StringDecoder.Decode(3353) + MessageText;
-                                    DirectoryInfo ProfileDirectory = Directory.CreateDirectory(FolderPath);
+                                    Directory.CreateDirectory(FolderPath);
                                 }
                                 else FolderPath = FolderPath + StringDecoder.Decode(3353) + MessageText;
                                 BccText = BccText.Remove(0, ItemCount + 1);
@@ -1112,7 +1102,7 @@ namespace PSTConverterWizard
                                 if (!Directory.Exists(FolderPath + StringDecoder.Decode(3353) + ProfileName))
                                 {
                                     FolderPath = FolderPath + StringDecoder.Decode(3353) + ProfileName;
-                                    DirectoryInfo TempDirectory = Directory.CreateDirectory(FolderPath);
+                                    Directory.CreateDirectory(FolderPath);
                                 }
                                 else
                                 {
@@ -1213,7 +1203,6 @@ namespace PSTConverterWizard
                                 break;
                             }
                             SetStatusMessage(Sequence);
-                            string TableText = "";
                             if (isCancelRequested || cancelRequested)
                             {
                                 break;
@@ -1278,7 +1267,6 @@ namespace PSTConverterWizard
                             {
                             }
                             string ScriptText = string.Empty;
-                            string RawText = string.Empty;
                             // When the row has a linked id, the second query is scanned for the
                             // row with the same id, and its decoded column is added later to the
                             // saved ICS text. The scan stops at the first match.
@@ -1319,7 +1307,6 @@ namespace PSTConverterWizard
                             try
                             {
                                 Mode = OutputFolderPath + StringDecoder.Decode(38554) + Limit.ToString() + StringDecoder.Decode(38569);
-                                string ValueString = string.Empty;
                                 List<string> RecipientList = new List<string>();
                                 List<string> CcList = new List<string>();
                                 RecipientList.Add(ColumnText);
@@ -1468,7 +1455,6 @@ namespace PSTConverterWizard
                                             {
                                                 try
                                                 {
-                                                    string AttachmentText = string.Empty;
                                                     string AttachmentLabel = string.Empty;
                                                     // Each item is saved on its own and then appended to
                                                     // a combined file. A decoded separator goes before
@@ -1603,7 +1589,7 @@ namespace PSTConverterWizard
                                                     catch
                                                     {
                                                     }
-                                                    string SourceText = Client.AppendMessage(ExchangeSourceFolder.Uri, SourceMessage);
+                                                    Client.AppendMessage(ExchangeSourceFolder.Uri, SourceMessage);
                                                     Sequence++;
                                                 }
                                                 catch
@@ -1787,7 +1773,7 @@ namespace PSTConverterWizard
                                                     catch
                                                     {
                                                     }
-                                                    string DraftSubject = Client.AppendMessage(ExchangeSourceFolder.Uri, DraftMessage);
+                                                    Client.AppendMessage(ExchangeSourceFolder.Uri, DraftMessage);
                                                     Sequence++;
                                                 }
                                                 catch
@@ -1922,7 +1908,6 @@ namespace PSTConverterWizard
                                                 // file per folder.
                                                 MapiCalendarItem.StartDateTimeZone = null;
                                                 MapiCalendarItem.EndDateTimeZone = null;
-                                                string ReplyText = string.Empty;
                                                 string ReplySubject = string.Empty;
                                                 ReplySubject = FolderPath + StringDecoder.Decode(3353) + StringDecoder.Decode(38632) + Limit.ToString() + StringDecoder.Decode(38569);
                                                 string ReplyBody = string.Empty;
@@ -1998,7 +1983,6 @@ namespace PSTConverterWizard
                     try
                     {
                         string ReplyFooter = string.Empty;
-                        string ReplyMarker = SourcePath;
                         if (MailboxName.Length > 0)
                         {
                             ReplyFooter = StringDecoder.Decode(39615) + MailboxName;
