@@ -23,9 +23,6 @@ namespace PSTConverterWizard
         /// </summary>
         private async void Btn_Import_ClickAsync(object sender, EventArgs e)
         {
-            var pendingText = string.Empty;
-            var pendingPath = string.Empty;
-
             try
             {
                 // In single-file mode the output file is created once up front and every source
@@ -38,8 +35,6 @@ namespace PSTConverterWizard
                     this.pstStorage = PersonalStorage.Create(this.mailboxTextBox.Text.Trim(), FileFormatVersion.Unicode);
                     this.pstStorage.Store.ChangeDisplayName(this.logPath);
                 }
-
-                var includeSubfolders = true;
 
                 var currentMailbox = string.Empty;
                 string entryError = null;
@@ -282,13 +277,13 @@ namespace PSTConverterWizard
                 // closes.
                 this.ResetUiState();
 
-                var dr = TopMostMessageBox.Show(messageText, this.dialogCaption);
+                TopMostMessageBox.Show(messageText, this.dialogCaption);
 
                 if (this.useDefaultSettings)
                 {
                     messageText = StringDecoder.Decode(36864);
 
-                    var dr2 = TopMostMessageBox.Show(messageText, this.dialogCaption);
+                    TopMostMessageBox.Show(messageText, this.dialogCaption);
                 }
 
                 // Log is opened only if it exists in the export directory.
@@ -299,21 +294,19 @@ namespace PSTConverterWizard
 
                 if (Directory.Exists(lastSegment))
                 {
-                    Process pp = Process.Start(StringDecoder.Decode(37148), lastSegment);
+                    Process.Start(StringDecoder.Decode(37148), lastSegment);
                 }
 
                 messageText = null;
                 baseFileName = null;
                 lastSegment = null;
                 childPath = null;
-                pendingText = null;
-                pendingPath = null;
                 currentMailbox = null;
 
             }
             catch(Exception caughtException)
             {
-                var ds66 = System.Windows.Forms.MessageBox.Show(caughtException.Message);
+                System.Windows.Forms.MessageBox.Show(caughtException.Message);
                 this.ResetUiState();
             }
         }
