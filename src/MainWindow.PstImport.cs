@@ -52,11 +52,11 @@ namespace PSTConverterWizard
 
                         // Position of the last backslash; the text after it is the source entry's
                         // own name, and it stays empty when there is no backslash.
-                        var itemCount = this.srcMboxFiles[fileIndex].ToString().LastIndexOf('\\');
+                        var separatorIndex = this.srcMboxFiles[fileIndex].ToString().LastIndexOf('\\');
 
-                        if (itemCount != -1)
+                        if (separatorIndex != -1)
                         {
-                            folderPath = this.srcMboxFiles[fileIndex].ToString().Substring(itemCount + 1);
+                            folderPath = this.srcMboxFiles[fileIndex].ToString().Substring(separatorIndex + 1);
                         }
 
                         this.archiveDirectory = string.Empty;
@@ -70,22 +70,22 @@ namespace PSTConverterWizard
                                 try
                                 {
                                     folderPath = string.Empty;
-                                    var depth = -1;
+                                    var matchIndex = -1;
 
                                     // The first pending name found anywhere in the source path
                                     // wins, so list order decides which mailbox an entry belongs
                                     // to.
-                                    for (var childCount = 0; childCount < this.pendingFiles.Count; childCount++)
+                                    for (var pendingIndex = 0; pendingIndex < this.pendingFiles.Count; pendingIndex++)
                                     {
-                                        var folderPattern = this.pendingFiles[childCount];
+                                        var folderPattern = this.pendingFiles[pendingIndex];
                                         if (this.srcMboxFiles[fileIndex].ToString().IndexOf(folderPattern, 0, StringComparison.OrdinalIgnoreCase) != -1)
                                         {
-                                            depth = this.srcMboxFiles[fileIndex].ToString().IndexOf(folderPattern, 0, StringComparison.OrdinalIgnoreCase);
+                                            matchIndex = this.srcMboxFiles[fileIndex].ToString().IndexOf(folderPattern, 0, StringComparison.OrdinalIgnoreCase);
                                             folderPath = folderPattern;
 
                                             try
                                             {
-                                                this.archiveDirectory = this.srcMboxFiles[fileIndex].ToString().Substring(depth);
+                                                this.archiveDirectory = this.srcMboxFiles[fileIndex].ToString().Substring(matchIndex);
                                                 // What remains after the mailbox name is the entry's
                                                 // relative folder path inside that mailbox.
                                                 this.archiveDirectory = this.archiveDirectory.Substring(folderPath.Length);
@@ -133,11 +133,11 @@ namespace PSTConverterWizard
                                             // Tries up to 100 numbered names (mailbox name, separator,
                                             // 0 to 99) until one is free; if all 100 exist, the last
                                             // name is used anyway.
-                                            for (var messageCount = 0; messageCount < 100; messageCount++)
+                                            for (var suffixNumber = 0; suffixNumber < 100; suffixNumber++)
                                             {
                                                 displayName2 = this.mailboxTextBox.Text.Substring(0, this.mailboxTextBox.Text.Length - 4);
 
-                                                folderPath = currentMailbox + StringDecoder.Decode(12619) + messageCount;
+                                                folderPath = currentMailbox + StringDecoder.Decode(12619) + suffixNumber;
 
                                                 displayName2 = displayName2 + StringDecoder.Decode(12619) + folderPath + StringDecoder.Decode(15009);
 
@@ -247,21 +247,21 @@ namespace PSTConverterWizard
 
                 try
                 {
-                    var childName = StringDecoder.Decode(36685) + baseFileName;
-                    this.WriteLog(childName);
+                    var logEntry = StringDecoder.Decode(36685) + baseFileName;
+                    this.WriteLog(logEntry);
 
                     if (this.cancelRequested)
                         this.WriteLog(StringDecoder.Decode(36724));
                     else if (entryError == null)
                         this.WriteLog(StringDecoder.Decode(36779));
 
-                    childName = null;
+                    logEntry = null;
                 }
                 catch
                 {
                 }
 
-                string lastSegment = string.Empty;
+                string outputFolder = string.Empty;
 
                 // The output folder is the chosen path up to and including its last backslash;
                 // without one, nothing is opened.
@@ -269,8 +269,8 @@ namespace PSTConverterWizard
 
                 if (lastBackslashIndex != -1)
                 {
-                    lastSegment = this.mailboxTextBox.Text.Substring(0);
-                    lastSegment = lastSegment.Remove(lastBackslashIndex + 1);
+                    outputFolder = this.mailboxTextBox.Text.Substring(0);
+                    outputFolder = outputFolder.Remove(lastBackslashIndex + 1);
                 }
 
                 // UI is reset before the modal summary so the window is usable again once the box
@@ -287,20 +287,20 @@ namespace PSTConverterWizard
                 }
 
                 // Log is opened only if it exists in the export directory.
-                var childPath = this.exportDirectory + StringDecoder.Decode(3996);
+                var reportFilePath = this.exportDirectory + StringDecoder.Decode(3996);
 
-                if (File.Exists(childPath))
-                    Process.Start(StringDecoder.Decode(37148), childPath);
+                if (File.Exists(reportFilePath))
+                    Process.Start(StringDecoder.Decode(37148), reportFilePath);
 
-                if (Directory.Exists(lastSegment))
+                if (Directory.Exists(outputFolder))
                 {
-                    Process.Start(StringDecoder.Decode(37148), lastSegment);
+                    Process.Start(StringDecoder.Decode(37148), outputFolder);
                 }
 
                 messageText = null;
                 baseFileName = null;
-                lastSegment = null;
-                childPath = null;
+                outputFolder = null;
+                reportFilePath = null;
                 currentMailbox = null;
 
             }
