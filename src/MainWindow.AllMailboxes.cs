@@ -26,7 +26,7 @@ namespace PSTConverterWizard
                 int startIndex = strSourceDirectory.Length;
                 // Holds the last mailbox user switched to, so the two log lines are written once
                 // per user rather than once per file.
-                string pathSeparator = string.Empty;
+                string lastMailboxUser = string.Empty;
                 for (int i = 0; i < srcMboxFiles.Count; i++)
                 {
                     srcMdbFileLogName = string.Empty;
@@ -163,9 +163,9 @@ namespace PSTConverterWizard
                                         // impersonated mailbox.
                                         this.currentMailboxInfo = mailboxInfo;
                                         string currentUser = mailboxUser;
-                                        if (currentUser != pathSeparator)
+                                        if (currentUser != lastMailboxUser)
                                         {
-                                            // An empty user still updates pathSeparator but writes
+                                            // An empty user still updates lastMailboxUser but writes
                                             // no log lines.
                                             if (currentUser.Length > 0)
                                             {
@@ -182,7 +182,7 @@ namespace PSTConverterWizard
                                                 {
                                                 }
                                             }
-                                            pathSeparator = currentUser;
+                                            lastMailboxUser = currentUser;
                                         }
                                         mailboxInfo = null;
                                         currentUser = null;
@@ -309,7 +309,7 @@ namespace PSTConverterWizard
                 strInfo = null;
                 emailAddress = null;
                 filePath = null;
-                pathSeparator = null;
+                lastMailboxUser = null;
             }
             catch (Exception ex)
             {
