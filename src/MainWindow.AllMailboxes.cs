@@ -84,24 +84,24 @@ namespace PSTConverterWizard
                         this.notesPassword = subFolderName;
                         if (!this.allMailboxesCheckBox.Checked)
                         {
-                            IEWSClient siteFolders = this.Client;
-                            string siteFolderName = this.currentMailboxInfo.RootUri;
+                            IEWSClient ewsClient = this.Client;
+                            string rootFolderUri = this.currentMailboxInfo.RootUri;
                             if (splitFilesCheckBox.Checked)
                             {
                                 // When files are split, items go straight under the mailbox root;
                                 // otherwise they go into a subfolder named after the target.
-                                this.selectedExchangeFolder = siteFolders.GetFolderInfo(siteFolderName);
+                                this.selectedExchangeFolder = ewsClient.GetFolderInfo(rootFolderUri);
                             }
                             else
                             {
                                 // The subfolder is reused when it exists and created only when
                                 // FolderExists returns it as null.
-                                siteFolders.FolderExists(siteFolderName, subFolderName, out this.selectedExchangeFolder);
+                                ewsClient.FolderExists(rootFolderUri, subFolderName, out this.selectedExchangeFolder);
                                 if (this.selectedExchangeFolder == null)
-                                    this.selectedExchangeFolder = siteFolders.CreateFolder(siteFolderName, subFolderName);
+                                    this.selectedExchangeFolder = ewsClient.CreateFolder(rootFolderUri, subFolderName);
                             }
-                            siteFolders = null;
-                            siteFolderName = null;
+                            ewsClient = null;
+                            rootFolderUri = null;
                         }
                         else if (this.allMailboxesCheckBox.Checked)
                         {
