@@ -1141,11 +1141,11 @@ namespace PSTConverterWizard
                     {
                         return 0;
                     }
-                    int TempCount = 0;
+                    int RowsRead = 0;
                     int Sequence = 0;
                     string Mode = string.Empty;
                     int Limit = 0;
-                    int Offset = 0;
+                    int DuplicateCount = 0;
                     storeRecords.Clear();
                     OutputFolderPath = Path.GetTempPath();
                     OutputFolderPath = OutputFolderPath + "PSTConverterWizard";
@@ -1187,7 +1187,7 @@ namespace PSTConverterWizard
                     {
                         try
                         {
-                            TempCount++;
+                            RowsRead++;
                             // Limit takes the number of items converted so far. It numbers the
                             // temporary ICS files and is the value checked against the
                             // default-settings cap.
@@ -1312,7 +1312,7 @@ namespace PSTConverterWizard
                                 RecipientList.Add(ColumnText);
                                 CcList.Add(IndexText);
                                 MailAddressCollection ToAddresses = new MailAddressCollection();
-                                bool IsReplyExpected = false;
+                                bool IsDuplicate = false;
                                 try
                                 {
                                     // Duplicate detection compares the subject, start and end with
@@ -1323,14 +1323,14 @@ namespace PSTConverterWizard
                                     {
                                         if (CurrentQueueItem.Subject == ViewName && CurrentQueueItem.StartDate == Convert.ToDateTime(RecipientList[0]) && CurrentQueueItem.EndDate == Convert.ToDateTime(CcList[0]))
                                         {
-                                            IsReplyExpected = true;
+                                            IsDuplicate = true;
                                         }
                                     }
                                 }
                                 catch
                                 {
                                 }
-                                if (!IsReplyExpected)
+                                if (!IsDuplicate)
                                 {
                                     AppointmentRecord PreviousQueueItem = new AppointmentRecord();
                                     PreviousQueueItem.Subject = ViewName;
@@ -1340,12 +1340,12 @@ namespace PSTConverterWizard
                                 }
                                 else
                                 {
-                                    // A duplicate counts toward TempCount but is not converted, so
-                                    // Offset counts the rows that were skipped.
-                                    Offset++;
+                                    // A duplicate counts toward RowsRead but is not converted, so
+                                    // DuplicateCount counts the rows that were skipped.
+                                    DuplicateCount++;
                                     Limit--;
                                 }
-                                if (!IsReplyExpected)
+                                if (!IsDuplicate)
                                 {
                                     string QueueText = RecipientList[0];
                                     string QueueKey = CcList[0];
@@ -1995,8 +1995,8 @@ namespace PSTConverterWizard
                         // The log shows the converted count, and the count of rows read when there
                         // were any. For example, 10 rows with 2 duplicates log the values 8 and
                         // 10.
-                        if (TempCount > 0)
-                            ReplyFooter = StringDecoder.Decode(39630) + StringDecoder.Decode(15771) + Sequence.ToString() + StringDecoder.Decode(19500) + TempCount.ToString();
+                        if (RowsRead > 0)
+                            ReplyFooter = StringDecoder.Decode(39630) + StringDecoder.Decode(15771) + Sequence.ToString() + StringDecoder.Decode(19500) + RowsRead.ToString();
                         else
                             ReplyFooter = StringDecoder.Decode(39630) + StringDecoder.Decode(15771) + Sequence.ToString();
                         WriteLog(ReplyFooter);
