@@ -68,7 +68,7 @@ namespace PSTConverterWizard
                 bool IsCalendar = true;
                 bool IsContacts = false;
                 FileStream OutputStream = null;
-                string MessageId = string.Empty;
+                string StorageDbPath = string.Empty;
                 // This reads the attributes of strSourceDirectory. If that path does not exist,
                 // the exception skips the whole method through the outer catch, which logs it and
                 // returns 0 without converting anything.
@@ -1164,15 +1164,14 @@ namespace PSTConverterWizard
                     catch { }
                     try
                     {
-                        MessageId = FileName;
+                        StorageDbPath = FileName;
                         // The rows are read from a companion file whose path is FileName with
                         // "DataMgration" replaced by "Storage". If that file is missing, the
                         // method returns 0 and nothing is converted.
-                        MessageId = MessageId.Replace("DataMgration", "Storage");
-                        bool HasMore = false;
+                        StorageDbPath = StorageDbPath.Replace("DataMgration", "Storage");
 
-                        if (File.Exists(MessageId))
-                            await ViewModel.OpenDatabaseAsync(MessageId, HasMore);
+                        if (File.Exists(StorageDbPath))
+                            await ViewModel.OpenDatabaseAsync(StorageDbPath, false);
                         else
                             return 0;
                     }
