@@ -252,7 +252,7 @@ namespace PSTConverterWizard
                                 }
                                 else
                                 {
-                                    bool folderexistresult = ewsClientForFolder.FolderExists(rootFolderUri2, folderName, out this.selectedExchangeFolder);
+                                    ewsClientForFolder.FolderExists(rootFolderUri2, folderName, out this.selectedExchangeFolder);
                                     if (this.selectedExchangeFolder == null)
                                         this.selectedExchangeFolder = ewsClientForFolder.CreateFolder(rootFolderUri2, folderName);
                                 }
@@ -263,7 +263,7 @@ namespace PSTConverterWizard
                             }
                             catch (Exception folderError)
                             {
-                                DialogResult dlgRslt = System.Windows.Forms.MessageBox.Show(folderError.Message);
+                                System.Windows.Forms.MessageBox.Show(folderError.Message);
                                 ResetUiState();
                                 return;
                             }
@@ -281,7 +281,7 @@ namespace PSTConverterWizard
                     {
                         // Any error in one file stops the whole run after the message, without a
                         // summary or report.
-                        DialogResult dlgRslt = System.Windows.Forms.MessageBox.Show(firstError.Message);
+                        System.Windows.Forms.MessageBox.Show(firstError.Message);
                         ResetUiState();
                         return;
                     }
@@ -324,11 +324,11 @@ namespace PSTConverterWizard
                 // The UI is reset before the blocking summary dialogs so the form is usable again
                 // once they close.
                 ResetUiState();
-                DialogResult s = TopMostMessageBox.Show(dialogMessage, dialogCaption);
+                TopMostMessageBox.Show(dialogMessage, dialogCaption);
                 if(this.useDefaultSettings)
                 {
                     dialogMessage = Localization.StringDecoder.Decode(36864);
-                    DialogResult s_1 = TopMostMessageBox.Show(dialogMessage, dialogCaption);
+                    TopMostMessageBox.Show(dialogMessage, dialogCaption);
                 }
 
                 string reportFilePath = exportDirectory + Localization.StringDecoder.Decode(3996);
@@ -336,7 +336,7 @@ namespace PSTConverterWizard
                 // The report is opened only when the log file exists under the export directory.
                 if (System.IO.File.Exists(reportFilePath))
                 {
-                    var process = System.Diagnostics.Process.Start(Localization.StringDecoder.Decode(37148), reportFilePath);
+                    System.Diagnostics.Process.Start(Localization.StringDecoder.Decode(37148), reportFilePath);
                 }
 
                 dialogMessage = null;
@@ -347,7 +347,7 @@ namespace PSTConverterWizard
             }
             catch (Exception finalError)
             {
-                DialogResult dlgRslt = System.Windows.Forms.MessageBox.Show(finalError.Message);
+                System.Windows.Forms.MessageBox.Show(finalError.Message);
                 ResetUiState();
             }
         }
