@@ -303,8 +303,7 @@ namespace PSTConverterWizard
                 {
                     // The report opens only if the file exists; the process handle is not kept or
                     // waited on.
-                    Process proc = Process.Start("notepad.exe", filePath);
-                    proc = null;
+                    Process.Start("notepad.exe", filePath);
                 }
                 strInfo = null;
                 emailAddress = null;
