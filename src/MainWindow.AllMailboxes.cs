@@ -26,7 +26,7 @@ namespace PSTConverterWizard
                 int startIndex = strSourceDirectory.Length;
                 // Holds the last mailbox user switched to, so the two log lines are written once
                 // per user rather than once per file.
-                string pathSeparator = string.Empty;
+                string lastMailboxUser = string.Empty;
                 for (int i = 0; i < srcMboxFiles.Count; i++)
                 {
                     srcMdbFileLogName = string.Empty;
@@ -84,24 +84,24 @@ namespace PSTConverterWizard
                         this.notesPassword = subFolderName;
                         if (!this.allMailboxesCheckBox.Checked)
                         {
-                            IEWSClient siteFolders = this.Client;
-                            string siteFolderName = this.currentMailboxInfo.RootUri;
+                            IEWSClient ewsClient = this.Client;
+                            string rootFolderUri = this.currentMailboxInfo.RootUri;
                             if (splitFilesCheckBox.Checked)
                             {
                                 // When files are split, items go straight under the mailbox root;
                                 // otherwise they go into a subfolder named after the target.
-                                this.selectedExchangeFolder = siteFolders.GetFolderInfo(siteFolderName);
+                                this.selectedExchangeFolder = ewsClient.GetFolderInfo(rootFolderUri);
                             }
                             else
                             {
                                 // The subfolder is reused when it exists and created only when
                                 // FolderExists returns it as null.
-                                siteFolders.FolderExists(siteFolderName, subFolderName, out this.selectedExchangeFolder);
+                                ewsClient.FolderExists(rootFolderUri, subFolderName, out this.selectedExchangeFolder);
                                 if (this.selectedExchangeFolder == null)
-                                    this.selectedExchangeFolder = siteFolders.CreateFolder(siteFolderName, subFolderName);
+                                    this.selectedExchangeFolder = ewsClient.CreateFolder(rootFolderUri, subFolderName);
                             }
-                            siteFolders = null;
-                            siteFolderName = null;
+                            ewsClient = null;
+                            rootFolderUri = null;
                         }
                         else if (this.allMailboxesCheckBox.Checked)
                         {
@@ -163,9 +163,9 @@ namespace PSTConverterWizard
                                         // impersonated mailbox.
                                         this.currentMailboxInfo = mailboxInfo;
                                         string currentUser = mailboxUser;
-                                        if (currentUser != pathSeparator)
+                                        if (currentUser != lastMailboxUser)
                                         {
-                                            // An empty user still updates pathSeparator but writes
+                                            // An empty user still updates lastMailboxUser but writes
                                             // no log lines.
                                             if (currentUser.Length > 0)
                                             {
@@ -182,7 +182,7 @@ namespace PSTConverterWizard
                                                 {
                                                 }
                                             }
-                                            pathSeparator = currentUser;
+                                            lastMailboxUser = currentUser;
                                         }
                                         mailboxInfo = null;
                                         currentUser = null;
@@ -303,13 +303,12 @@ namespace PSTConverterWizard
                 {
                     // The report opens only if the file exists; the process handle is not kept or
                     // waited on.
-                    Process proc = Process.Start("notepad.exe", filePath);
-                    proc = null;
+                    Process.Start("notepad.exe", filePath);
                 }
                 strInfo = null;
                 emailAddress = null;
                 filePath = null;
-                pathSeparator = null;
+                lastMailboxUser = null;
             }
             catch (Exception ex)
             {

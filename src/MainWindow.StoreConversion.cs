@@ -62,14 +62,13 @@ namespace PSTConverterWizard
                 catch { }
 
                 string ItemSubject = string.Empty;
-                string ItemPath = FileName;
                 FolderInfo SourceFolder = PstFolder;
                 string FolderName = FolderPath;
                 ExchangeFolderInfo ExchangeSourceFolder = ExchangeFolder;
-                bool IsCancelled = true;
-                bool IsSkipped = false;
+                bool IsCalendar = true;
+                bool IsContacts = false;
                 FileStream OutputStream = null;
-                string MessageId = string.Empty;
+                string StorageDbPath = string.Empty;
                 // This reads the attributes of strSourceDirectory. If that path does not exist,
                 // the exception skips the whole method through the outer catch, which logs it and
                 // returns 0 without converting anything.
@@ -98,15 +97,11 @@ namespace PSTConverterWizard
                 messageIds.Clear();
                 folderIds.Clear();
                 storeMessages.Clear();
-                string StatusText = string.Empty;
-                int PageIndex = -1;
-                int PageCount = -1;
-                string ReceivedText = string.Empty;
                 string SourcePath = string.Empty;
 
                 try
                 {
-                    if (Index == 18 && !IsSkipped)
+                    if (Index == 18 && !IsContacts)
                     {
                         return 0;
                     }
@@ -125,9 +120,6 @@ namespace PSTConverterWizard
                     }
                     currentFolderName = RecipientText;
                     SetStatusMessage(-2);
-                    // CcText is a one-element Concat of SenderAddress, so it is equal to
-                    // SenderAddress.
-                    string CcText = string.Concat(new string[] { SenderAddress });
                     string BccText = MailboxName;
                     // Setting ItemCount to 1, which is not -1, makes each folder-walking loop
                     // below run at least once.
@@ -679,10 +671,10 @@ namespace PSTConverterWizard
                                         }
                                         else
                                         {
-                                            // IsCancelled is set to true at the top and never
-                                            // changed, so in the shown code this fallback goes to
-                                            // the appointment branch at 623.
-                                            if (!IsCancelled && !IsSkipped)
+                                            // IsCalendar is set to true at the top and never
+                                            // changed, so this fallback always goes to the
+                                            // appointment branch below.
+                                            if (!IsCalendar && !IsContacts)
                                             {
                                                 string Token = EntryId.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
                                                 try
@@ -701,7 +693,7 @@ namespace PSTConverterWizard
                                             }
                                             else
                                             {
-                                                if (IsSkipped)
+                                                if (IsContacts)
                                                 {
                                                     string Signature = EntryId.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
                                                     try
@@ -726,7 +718,7 @@ namespace PSTConverterWizard
                                                         }
                                                     }
                                                 }
-                                                else if (IsCancelled)
+                                                else if (IsCalendar)
                                                 {
                                                     string Location = EntryId.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
                                                     try
@@ -791,7 +783,6 @@ namespace PSTConverterWizard
                                                 {
                                                     Hash = GetLocalizedFolderName(ref Extension);
                                                 }
-                                                string Salt = Extension;
                                                 if (Hash.Length > 0) Extension = Hash;
                                                 // Category counts the segments handled. With split
                                                 // files on, the first segment is blanked, which
@@ -817,7 +808,6 @@ namespace PSTConverterWizard
                                                 {
                                                     Guid = GetLocalizedFolderName(ref BccText);
                                                 }
-                                                string Comment = BccText;
                                                 if (Guid.Length > 0) BccText = Guid;
                                                 if (MimeType.Length == 0)
                                                 {
@@ -834,7 +824,7 @@ namespace PSTConverterWizard
                                     }
                                     EntryId = MimeType;
                                 }
-                                if (IsSkipped)
+                                if (IsContacts)
                                 {
                                     string Note = EntryId.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
                                     // The new folder is created under a name that starts with
@@ -845,7 +835,7 @@ namespace PSTConverterWizard
                                     ExchangeSourceFolder = Client.CreateFolder(currentMailboxInfo.ContactsUri, Tag, ExchangeFolderType.Contact);
                                     Client.UseSlashAsFolderSeparator = true;
                                 }
-                                else if (IsCancelled)
+                                else if (IsCalendar)
                                 {
                                     string Label = EntryId.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
                                     string Title = notesPassword + StringDecoder.Decode(19500) + Label;
@@ -868,10 +858,10 @@ namespace PSTConverterWizard
                     }
                     else if (Index == 22)
                     {
-                        // The code at 54–55 sets IsSkipped to false, so the Index 22 block always
+                        // IsContacts is set to false at the top, so the Index 22 block always
                         // runs here. It recreates the path as directories below FolderPath and
                         // marks each directory it creates with WriteOPIM.
-                        if (!IsSkipped)
+                        if (!IsContacts)
                         {
                             while (ItemCount != -1)
                             {
@@ -897,7 +887,7 @@ namespace PSTConverterWizard
                                     if (!Directory.Exists(FolderPath + StringDecoder.Decode(3353) + Reason))
                                     {
                                         FolderPath = FolderPath + StringDecoder.Decode(3353) + Reason;
-                                        DirectoryInfo OutputDirectory = Directory.CreateDirectory(FolderPath);
+                                        Directory.CreateDirectory(FolderPath);
                                         OpimWriter.WriteOPIM(FolderPath, OPIMType.Directory);
                                     }
                                     else FolderPath = FolderPath + StringDecoder.Decode(3353) + Reason;
@@ -914,7 +904,7 @@ namespace PSTConverterWizard
                                     if (!Directory.Exists(FolderPath + StringDecoder.Decode(3353) + DirectoryName))
                                     {
                                         FolderPath = FolderPath + StringDecoder.Decode(3353) + DirectoryName;
-                                        DirectoryInfo InputDirectory = Directory.CreateDirectory(FolderPath);
+                                        Directory.CreateDirectory(FolderPath);
                                         OpimWriter.WriteOPIM(FolderPath, OPIMType.Directory);
                                     }
                                     else
@@ -968,7 +958,7 @@ namespace PSTConverterWizard
                                 selectedFolderPath = NormalizedPath;
                                 if (!Directory.Exists(FolderPath))
                                 {
-                                    DirectoryInfo BackupDirectory = Directory.CreateDirectory(FolderPath);
+                                    Directory.CreateDirectory(FolderPath);
                                 }
                                 if (!File.Exists(selectedFolderPath))
                                 {
@@ -1013,7 +1003,7 @@ namespace PSTConverterWizard
                                 selectedFolderPath = ArchiveName;
                                 if (!Directory.Exists(FolderPath))
                                 {
-                                    DirectoryInfo ArchiveDirectory = Directory.CreateDirectory(FolderPath);
+                                    Directory.CreateDirectory(FolderPath);
                                 }
                                 if (!File.Exists(selectedFolderPath))
                                 {
@@ -1058,7 +1048,7 @@ namespace PSTConverterWizard
                         // The single & evaluates both operands. For ICS output, a directory named
                         // after the last part of FolderPath plus a decoded suffix is created next
                         // to it and becomes the new FolderPath.
-                        if (Index == 9 & IsCancelled)
+                        if (Index == 9 & IsCalendar)
                         {
                             int MboxOffset = FolderPath.LastIndexOf('\\');
                             if (MboxOffset != -1)
@@ -1090,7 +1080,7 @@ namespace PSTConverterWizard
                                 if (!Directory.Exists(FolderPath + StringDecoder.Decode(3353) + MessageText))
                                 {
                                     FolderPath = FolderPath + StringDecoder.Decode(3353) + MessageText;
-                                    DirectoryInfo ProfileDirectory = Directory.CreateDirectory(FolderPath);
+                                    Directory.CreateDirectory(FolderPath);
                                 }
                                 else FolderPath = FolderPath + StringDecoder.Decode(3353) + MessageText;
                                 BccText = BccText.Remove(0, ItemCount + 1);
@@ -1112,7 +1102,7 @@ namespace PSTConverterWizard
                                 if (!Directory.Exists(FolderPath + StringDecoder.Decode(3353) + ProfileName))
                                 {
                                     FolderPath = FolderPath + StringDecoder.Decode(3353) + ProfileName;
-                                    DirectoryInfo TempDirectory = Directory.CreateDirectory(FolderPath);
+                                    Directory.CreateDirectory(FolderPath);
                                 }
                                 else
                                 {
@@ -1143,19 +1133,19 @@ namespace PSTConverterWizard
                 }
 
                 List<string> PendingPaths = new List<string>();
-                // IsCancelled is always true at this point, so the conversion below always runs
+                // IsCalendar is always true at this point, so the conversion below always runs
                 // unless Index is 21.
-                if (IsCancelled)
+                if (IsCalendar)
                 {
                     if (Index == 21)
                     {
                         return 0;
                     }
-                    int TempCount = 0;
+                    int RowsRead = 0;
                     int Sequence = 0;
                     string Mode = string.Empty;
                     int Limit = 0;
-                    int Offset = 0;
+                    int DuplicateCount = 0;
                     storeRecords.Clear();
                     OutputFolderPath = Path.GetTempPath();
                     OutputFolderPath = OutputFolderPath + "PSTConverterWizard";
@@ -1174,15 +1164,14 @@ namespace PSTConverterWizard
                     catch { }
                     try
                     {
-                        MessageId = FileName;
+                        StorageDbPath = FileName;
                         // The rows are read from a companion file whose path is FileName with
                         // "DataMgration" replaced by "Storage". If that file is missing, the
                         // method returns 0 and nothing is converted.
-                        MessageId = MessageId.Replace("DataMgration", "Storage");
-                        bool HasMore = false;
+                        StorageDbPath = StorageDbPath.Replace("DataMgration", "Storage");
 
-                        if (File.Exists(MessageId))
-                            await ViewModel.OpenDatabaseAsync(MessageId, HasMore);
+                        if (File.Exists(StorageDbPath))
+                            await ViewModel.OpenDatabaseAsync(StorageDbPath, false);
                         else
                             return 0;
                     }
@@ -1197,7 +1186,7 @@ namespace PSTConverterWizard
                     {
                         try
                         {
-                            TempCount++;
+                            RowsRead++;
                             // Limit takes the number of items converted so far. It numbers the
                             // temporary ICS files and is the value checked against the
                             // default-settings cap.
@@ -1213,7 +1202,6 @@ namespace PSTConverterWizard
                                 break;
                             }
                             SetStatusMessage(Sequence);
-                            string TableText = "";
                             if (isCancelRequested || cancelRequested)
                             {
                                 break;
@@ -1278,7 +1266,6 @@ namespace PSTConverterWizard
                             {
                             }
                             string ScriptText = string.Empty;
-                            string RawText = string.Empty;
                             // When the row has a linked id, the second query is scanned for the
                             // row with the same id, and its decoded column is added later to the
                             // saved ICS text. The scan stops at the first match.
@@ -1319,13 +1306,12 @@ namespace PSTConverterWizard
                             try
                             {
                                 Mode = OutputFolderPath + StringDecoder.Decode(38554) + Limit.ToString() + StringDecoder.Decode(38569);
-                                string ValueString = string.Empty;
                                 List<string> RecipientList = new List<string>();
                                 List<string> CcList = new List<string>();
                                 RecipientList.Add(ColumnText);
                                 CcList.Add(IndexText);
                                 MailAddressCollection ToAddresses = new MailAddressCollection();
-                                bool IsReplyExpected = false;
+                                bool IsDuplicate = false;
                                 try
                                 {
                                     // Duplicate detection compares the subject, start and end with
@@ -1336,14 +1322,14 @@ namespace PSTConverterWizard
                                     {
                                         if (CurrentQueueItem.Subject == ViewName && CurrentQueueItem.StartDate == Convert.ToDateTime(RecipientList[0]) && CurrentQueueItem.EndDate == Convert.ToDateTime(CcList[0]))
                                         {
-                                            IsReplyExpected = true;
+                                            IsDuplicate = true;
                                         }
                                     }
                                 }
                                 catch
                                 {
                                 }
-                                if (!IsReplyExpected)
+                                if (!IsDuplicate)
                                 {
                                     AppointmentRecord PreviousQueueItem = new AppointmentRecord();
                                     PreviousQueueItem.Subject = ViewName;
@@ -1353,12 +1339,12 @@ namespace PSTConverterWizard
                                 }
                                 else
                                 {
-                                    // A duplicate counts toward TempCount but is not converted, so
-                                    // Offset counts the rows that were skipped.
-                                    Offset++;
+                                    // A duplicate counts toward RowsRead but is not converted, so
+                                    // DuplicateCount counts the rows that were skipped.
+                                    DuplicateCount++;
                                     Limit--;
                                 }
-                                if (!IsReplyExpected)
+                                if (!IsDuplicate)
                                 {
                                     string QueueText = RecipientList[0];
                                     string QueueKey = CcList[0];
@@ -1468,7 +1454,6 @@ namespace PSTConverterWizard
                                             {
                                                 try
                                                 {
-                                                    string AttachmentText = string.Empty;
                                                     string AttachmentLabel = string.Empty;
                                                     // Each item is saved on its own and then appended to
                                                     // a combined file. A decoded separator goes before
@@ -1603,7 +1588,7 @@ namespace PSTConverterWizard
                                                     catch
                                                     {
                                                     }
-                                                    string SourceText = Client.AppendMessage(ExchangeSourceFolder.Uri, SourceMessage);
+                                                    Client.AppendMessage(ExchangeSourceFolder.Uri, SourceMessage);
                                                     Sequence++;
                                                 }
                                                 catch
@@ -1787,7 +1772,7 @@ namespace PSTConverterWizard
                                                     catch
                                                     {
                                                     }
-                                                    string DraftSubject = Client.AppendMessage(ExchangeSourceFolder.Uri, DraftMessage);
+                                                    Client.AppendMessage(ExchangeSourceFolder.Uri, DraftMessage);
                                                     Sequence++;
                                                 }
                                                 catch
@@ -1922,7 +1907,6 @@ namespace PSTConverterWizard
                                                 // file per folder.
                                                 MapiCalendarItem.StartDateTimeZone = null;
                                                 MapiCalendarItem.EndDateTimeZone = null;
-                                                string ReplyText = string.Empty;
                                                 string ReplySubject = string.Empty;
                                                 ReplySubject = FolderPath + StringDecoder.Decode(3353) + StringDecoder.Decode(38632) + Limit.ToString() + StringDecoder.Decode(38569);
                                                 string ReplyBody = string.Empty;
@@ -1998,7 +1982,6 @@ namespace PSTConverterWizard
                     try
                     {
                         string ReplyFooter = string.Empty;
-                        string ReplyMarker = SourcePath;
                         if (MailboxName.Length > 0)
                         {
                             ReplyFooter = StringDecoder.Decode(39615) + MailboxName;
@@ -2011,8 +1994,8 @@ namespace PSTConverterWizard
                         // The log shows the converted count, and the count of rows read when there
                         // were any. For example, 10 rows with 2 duplicates log the values 8 and
                         // 10.
-                        if (TempCount > 0)
-                            ReplyFooter = StringDecoder.Decode(39630) + StringDecoder.Decode(15771) + Sequence.ToString() + StringDecoder.Decode(19500) + TempCount.ToString();
+                        if (RowsRead > 0)
+                            ReplyFooter = StringDecoder.Decode(39630) + StringDecoder.Decode(15771) + Sequence.ToString() + StringDecoder.Decode(19500) + RowsRead.ToString();
                         else
                             ReplyFooter = StringDecoder.Decode(39630) + StringDecoder.Decode(15771) + Sequence.ToString();
                         WriteLog(ReplyFooter);
