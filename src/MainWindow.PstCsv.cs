@@ -8,9 +8,6 @@ namespace PSTConverterWizard {
     
     public partial class MainWindow : System.Windows.Forms.Form {
 
-        #region windows forms defined
-        #region private field
-        #region private method
         #region CheckPstSize
 
         /// <summary>
@@ -309,9 +306,6 @@ namespace PSTConverterWizard {
             }
             return strCSV;
         }
-        #endregion 
-        #endregion 
-        #endregion 
         #endregion 
     }
 }
