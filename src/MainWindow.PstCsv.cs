@@ -48,9 +48,9 @@ namespace PSTConverterWizard {
                     string tmpTreePath = (logPath + (@"(" + (pstItemCount.ToString() + ")")));
                     newStorage.Store.ChangeDisplayName(tmpTreePath);
                     string strCurrentFolderName = string.Empty;
-                    int num = exportFolderPath.LastIndexOf('\\');
+                    int lastBackslash = exportFolderPath.LastIndexOf('\\');
                     // With no backslash in exportFolderPath the top folder name stays empty.
-                    if ((num != -1)) strCurrentFolderName = exportFolderPath.Substring((num + 1));
+                    if ((lastBackslash != -1)) strCurrentFolderName = exportFolderPath.Substring((lastBackslash + 1));
                     try {
                         Aspose.Email.Storage.Pst.FolderInfo folderInfo_Write_Sub = newStorage.RootFolder.AddSubFolder(strCurrentFolderName);
                         oldStorage.Dispose();
@@ -67,18 +67,18 @@ namespace PSTConverterWizard {
                     try {
                         string tmpstrCurrentFolder = strCurrentFolder;
                         // Starts at 1 only so the loop body runs at least once.
-                        int num2 = 1;
+                        int backslashIndex = 1;
                         // Rebuilds strCurrentFolder one backslash-separated segment at a time,
                         // reusing an existing subfolder or adding it. "Inbox\Work\Old" walks
                         // Inbox, then Work, then Old, and leaves folderInfo_Write on Old.
-                        while ((num2 != -1)) {
-                            num2 = tmpstrCurrentFolder.IndexOf('\\');
-                            if ((num2 != -1)) {
-                                string tmpstrFilderName = tmpstrCurrentFolder.Substring(0, num2);
+                        while ((backslashIndex != -1)) {
+                            backslashIndex = tmpstrCurrentFolder.IndexOf('\\');
+                            if ((backslashIndex != -1)) {
+                                string tmpstrFilderName = tmpstrCurrentFolder.Substring(0, backslashIndex);
                                 Aspose.Email.Storage.Pst.FolderInfo tmpfolderInfo_Write_Sub = folderInfo_Write.GetSubFolder(tmpstrFilderName);
                                 if ((tmpfolderInfo_Write_Sub == null)) folderInfo_Write = folderInfo_Write.AddSubFolder(tmpstrFilderName);
                                 else folderInfo_Write = tmpfolderInfo_Write_Sub;
-                                tmpstrCurrentFolder = tmpstrCurrentFolder.Remove(0, (num2 + 1));
+                                tmpstrCurrentFolder = tmpstrCurrentFolder.Remove(0, (backslashIndex + 1));
                             } else {
                                 Aspose.Email.Storage.Pst.FolderInfo tmpfolderInfo_Write_Sub = folderInfo_Write.GetSubFolder(tmpstrCurrentFolder);
                                 if ((tmpfolderInfo_Write_Sub == null)) {
