@@ -82,8 +82,7 @@ namespace PSTConverterWizard {
                             } else {
                                 Aspose.Email.Storage.Pst.FolderInfo tmpfolderInfo_Write_Sub = folderInfo_Write.GetSubFolder(tmpstrCurrentFolder);
                                 if ((tmpfolderInfo_Write_Sub == null)) {
-                                    Aspose.Email.Storage.Pst.FolderInfo tmpfolderInfo_Write_Sub2 = folderInfo_Write.AddSubFolder(tmpstrCurrentFolder);
-                                    folderInfo_Write = tmpfolderInfo_Write_Sub2;
+                                    folderInfo_Write = folderInfo_Write.AddSubFolder(tmpstrCurrentFolder);
                                 } else folderInfo_Write = tmpfolderInfo_Write_Sub;
                                 break;
                             }
