@@ -101,7 +101,7 @@ namespace PSTConverterWizard {
         /// with a trailing comma. A field whose property throws or is null becomes "" so the column
         /// count stays fixed.
         /// </summary>
-        private string MessageToCsvLine(Aspose.Email.Mapi.MapiMessage message, Aspose.Email.MailMessage strBuilder, string outputAttFilePath) {
+        private string MessageToCsvLine(Aspose.Email.Mapi.MapiMessage message, Aspose.Email.MailMessage mailMessage, string outputAttFilePath) {
             string strCSV = string.Empty;
             try {
                 char tangChar = '"';
@@ -237,26 +237,26 @@ namespace PSTConverterWizard {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
                 try {
-                    System.DateTime tmpStr = Convert.ToDateTime(message.StartDate);
-                    strCSV += tangChar + tmpStr.ToString() + tangChar + kanmaChar;
+                    System.DateTime startDate = Convert.ToDateTime(message.StartDate);
+                    strCSV += tangChar + startDate.ToString() + tangChar + kanmaChar;
                 } catch {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
                 try {
-                    System.DateTime tmpStr = Convert.ToDateTime(message.EndDate);
-                    strCSV += tangChar + tmpStr.ToString() + tangChar + kanmaChar;
+                    System.DateTime endDate = Convert.ToDateTime(message.EndDate);
+                    strCSV += tangChar + endDate.ToString() + tangChar + kanmaChar;
                 } catch {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
                 try {
-                    bool tmpStr = message.IsAllDay;
-                    strCSV += tangChar + tmpStr.ToString() + tangChar + kanmaChar;
+                    bool isAllDay = message.IsAllDay;
+                    strCSV += tangChar + isAllDay.ToString() + tangChar + kanmaChar;
                 } catch {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
                 try {
-                    bool tmpStr = message.ReminderSet;
-                    if ((tmpStr == true)) {
+                    bool reminderSet = message.ReminderSet;
+                    if ((reminderSet == true)) {
                         string tmpreminderstr = "True";
                         strCSV += tangChar + tmpreminderstr + tangChar + kanmaChar;
                     } else strCSV += tangChar + "False" + tangChar + kanmaChar;
@@ -282,10 +282,10 @@ namespace PSTConverterWizard {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
                 try {
-                    string[] tmpStr = message.Categories;
+                    string[] categories = message.Categories;
                     // Only the first category is written; a null or empty array throws and yields
                     // "".
-                    strCSV += tangChar + DoubleQuotes(tmpStr[0]) + tangChar + kanmaChar;
+                    strCSV += tangChar + DoubleQuotes(categories[0]) + tangChar + kanmaChar;
                 } catch {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
