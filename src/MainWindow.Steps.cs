@@ -86,7 +86,7 @@ namespace PSTConverterWizard
             else if (exportMode == 4)
             {
                 searchFolder = mailboxTextBox.Text + ".tar.gz";
-                ReadCalendarFromAllSourceFoldersFilesAndFolders();
+                ExportToTarGz();
             }
             else if (!scanWorker.IsBusy)
                 scanWorker.RunWorkerAsync();

@@ -8,7 +8,7 @@ namespace PSTConverterWizard {
 
 public partial class MainWindow : Form{
 
-	private async void ReadCalendarFromAllSourceFoldersFilesAndFolders() {
+	private async void ExportToTarGz() {
 		try {
 			string readError = null;
 			for (int i=0; i<srcMboxFiles.Count; i = (i + 1)) {
