@@ -102,10 +102,10 @@ public partial class MainWindow : Form{
 		}
 	}
         // getting information from files and folders
-        public async Task<int> ScanFoldersAsync(string str1, TreeNode nt1) {  // this is only a graphical reader
+        public async Task<int> ScanFoldersAsync(string folderPath, TreeNode parentNode) {  // this is only a graphical reader
             try {
                 string currentPath = string.Empty;
-                string[] fileEntriesOnly = System.IO.Directory.GetFiles(str1, StringDecoder.Decode(25579), SearchOption.TopDirectoryOnly);
+                string[] fileEntriesOnly = System.IO.Directory.GetFiles(folderPath, StringDecoder.Decode(25579), SearchOption.TopDirectoryOnly);
                 if (fileEntriesOnly.Length != 0) { // checks file enteries
                     string fnme = string.Empty; // file name
                     bool found = false;
@@ -123,7 +123,7 @@ public partial class MainWindow : Form{
                         fnameOnly = fnme.ToString().Substring( charLoc + 1);
                     }
                     if (found) {
-                        fileTree.Invoke(new Add(Add1), new object[] { nt1, fnameOnly, 6, 6 });
+                        fileTree.Invoke(new Add(Add1), new object[] { parentNode, fnameOnly, 6, 6 });
                         TreeNode fileNode = folderTreeNode;
                         fileTree.Invoke(new Add(Add1), new object[] { fileNode, StringDecoder.Decode(39730), 2, 2 });
                         fileNode = folderTreeNode;
@@ -133,18 +133,18 @@ public partial class MainWindow : Form{
                     fnameOnly = null;
                 }
                 currentPath = string.Empty;
-                string[] subDirectories = System.IO.Directory.GetDirectories(str1, StringDecoder.Decode(25579), SearchOption.TopDirectoryOnly);
+                string[] subDirectories = System.IO.Directory.GetDirectories(folderPath, StringDecoder.Decode(25579), SearchOption.TopDirectoryOnly);
                 for (int iTmp2 = 0; iTmp2 < subDirectories.Length; iTmp2++) {
                     if (isCancelRequested) { break;}
                     currentPath = subDirectories[iTmp2];
-                    string subF1 = string.Empty;
+                    string folderName = string.Empty;
                     int charLoc = currentPath.ToString().LastIndexOf('\\');
                     if (charLoc != -1){  //Not -1
-                        subF1 = currentPath.ToString().Substring( charLoc + 1);
+                        folderName = currentPath.ToString().Substring( charLoc + 1);
                     }
                     bool proceedFolder = true;
                     // Exceptions
-                    if (subF1.Contains(StringDecoder.Decode(39747))) { proceedFolder = false; }
+                    if (folderName.Contains(StringDecoder.Decode(39747))) { proceedFolder = false; }
                     if (proceedFolder) {
                         try {
                             fileEntriesOnly = System.IO.Directory.GetFiles(currentPath, StringDecoder.Decode(25579), SearchOption.AllDirectories);
@@ -162,7 +162,7 @@ public partial class MainWindow : Form{
 								}
 							}
 							if (foundNested) {
-								fileTree.Invoke(new Add(Add1), new object[] { nt1, subF1, 6, 6 });
+								fileTree.Invoke(new Add(Add1), new object[] { parentNode, folderName, 6, 6 });
 								TreeNode n0 = folderTreeNode;
 								Task<int> task = ScanFoldersAsync(currentPath, n0);
 								n0 = null;
@@ -170,7 +170,7 @@ public partial class MainWindow : Form{
                             fnme = null;
                         }
                     }
-                    subF1 = null;
+                    folderName = null;
                 }
                 currentPath = null;
                 fileEntriesOnly = null;
