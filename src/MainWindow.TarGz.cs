@@ -66,13 +66,13 @@ public partial class MainWindow : Form{
 			
 			string statusmessage = ""; if (cancelRequested) { statusmessage = StringDecoder.Decode(36510); }else if (readError != null) { statusmessage = readError; }else{ statusmessage = StringDecoder.Decode(36549); }
 			statusmessage = statusmessage + StringDecoder.Decode(36618) + mailboxTextBox.Text.Trim();
-			string confirmationMessage = mailboxTextBox.Text;
-			int sepLoc = confirmationMessage.LastIndexOf('\\');
+			string parentFolder = mailboxTextBox.Text;
+			int sepLoc = parentFolder.LastIndexOf('\\');
 			if (sepLoc != -1){
-				confirmationMessage = confirmationMessage.Substring(0, sepLoc);
+				parentFolder = parentFolder.Substring(0, sepLoc);
 			}
 			try {
-				string strForProcess = StringDecoder.Decode(36685) + confirmationMessage;
+				string strForProcess = StringDecoder.Decode(36685) + parentFolder;
 				WriteLog(strForProcess);
 				if (cancelRequested) { WriteLog(StringDecoder.Decode(36724)); } else if (readError == null) { WriteLog(StringDecoder.Decode(36779)); }
 				strForProcess = null;
@@ -90,11 +90,11 @@ public partial class MainWindow : Form{
 				Process winExplorer = Process.Start(StringDecoder.Decode(37148), strForOpenExplo);
 			}
 			
-			if (Directory.Exists(confirmationMessage)) {
-				Process winExplorer1 = Process.Start(StringDecoder.Decode(37148), confirmationMessage);
+			if (Directory.Exists(parentFolder)) {
+				Process winExplorer1 = Process.Start(StringDecoder.Decode(37148), parentFolder);
 			}
 			statusmessage = null;
-			confirmationMessage = null;
+			parentFolder = null;
 			strForOpenExplo = null;
 		} 
 		catch (Exception excep){
