@@ -25,9 +25,7 @@ public partial class MainWindow : Form{
 					if (isLoadingTree || (fnameOnly.IndexOf(StringDecoder.Decode(37173), 0, StringComparison.OrdinalIgnoreCase) == 0)) {
 						try {
 							int loc = strSourceDirectory.Length;
-							string dummyStr = srcMboxFiles[i].ToString();
-							archiveDirectory = dummyStr.Substring(loc + 1);
-							dummyStr = null;
+							archiveDirectory = srcMboxFiles[i].ToString().Substring(loc + 1);
 						} catch (Exception) {
 							continue;
 						}
