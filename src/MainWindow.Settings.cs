@@ -62,8 +62,7 @@ namespace PSTConverterWizard
 						{
 							str1 += StringDecoder.Decode(30935);
 							str1 += StringDecoder.Decode(25574);
-							string str2 = addressFilterTextBox.Text.ToString();
-							str1 += str2.ToString();
+							str1 += addressFilterTextBox.Text;
 							str1 += StringDecoder.Decode(25574);
 						}
 						else
@@ -81,8 +80,7 @@ namespace PSTConverterWizard
 						{
 							str1 += StringDecoder.Decode(30935);
 							str1 += StringDecoder.Decode(25574);
-							string str2 = fromBox.Text.ToString();
-							str1 += str2.ToString();
+							str1 += fromBox.Text;
 							str1 += StringDecoder.Decode(25574);
 						}
 						else
@@ -100,8 +98,7 @@ namespace PSTConverterWizard
 						{
 							str1 += StringDecoder.Decode(30935);
 							str1 += StringDecoder.Decode(25574);
-							string str2 = startTimeTextBox.Text.ToString();
-							str1 += str2.ToString();
+							str1 += startTimeTextBox.Text;
 							str1 += StringDecoder.Decode(25574);
 						}
 						else
@@ -119,8 +116,7 @@ namespace PSTConverterWizard
 						{
 							str1 += StringDecoder.Decode(30935);
 							str1 += StringDecoder.Decode(25574);
-							string str2 = ccBox.Text.ToString();
-							str1 += str2.ToString();
+							str1 += ccBox.Text;
 							str1 += StringDecoder.Decode(25574);
 						}
 						else
@@ -138,8 +134,7 @@ namespace PSTConverterWizard
 						{
 							str1 += StringDecoder.Decode(30935);
 							str1 += StringDecoder.Decode(25574);
-							string str2 = bccBox.Text.ToString();
-							str1 += str2.ToString();
+							str1 += bccBox.Text;
 							str1 += StringDecoder.Decode(25574);
 						}
 						else
@@ -157,8 +152,7 @@ namespace PSTConverterWizard
 						{
 							str1 += StringDecoder.Decode(30935);
 							str1 += StringDecoder.Decode(25574);
-							string str2 = attachmentsBox.Text.ToString();
-							str1 += str2.ToString();
+							str1 += attachmentsBox.Text;
 							str1 += StringDecoder.Decode(25574);
 						}
 						else
