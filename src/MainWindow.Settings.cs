@@ -243,8 +243,7 @@ namespace PSTConverterWizard
 						MessageBox.Show(ex.Message, dialogCaption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						return;
 					}
-					string str3 = StringDecoder.Decode(31101);
-					DialogResult dialogResult = MessageBox.Show(str3, dialogCaption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+					MessageBox.Show(StringDecoder.Decode(31101), dialogCaption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 				}
 			}
 			catch
@@ -267,7 +266,7 @@ namespace PSTConverterWizard
 		/// </summary>
 		private void PopulateTree()
 		{
-			int num = fileTree.Nodes.Add(selectedTreeNode);
+			fileTree.Nodes.Add(selectedTreeNode);
 			fileTree.Nodes[0].Expand();
 			fileTree.Nodes[0].Nodes[0].Expand();
 		}
