@@ -150,9 +150,9 @@ namespace PSTConverterWizard
                         }
 
                     }
-                    object objadd = fileTree.Invoke(new Add(Add1), null, System.Environment.MachineName, 21, 21);
+                    fileTree.Invoke(new Add(Add1), null, System.Environment.MachineName, 21, 21);
                     TreeNode t1 = folderTreeNode;
-                    object objjadd = fileTree.Invoke(new Add(Add1), t1, strSourceDirectory, 0, 0);
+                    fileTree.Invoke(new Add(Add1), t1, strSourceDirectory, 0, 0);
                     t1 = folderTreeNode;
 
 
