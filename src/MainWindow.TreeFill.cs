@@ -136,8 +136,8 @@ namespace PSTConverterWizard
                                 if (pName.Contains("notes"))
                                 {
                                     isStopRequested = true;
-                                    var link = "You have selected Lotus Notes destination but Notes is running. Please close Notes and Restart";
-                                    var choice = MessageBox.Show(link, dialogCaption, MessageBoxButtons.OK, MessageBoxIcon.Question);
+                                    var message = "You have selected Lotus Notes destination but Notes is running. Please close Notes and Restart";
+                                    MessageBox.Show(message, dialogCaption, MessageBoxButtons.OK, MessageBoxIcon.Question);
                                     OnTreeFillCompleted();
                                     return;
                                 }
