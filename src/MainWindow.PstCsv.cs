@@ -8,9 +8,6 @@ namespace PSTConverterWizard {
     
     public partial class MainWindow : System.Windows.Forms.Form {
 
-        #region windows forms defined
-        #region private field
-        #region private method
         #region CheckPstSize
 
         /// <summary>
@@ -51,9 +48,9 @@ namespace PSTConverterWizard {
                     string tmpTreePath = (logPath + (@"(" + (pstItemCount.ToString() + ")")));
                     newStorage.Store.ChangeDisplayName(tmpTreePath);
                     string strCurrentFolderName = string.Empty;
-                    int num = exportFolderPath.LastIndexOf('\\');
+                    int lastBackslash = exportFolderPath.LastIndexOf('\\');
                     // With no backslash in exportFolderPath the top folder name stays empty.
-                    if ((num != -1)) strCurrentFolderName = exportFolderPath.Substring((num + 1));
+                    if ((lastBackslash != -1)) strCurrentFolderName = exportFolderPath.Substring((lastBackslash + 1));
                     try {
                         Aspose.Email.Storage.Pst.FolderInfo folderInfo_Write_Sub = newStorage.RootFolder.AddSubFolder(strCurrentFolderName);
                         oldStorage.Dispose();
@@ -70,23 +67,22 @@ namespace PSTConverterWizard {
                     try {
                         string tmpstrCurrentFolder = strCurrentFolder;
                         // Starts at 1 only so the loop body runs at least once.
-                        int num2 = 1;
+                        int backslashIndex = 1;
                         // Rebuilds strCurrentFolder one backslash-separated segment at a time,
                         // reusing an existing subfolder or adding it. "Inbox\Work\Old" walks
                         // Inbox, then Work, then Old, and leaves folderInfo_Write on Old.
-                        while ((num2 != -1)) {
-                            num2 = tmpstrCurrentFolder.IndexOf('\\');
-                            if ((num2 != -1)) {
-                                string tmpstrFilderName = tmpstrCurrentFolder.Substring(0, num2);
+                        while ((backslashIndex != -1)) {
+                            backslashIndex = tmpstrCurrentFolder.IndexOf('\\');
+                            if ((backslashIndex != -1)) {
+                                string tmpstrFilderName = tmpstrCurrentFolder.Substring(0, backslashIndex);
                                 Aspose.Email.Storage.Pst.FolderInfo tmpfolderInfo_Write_Sub = folderInfo_Write.GetSubFolder(tmpstrFilderName);
                                 if ((tmpfolderInfo_Write_Sub == null)) folderInfo_Write = folderInfo_Write.AddSubFolder(tmpstrFilderName);
                                 else folderInfo_Write = tmpfolderInfo_Write_Sub;
-                                tmpstrCurrentFolder = tmpstrCurrentFolder.Remove(0, (num2 + 1));
+                                tmpstrCurrentFolder = tmpstrCurrentFolder.Remove(0, (backslashIndex + 1));
                             } else {
                                 Aspose.Email.Storage.Pst.FolderInfo tmpfolderInfo_Write_Sub = folderInfo_Write.GetSubFolder(tmpstrCurrentFolder);
                                 if ((tmpfolderInfo_Write_Sub == null)) {
-                                    Aspose.Email.Storage.Pst.FolderInfo tmpfolderInfo_Write_Sub2 = folderInfo_Write.AddSubFolder(tmpstrCurrentFolder);
-                                    folderInfo_Write = tmpfolderInfo_Write_Sub2;
+                                    folderInfo_Write = folderInfo_Write.AddSubFolder(tmpstrCurrentFolder);
                                 } else folderInfo_Write = tmpfolderInfo_Write_Sub;
                                 break;
                             }
@@ -105,7 +101,7 @@ namespace PSTConverterWizard {
         /// with a trailing comma. A field whose property throws or is null becomes "" so the column
         /// count stays fixed.
         /// </summary>
-        private string MessageToCsvLine(Aspose.Email.Mapi.MapiMessage message, Aspose.Email.MailMessage strBuilder, string outputAttFilePath) {
+        private string MessageToCsvLine(Aspose.Email.Mapi.MapiMessage message, Aspose.Email.MailMessage mailMessage, string outputAttFilePath) {
             string strCSV = string.Empty;
             try {
                 char tangChar = '"';
@@ -241,26 +237,26 @@ namespace PSTConverterWizard {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
                 try {
-                    System.DateTime tmpStr = Convert.ToDateTime(message.StartDate);
-                    strCSV += tangChar + tmpStr.ToString() + tangChar + kanmaChar;
+                    System.DateTime startDate = Convert.ToDateTime(message.StartDate);
+                    strCSV += tangChar + startDate.ToString() + tangChar + kanmaChar;
                 } catch {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
                 try {
-                    System.DateTime tmpStr = Convert.ToDateTime(message.EndDate);
-                    strCSV += tangChar + tmpStr.ToString() + tangChar + kanmaChar;
+                    System.DateTime endDate = Convert.ToDateTime(message.EndDate);
+                    strCSV += tangChar + endDate.ToString() + tangChar + kanmaChar;
                 } catch {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
                 try {
-                    bool tmpStr = message.IsAllDay;
-                    strCSV += tangChar + tmpStr.ToString() + tangChar + kanmaChar;
+                    bool isAllDay = message.IsAllDay;
+                    strCSV += tangChar + isAllDay.ToString() + tangChar + kanmaChar;
                 } catch {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
                 try {
-                    bool tmpStr = message.ReminderSet;
-                    if ((tmpStr == true)) {
+                    bool reminderSet = message.ReminderSet;
+                    if ((reminderSet == true)) {
                         string tmpreminderstr = "True";
                         strCSV += tangChar + tmpreminderstr + tangChar + kanmaChar;
                     } else strCSV += tangChar + "False" + tangChar + kanmaChar;
@@ -286,10 +282,10 @@ namespace PSTConverterWizard {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
                 try {
-                    string[] tmpStr = message.Categories;
+                    string[] categories = message.Categories;
                     // Only the first category is written; a null or empty array throws and yields
                     // "".
-                    strCSV += tangChar + DoubleQuotes(tmpStr[0]) + tangChar + kanmaChar;
+                    strCSV += tangChar + DoubleQuotes(categories[0]) + tangChar + kanmaChar;
                 } catch {
                     strCSV += tangChar.ToString() + tangChar + kanmaChar;
                 }
@@ -309,9 +305,6 @@ namespace PSTConverterWizard {
             }
             return strCSV;
         }
-        #endregion 
-        #endregion 
-        #endregion 
         #endregion 
     }
 }

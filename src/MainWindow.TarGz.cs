@@ -8,7 +8,7 @@ namespace PSTConverterWizard {
 
 public partial class MainWindow : Form{
 
-	private async void ReadCalendarFromAllSourceFoldersFilesAndFolders() {
+	private async void ExportToTarGz() {
 		try {
 			string readError = null;
 			for (int i=0; i<srcMboxFiles.Count; i = (i + 1)) {
@@ -25,9 +25,7 @@ public partial class MainWindow : Form{
 					if (isLoadingTree || (fnameOnly.IndexOf(StringDecoder.Decode(37173), 0, StringComparison.OrdinalIgnoreCase) == 0)) {
 						try {
 							int loc = strSourceDirectory.Length;
-							string dummyStr = srcMboxFiles[i].ToString();
-							archiveDirectory = dummyStr.Substring(loc + 1);
-							dummyStr = null;
+							archiveDirectory = srcMboxFiles[i].ToString().Substring(loc + 1);
 						} catch (Exception) {
 							continue;
 						}
@@ -66,13 +64,13 @@ public partial class MainWindow : Form{
 			
 			string statusmessage = ""; if (cancelRequested) { statusmessage = StringDecoder.Decode(36510); }else if (readError != null) { statusmessage = readError; }else{ statusmessage = StringDecoder.Decode(36549); }
 			statusmessage = statusmessage + StringDecoder.Decode(36618) + mailboxTextBox.Text.Trim();
-			string confirmationMessage = mailboxTextBox.Text;
-			int sepLoc = confirmationMessage.LastIndexOf('\\');
+			string parentFolder = mailboxTextBox.Text;
+			int sepLoc = parentFolder.LastIndexOf('\\');
 			if (sepLoc != -1){
-				confirmationMessage = confirmationMessage.Substring(0, sepLoc);
+				parentFolder = parentFolder.Substring(0, sepLoc);
 			}
 			try {
-				string strForProcess = StringDecoder.Decode(36685) + confirmationMessage;
+				string strForProcess = StringDecoder.Decode(36685) + parentFolder;
 				WriteLog(strForProcess);
 				if (cancelRequested) { WriteLog(StringDecoder.Decode(36724)); } else if (readError == null) { WriteLog(StringDecoder.Decode(36779)); }
 				strForProcess = null;
@@ -90,11 +88,11 @@ public partial class MainWindow : Form{
 				Process winExplorer = Process.Start(StringDecoder.Decode(37148), strForOpenExplo);
 			}
 			
-			if (Directory.Exists(confirmationMessage)) {
-				Process winExplorer1 = Process.Start(StringDecoder.Decode(37148), confirmationMessage);
+			if (Directory.Exists(parentFolder)) {
+				Process winExplorer1 = Process.Start(StringDecoder.Decode(37148), parentFolder);
 			}
 			statusmessage = null;
-			confirmationMessage = null;
+			parentFolder = null;
 			strForOpenExplo = null;
 		} 
 		catch (Exception excep){
@@ -102,10 +100,10 @@ public partial class MainWindow : Form{
 		}
 	}
         // getting information from files and folders
-        public async Task<int> ScanFoldersAsync(string str1, TreeNode nt1) {  // this is only a graphical reader
+        public async Task<int> ScanFoldersAsync(string folderPath, TreeNode parentNode) {  // this is only a graphical reader
             try {
                 string currentPath = string.Empty;
-                string[] fileEntriesOnly = System.IO.Directory.GetFiles(str1, StringDecoder.Decode(25579), SearchOption.TopDirectoryOnly);
+                string[] fileEntriesOnly = System.IO.Directory.GetFiles(folderPath, StringDecoder.Decode(25579), SearchOption.TopDirectoryOnly);
                 if (fileEntriesOnly.Length != 0) { // checks file enteries
                     string fnme = string.Empty; // file name
                     bool found = false;
@@ -123,7 +121,7 @@ public partial class MainWindow : Form{
                         fnameOnly = fnme.ToString().Substring( charLoc + 1);
                     }
                     if (found) {
-                        fileTree.Invoke(new Add(Add1), new object[] { nt1, fnameOnly, 6, 6 });
+                        fileTree.Invoke(new Add(Add1), new object[] { parentNode, fnameOnly, 6, 6 });
                         TreeNode fileNode = folderTreeNode;
                         fileTree.Invoke(new Add(Add1), new object[] { fileNode, StringDecoder.Decode(39730), 2, 2 });
                         fileNode = folderTreeNode;
@@ -133,18 +131,18 @@ public partial class MainWindow : Form{
                     fnameOnly = null;
                 }
                 currentPath = string.Empty;
-                string[] subDirectories = System.IO.Directory.GetDirectories(str1, StringDecoder.Decode(25579), SearchOption.TopDirectoryOnly);
+                string[] subDirectories = System.IO.Directory.GetDirectories(folderPath, StringDecoder.Decode(25579), SearchOption.TopDirectoryOnly);
                 for (int iTmp2 = 0; iTmp2 < subDirectories.Length; iTmp2++) {
                     if (isCancelRequested) { break;}
                     currentPath = subDirectories[iTmp2];
-                    string subF1 = string.Empty;
+                    string folderName = string.Empty;
                     int charLoc = currentPath.ToString().LastIndexOf('\\');
                     if (charLoc != -1){  //Not -1
-                        subF1 = currentPath.ToString().Substring( charLoc + 1);
+                        folderName = currentPath.ToString().Substring( charLoc + 1);
                     }
                     bool proceedFolder = true;
                     // Exceptions
-                    if (subF1.Contains(StringDecoder.Decode(39747))) { proceedFolder = false; }
+                    if (folderName.Contains(StringDecoder.Decode(39747))) { proceedFolder = false; }
                     if (proceedFolder) {
                         try {
                             fileEntriesOnly = System.IO.Directory.GetFiles(currentPath, StringDecoder.Decode(25579), SearchOption.AllDirectories);
@@ -162,7 +160,7 @@ public partial class MainWindow : Form{
 								}
 							}
 							if (foundNested) {
-								fileTree.Invoke(new Add(Add1), new object[] { nt1, subF1, 6, 6 });
+								fileTree.Invoke(new Add(Add1), new object[] { parentNode, folderName, 6, 6 });
 								TreeNode n0 = folderTreeNode;
 								Task<int> task = ScanFoldersAsync(currentPath, n0);
 								n0 = null;
@@ -170,7 +168,7 @@ public partial class MainWindow : Form{
                             fnme = null;
                         }
                     }
-                    subF1 = null;
+                    folderName = null;
                 }
                 currentPath = null;
                 fileEntriesOnly = null;

@@ -136,8 +136,8 @@ namespace PSTConverterWizard
                                 if (pName.Contains("notes"))
                                 {
                                     isStopRequested = true;
-                                    var link = "You have selected Lotus Notes destination but Notes is running. Please close Notes and Restart";
-                                    var choice = MessageBox.Show(link, dialogCaption, MessageBoxButtons.OK, MessageBoxIcon.Question);
+                                    var message = "You have selected Lotus Notes destination but Notes is running. Please close Notes and Restart";
+                                    MessageBox.Show(message, dialogCaption, MessageBoxButtons.OK, MessageBoxIcon.Question);
                                     OnTreeFillCompleted();
                                     return;
                                 }
@@ -150,9 +150,9 @@ namespace PSTConverterWizard
                         }
 
                     }
-                    object objadd = fileTree.Invoke(new Add(Add1), null, System.Environment.MachineName, 21, 21);
+                    fileTree.Invoke(new Add(Add1), null, System.Environment.MachineName, 21, 21);
                     TreeNode t1 = folderTreeNode;
-                    object objjadd = fileTree.Invoke(new Add(Add1), t1, strSourceDirectory, 0, 0);
+                    fileTree.Invoke(new Add(Add1), t1, strSourceDirectory, 0, 0);
                     t1 = folderTreeNode;
 
 
