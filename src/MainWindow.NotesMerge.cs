@@ -55,26 +55,25 @@ namespace PSTConverterWizard
 		}
 
 		/// <summary>
-		/// Merges sources into namsfPath. Every failure is written to the log, and then false is
-		/// returned. If nfolderPath is an existing file, nothing is written. If folderNames has
+		/// Merges sources into mergedNsfPath. Every failure is written to the log, and then false is
+		/// returned. If folderPath is an existing file, nothing is written. If folderNames has
 		/// entries, those files are merged. Otherwise each top-level subfolder matching *.nsf is
 		/// scanned for its 00000001 note file. Bytes are read and written as Latin-1, one char a
 		/// byte, so any text is copied as it is and char counts are byte offsets.
 		/// </summary>
-		private bool ConvertSources(string namsfPath, string nfolderPath)
+		private bool ConvertSources(string mergedNsfPath, string folderPath)
 		{
 			bool succeeded = true;
 			try
 			{
-				string folderPath = nfolderPath;
-				FileStream mergeFileStream = new FileStream(namsfPath, FileMode.Create, FileAccess.Write, FileShare.None);
+				FileStream mergeFileStream = new FileStream(mergedNsfPath, FileMode.Create, FileAccess.Write, FileShare.None);
 				StreamWriter outFile = new StreamWriter(mergeFileStream, System.Text.Encoding.GetEncoding(28591));
 				bool folderExists = true;
 				bool isDirectory = false;
 				FileAttributes attr = (FileAttributes)0;
 				try
 				{
-					attr = File.GetAttributes(nfolderPath);
+					attr = File.GetAttributes(folderPath);
 				}
 				catch
 				{
@@ -207,16 +206,16 @@ namespace PSTConverterWizard
 															if (lfendPosition != -1)
 															{
 																string insertClassString = "Form=\0";
-																bool wasAddedQuote4 = false;
+																bool addedQuote = false;
 																// The name is wrapped in double quotes unless it
 																// already starts with one.
 																if (chars[0] != '"')
 																{
-																	wasAddedQuote4 = true;
+																	addedQuote = true;
 																	insertClassString += '"';
 																}
 																insertClassString += new string(chars);
-																if (wasAddedQuote4)
+																if (addedQuote)
 																{
 																	insertClassString += "\"";
 																}
@@ -370,14 +369,14 @@ namespace PSTConverterWizard
 																if (lfendPosition != -1)
 																{
 																	string insertClassString = "Form=\0";
-																	bool wasAddedQuote5 = false;
+																	bool addedQuote = false;
 																	if (chars[0] != '"')
 																	{
-																		wasAddedQuote5 = true;
+																		addedQuote = true;
 																		insertClassString += '"';
 																	}
 																	insertClassString += new string(chars);
-																	if (wasAddedQuote5)
+																	if (addedQuote)
 																	{
 																		insertClassString += "\"";
 																	}
@@ -424,13 +423,13 @@ namespace PSTConverterWizard
 															// and the file exists.
 															if (IsUnderPath(srcImagesFolder, expectedSrcImagePath) && File.Exists(expectedSrcImagePath))
 															{
-																int lastBackSlash = namsfPath.LastIndexOf('\\');
-																string newImagePath = namsfPath.Substring(0, lastBackSlash + 1);
+																int lastBackSlash = mergedNsfPath.LastIndexOf('\\');
+																string newImagePath = mergedNsfPath.Substring(0, lastBackSlash + 1);
 																newImagePath += "imagesTemp";
 																string imagesTempBase = newImagePath;
 																if (!Directory.Exists(newImagePath))
 																{
-																	DirectoryInfo di = Directory.CreateDirectory(newImagePath);
+																	Directory.CreateDirectory(newImagePath);
 																}
 																newImagePath += "\\" + imgName;
 																// The copy target is also kept under the imagesTemp
