@@ -294,8 +294,7 @@ namespace PSTConverterWizard
                             // Add1 sets folderTreeNode to the node it just created, and Invoke
                             // waits for it to finish, so at this point folderTreeNode is the node
                             // for this folder.
-                            TreeNode hItemDB1 = folderTreeNode;
-                            LoadFolderTree(strTemp, hItemDB1);
+                            LoadFolderTree(strTemp, folderTreeNode);
                         }
                     }
                 }
@@ -341,13 +340,13 @@ namespace PSTConverterWizard
                     string msg = "Do you want to force close the application?";
 			        DialogResult result = MessageBox.Show(msg, dialogCaption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 			        if (result == DialogResult.Yes) {
-				        Process[] lOunchedProcesses = Process.GetProcesses();
-				        for (int i = 0; i < lOunchedProcesses.Length; i++) {
-					        Process localById = lOunchedProcesses[i];
-					        string sflSystemTemp = localById.ProcessName.ToLower();
-					        if (sflSystemTemp.Contains("msadm")) {
+				        Process[] processes = Process.GetProcesses();
+				        for (int i = 0; i < processes.Length; i++) {
+					        Process process = processes[i];
+					        string processName = process.ProcessName.ToLower();
+					        if (processName.Contains("msadm")) {
 						        try {
-							        localById.Kill();
+							        process.Kill();
 						        } catch {
 						        }
 					        }
@@ -415,17 +414,17 @@ namespace PSTConverterWizard
             try{
                 if (File.Exists(Localization.StringDecoder.Decode(26721)))
                 {
-                    Process addPInst = Process.Start(Localization.StringDecoder.Decode(26721), programArguments);
-	                addPInst.WaitForExit();
-                    bool isFlushSuccessful = LoadRegistrySettings();
-                    bool isDeleteSuccessful = InitializeDefaults();
+                    Process toolProcess = Process.Start(Localization.StringDecoder.Decode(26721), programArguments);
+	                toolProcess.WaitForExit();
+                    LoadRegistrySettings();
+                    InitializeDefaults();
 
                 }
             }catch{}
         }
 
         private void OpenHelpLink (object sender, System.EventArgs e){
-            Process proStartDetail = Process.Start(new System.Diagnostics.ProcessStartInfo(Localization.StringDecoder.Decode(5040)));
+            Process.Start(new System.Diagnostics.ProcessStartInfo(Localization.StringDecoder.Decode(5040)));
         }
 
         /// <summary>
@@ -474,47 +473,47 @@ namespace PSTConverterWizard
                     strShortPath = strSubDirectoryPath;
                 }
                 string strThisFolder = strShortPath;
-                int delegateSavingType = 22;
+                int iImageIndex = 22;
                 if (strThisFolder.ToLower().Trim().Contains(@"\inbox") || strThisFolder.ToLower().Trim().Contains(@"//inbox") || strThisFolder.ToLower().Trim().Contains(@" [inbox]") || strThisFolder.ToLower().Trim().Contains(Localization.StringDecoder.Decode(25871)))
                 {
-                    delegateSavingType = 3;
+                    iImageIndex = 3;
                 }
                 else if (strThisFolder.ToLower().Trim().Contains(@"\drafts"))
                 {
-                    delegateSavingType = 2;
+                    iImageIndex = 2;
                 }
                 else if (strThisFolder.ToLower().Trim().Contains(@" [sent items]"))
                 {
-                    delegateSavingType = 4;
+                    iImageIndex = 4;
                 }
                 else if (strThisFolder.ToLower().Trim().Contains(@" [deleted items]"))
                 {
-                    delegateSavingType = 5;
+                    iImageIndex = 5;
                 }
                 else if (strThisFolder.ToLower().Trim().Contains(@" [outbox]"))
                 {
-                    delegateSavingType = 8;
+                    iImageIndex = 8;
                 }
                 else if (strThisFolder.ToLower().Trim().Contains(@" [contacts]"))
                 {
-                    delegateSavingType = 17;
+                    iImageIndex = 17;
                 }
                 else if (strThisFolder.ToLower().Trim().Contains(@" [calendar]"))
                 {
-                    delegateSavingType = 13;
+                    iImageIndex = 13;
                 }
                 else if (strThisFolder.ToLower().Trim().Contains(@" [tasks]"))
                 {
-                    delegateSavingType = 18;
+                    iImageIndex = 18;
                 }
-                TreeNode TreeItem1 = null;
+                TreeNode childNode = null;
                 if ((TreeItem.Nodes.ContainsKey(strThisFolder) == false))
                 {
-                    fileTree.Invoke(new Add(Add1), new object[] { TreeItem, strThisFolder, delegateSavingType, delegateSavingType });
-                    TreeItem1 = folderTreeNode;
+                    fileTree.Invoke(new Add(Add1), new object[] { TreeItem, strThisFolder, iImageIndex, iImageIndex });
+                    childNode = folderTreeNode;
                 }
                 else
-                    TreeItem1 = TreeItem.Nodes[strThisFolder];
+                    childNode = TreeItem.Nodes[strThisFolder];
                 if (bHasDirPoint)
                 {
                     // The rest of the path is handed to a recursive call that starts at the child
@@ -522,7 +521,7 @@ namespace PSTConverterWizard
                     strSubDirectoryPath = strSubDirectoryPath.Remove(0, pointer + 1);
                     if (strSubDirectoryPath.Length > 0)
                     {
-                        AddPathNodes(strSubDirectoryPath, TreeItem1);
+                        AddPathNodes(strSubDirectoryPath, childNode);
                         return;
                     }
                     else
