@@ -261,8 +261,7 @@ namespace PSTConverterWizard
                 messageIds.Clear();
 
                 strVal3 = strVal3.Replace(".gdb", "");
-                string gDBPath = strDBPath;
-                if (File.Exists(gDBPath))
+                if (File.Exists(strDBPath))
                 {
                     List<string> vTables = new List<string>
                     {
@@ -279,46 +278,45 @@ namespace PSTConverterWizard
                         {
                             try
                             {
-                                int iID = 0;
-                                int iAttachedID = 0;
-                                int iOtherID = 0;
+                                int iRowAccountID = 0;
+                                int iMessageID = 0;
+                                int iRowContainerID = 0;
 
-                                string strFilePath = "";
                                 if (isCancelRequested || cancelRequested)
                                 {
                                     break;
                                 }
                                 try
                                 {
-                                    object oFileName = row.GetValue("AccountId");
-                                    iID = Convert.ToInt32(oFileName);
+                                    object oValue = row.GetValue("AccountId");
+                                    iRowAccountID = Convert.ToInt32(oValue);
 
                                 }
                                 catch { }
 
                                 try
                                 {
-                                    object oFileName = row.GetValue("MessageId");
-                                    iAttachedID = Convert.ToInt32(oFileName);
+                                    object oValue = row.GetValue("MessageId");
+                                    iMessageID = Convert.ToInt32(oValue);
                                 }
                                 catch { }
                                 try
                                 {
                                     // A ContainerId that cannot be read or converted becomes -1,
                                     // so the row matches only when iContainerID is also -1.
-                                    object oFileName = row.GetValue("ContainerId");
-                                    iOtherID = Convert.ToInt32(oFileName);
+                                    object oValue = row.GetValue("ContainerId");
+                                    iRowContainerID = Convert.ToInt32(oValue);
                                 }
                                 catch
                                 {
-                                    iOtherID = -1;
+                                    iRowContainerID = -1;
                                 }
 
                                 // Both the container and the account must match. The same
                                 // ContainerId can exist under different accounts.
-                                if (iContainerID == iOtherID && iAccountID == iID)
+                                if (iContainerID == iRowContainerID && iAccountID == iRowAccountID)
                                 {
-                                    folderIds.Add(iAttachedID);
+                                    folderIds.Add(iMessageID);
                                 }
 
                             }
@@ -389,8 +387,7 @@ namespace PSTConverterWizard
             {
                 if (value.Length > 0)
                 {
-                    TreeNode eetNewNode;
-                    eetNewNode = nodes.Add(ParentFolder, value);
+                    nodes.Add(ParentFolder, value);
 
                     // Contact-class folders are tested before the name checks, so they get the
                     // contact icon whatever their name. A folder with class exactly "IPF.Note"
@@ -442,10 +439,10 @@ namespace PSTConverterWizard
                         nodes[nodes.Count - 1].ImageIndex = 6;
                     }
 
-                    FolderInfoClass oFldInCLass = new FolderInfoClass();
-                    oFldInCLass.FolderName = value;
-                    oFldInCLass.Parent = folderInfo.RetrieveFullPath();
-                    folderInfos.Add(oFldInCLass);
+                    FolderInfoClass folderRecord = new FolderInfoClass();
+                    folderRecord.FolderName = value;
+                    folderRecord.Parent = folderInfo.RetrieveFullPath();
+                    folderInfos.Add(folderRecord);
                 }
             }
             catch
@@ -483,7 +480,7 @@ namespace PSTConverterWizard
                         fileTree.Sort();
                     if (fileTree.Nodes.Count > 0)
                     {
-                        currentPath = (fileTree.Nodes[0].FullPath).ToString();
+                        currentPath = fileTree.Nodes[0].FullPath;
                         fileTree.SelectedNode = fileTree.Nodes[0];
                         fileTree.Focus();
                         fileTree.ExpandAll();
@@ -493,13 +490,12 @@ namespace PSTConverterWizard
                         // With an empty tree, currentPath falls back to the source directory.
                         currentPath = strSourceDirectory;
                         fileTree.ExpandAll();
-                        bool blFocus = fileTree.Focus();
+                        fileTree.Focus();
                     }
                 }
                 else
                 {
-                    ResetHandler CBCall = OnTreeFillCompleted;
-                    object results = Invoke(CBCall, new object[] { });
+                    Invoke(new ResetHandler(OnTreeFillCompleted), new object[] { });
                 }
 
             }
