@@ -54,7 +54,7 @@ namespace PSTConverterWizard
 						{
 							if (!parentNode.Nodes.ContainsKey(path))
 							{
-								TreeNode leafNode = parentNode.Nodes.Add(path, path, 19, 20);
+								parentNode.Nodes.Add(path, path, 19, 20);
 							}
 							break;
 						}
@@ -70,7 +70,7 @@ namespace PSTConverterWizard
 			}
 			AddFolderHandler method = new AddFolderHandler(this.AddPathToTree);
 			object[] args = new object[]{parentNode, path};
-			object obj = this.Invoke(method, args);
+			this.Invoke(method, args);
 		}
 
 		/// <summary>
@@ -127,13 +127,12 @@ namespace PSTConverterWizard
 						}
 						try
 						{
-							string headerText = string.Empty;
 							byte[] buffer = null;
 							// The reader has already consumed the current message, so the bytes
 							// from the previous stream position to here belong to that message.
 							// Seeking back lets them be reread raw.
 							long currentPosition = fileStream.Position;
-							long seekPosition = fileStream.Seek(lastPosition, SeekOrigin.Begin);
+							fileStream.Seek(lastPosition, SeekOrigin.Begin);
 							// Only the first 1000 bytes are examined, which is enough for the
 							// header lines. For example, a message spanning positions 0 to 5400
 							// gives count 5400, which is capped to 1000.
@@ -354,7 +353,7 @@ namespace PSTConverterWizard
 
 		private void OnHelpClicked(object sender, EventArgs e)
 		{
-			Process process = Process.Start(new ProcessStartInfo(StringDecoder.Decode(30719)));
+			Process.Start(new ProcessStartInfo(StringDecoder.Decode(30719)));
 		}
 
 		private void OnFilterToggled(object sender, EventArgs e)
