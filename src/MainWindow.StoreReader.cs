@@ -173,10 +173,6 @@ namespace PSTConverterWizard
 
             if (!blHeadersData && File.Exists(strDBPath))
             {
-                List<string> vTables = new List<string>
-                {
-                    "Calendar"
-                };
                 try
                 {
                     foreach (DBRow row in ViewModel.Rows("Calendar", ""))
@@ -263,17 +259,8 @@ namespace PSTConverterWizard
                 strVal3 = strVal3.Replace(".gdb", "");
                 if (File.Exists(strDBPath))
                 {
-                    List<string> vTables = new List<string>
-                    {
-                        "Attach"
-                    };
                     try
                     {
-                        List<string> vTables2 = vTables;
-                        if (vTables2.Count == 0)
-                        {
-                            vTables2 = ViewModel.Tables;
-                        }
                         foreach (DBRow row in ViewModel.Rows("Attach", ""))
                         {
                             try
