@@ -146,17 +146,17 @@ namespace PSTConverterWizard
                 //Check Item-DateRange
                 if (autoOpenCheckBox.Checked == true){
                     numConditions++;
-                    DateTime dtTemp = endDatePicker.Value;
-                    DateTime dtTemp1 = endDatePicker2.Value;
+                    DateTime dtStartPicked = endDatePicker.Value;
+                    DateTime dtEndPicked = endDatePicker2.Value;
 
-                    DateTime theStartDate = new DateTime(dtTemp.Year, dtTemp.Month, dtTemp.Day);
+                    DateTime theStartDate = new DateTime(dtStartPicked.Year, dtStartPicked.Month, dtStartPicked.Day);
                     DateTime messageDate1 = new DateTime(messageDate.Year, messageDate.Month, messageDate.Day);
                     // The range includes the start day and excludes the end day, compared at day
                     // precision. For example, with start 3 May and end 5 May, messages on 3 and 4
                     // May pass and messages on 5 May do not.
                     int numComparedResult = DateTime.Compare(messageDate1, theStartDate);
                     if (numComparedResult >= 0) { 
-                        DateTime theEndDate = new DateTime(dtTemp1.Year, dtTemp1.Month, dtTemp1.Day);
+                        DateTime theEndDate = new DateTime(dtEndPicked.Year, dtEndPicked.Month, dtEndPicked.Day);
                         numComparedResult = DateTime.Compare(messageDate1, theEndDate);
                         if (numComparedResult < 0){
                             satisfiedConditions ++;
@@ -429,22 +429,22 @@ namespace PSTConverterWizard
 
         /// <summary>
         /// Must run on the UI thread. The first node ever added becomes the root regardless of
-        /// treeNodes. folderTreeNode is left pointing at the new node, and callers read it right
+        /// parentNode. folderTreeNode is left pointing at the new node, and callers read it right
         /// after Invoke returns.
         /// </summary>
-        public void Add1( TreeNode treeNodes, string strSource, int iImage, int yImage)
+        public void Add1( TreeNode parentNode, string strNodeText, int iImage, int iSelectedImage)
         {
-            statusLabel2.Text = strSource + " : Processing...";
+            statusLabel2.Text = strNodeText + " : Processing...";
             if (fileTree.Nodes.Count == 0)
             {
-                folderTreeNode = fileTree.Nodes.Add(strSource, strSource, iImage, yImage);
+                folderTreeNode = fileTree.Nodes.Add(strNodeText, strNodeText, iImage, iSelectedImage);
                 folderTreeNode.Checked = true;
                 fileTree.SelectedNode = fileTree.Nodes[0];
                 fileTree.Focus();
             }
             else
             {
-                folderTreeNode = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
+                folderTreeNode = parentNode.Nodes.Add(strNodeText, strNodeText, iImage, iSelectedImage);
                 folderTreeNode.Checked = true;
             }
         }
