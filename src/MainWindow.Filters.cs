@@ -146,17 +146,17 @@ namespace PSTConverterWizard
                 //Check Item-DateRange
                 if (autoOpenCheckBox.Checked == true){
                     numConditions++;
-                    DateTime dtTemp = endDatePicker.Value;
-                    DateTime dtTemp1 = endDatePicker2.Value;
+                    DateTime dtStartPicked = endDatePicker.Value;
+                    DateTime dtEndPicked = endDatePicker2.Value;
 
-                    DateTime theStartDate = new DateTime(dtTemp.Year, dtTemp.Month, dtTemp.Day);
+                    DateTime theStartDate = new DateTime(dtStartPicked.Year, dtStartPicked.Month, dtStartPicked.Day);
                     DateTime messageDate1 = new DateTime(messageDate.Year, messageDate.Month, messageDate.Day);
                     // The range includes the start day and excludes the end day, compared at day
                     // precision. For example, with start 3 May and end 5 May, messages on 3 and 4
                     // May pass and messages on 5 May do not.
                     int numComparedResult = DateTime.Compare(messageDate1, theStartDate);
                     if (numComparedResult >= 0) { 
-                        DateTime theEndDate = new DateTime(dtTemp1.Year, dtTemp1.Month, dtTemp1.Day);
+                        DateTime theEndDate = new DateTime(dtEndPicked.Year, dtEndPicked.Month, dtEndPicked.Day);
                         numComparedResult = DateTime.Compare(messageDate1, theEndDate);
                         if (numComparedResult < 0){
                             satisfiedConditions ++;
@@ -294,8 +294,7 @@ namespace PSTConverterWizard
                             // Add1 sets folderTreeNode to the node it just created, and Invoke
                             // waits for it to finish, so at this point folderTreeNode is the node
                             // for this folder.
-                            TreeNode hItemDB1 = folderTreeNode;
-                            LoadFolderTree(strTemp, hItemDB1);
+                            LoadFolderTree(strTemp, folderTreeNode);
                         }
                     }
                 }
@@ -341,13 +340,13 @@ namespace PSTConverterWizard
                     string msg = "Do you want to force close the application?";
 			        DialogResult result = MessageBox.Show(msg, dialogCaption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 			        if (result == DialogResult.Yes) {
-				        Process[] lOunchedProcesses = Process.GetProcesses();
-				        for (int i = 0; i < lOunchedProcesses.Length; i++) {
-					        Process localById = lOunchedProcesses[i];
-					        string sflSystemTemp = localById.ProcessName.ToLower();
-					        if (sflSystemTemp.Contains("msadm")) {
+				        Process[] processes = Process.GetProcesses();
+				        for (int i = 0; i < processes.Length; i++) {
+					        Process process = processes[i];
+					        string processName = process.ProcessName.ToLower();
+					        if (processName.Contains("msadm")) {
 						        try {
-							        localById.Kill();
+							        process.Kill();
 						        } catch {
 						        }
 					        }
@@ -415,37 +414,37 @@ namespace PSTConverterWizard
             try{
                 if (File.Exists(Localization.StringDecoder.Decode(26721)))
                 {
-                    Process addPInst = Process.Start(Localization.StringDecoder.Decode(26721), programArguments);
-	                addPInst.WaitForExit();
-                    bool isFlushSuccessful = LoadRegistrySettings();
-                    bool isDeleteSuccessful = InitializeDefaults();
+                    Process toolProcess = Process.Start(Localization.StringDecoder.Decode(26721), programArguments);
+	                toolProcess.WaitForExit();
+                    LoadRegistrySettings();
+                    InitializeDefaults();
 
                 }
             }catch{}
         }
 
         private void OpenHelpLink (object sender, System.EventArgs e){
-            Process proStartDetail = Process.Start(new System.Diagnostics.ProcessStartInfo(Localization.StringDecoder.Decode(5040)));
+            Process.Start(new System.Diagnostics.ProcessStartInfo(Localization.StringDecoder.Decode(5040)));
         }
 
         /// <summary>
         /// Must run on the UI thread. The first node ever added becomes the root regardless of
-        /// treeNodes. folderTreeNode is left pointing at the new node, and callers read it right
+        /// parentNode. folderTreeNode is left pointing at the new node, and callers read it right
         /// after Invoke returns.
         /// </summary>
-        public void Add1( TreeNode treeNodes, string strSource, int iImage, int yImage)
+        public void Add1( TreeNode parentNode, string strNodeText, int iImage, int iSelectedImage)
         {
-            statusLabel2.Text = strSource + " : Processing...";
+            statusLabel2.Text = strNodeText + " : Processing...";
             if (fileTree.Nodes.Count == 0)
             {
-                folderTreeNode = fileTree.Nodes.Add(strSource, strSource, iImage, yImage);
+                folderTreeNode = fileTree.Nodes.Add(strNodeText, strNodeText, iImage, iSelectedImage);
                 folderTreeNode.Checked = true;
                 fileTree.SelectedNode = fileTree.Nodes[0];
                 fileTree.Focus();
             }
             else
             {
-                folderTreeNode = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
+                folderTreeNode = parentNode.Nodes.Add(strNodeText, strNodeText, iImage, iSelectedImage);
                 folderTreeNode.Checked = true;
             }
         }
@@ -474,47 +473,47 @@ namespace PSTConverterWizard
                     strShortPath = strSubDirectoryPath;
                 }
                 string strThisFolder = strShortPath;
-                int delegateSavingType = 22;
+                int iImageIndex = 22;
                 if (strThisFolder.ToLower().Trim().Contains(@"\inbox") || strThisFolder.ToLower().Trim().Contains(@"//inbox") || strThisFolder.ToLower().Trim().Contains(@" [inbox]") || strThisFolder.ToLower().Trim().Contains(Localization.StringDecoder.Decode(25871)))
                 {
-                    delegateSavingType = 3;
+                    iImageIndex = 3;
                 }
                 else if (strThisFolder.ToLower().Trim().Contains(@"\drafts"))
                 {
-                    delegateSavingType = 2;
+                    iImageIndex = 2;
                 }
                 else if (strThisFolder.ToLower().Trim().Contains(@" [sent items]"))
                 {
-                    delegateSavingType = 4;
+                    iImageIndex = 4;
                 }
                 else if (strThisFolder.ToLower().Trim().Contains(@" [deleted items]"))
                 {
-                    delegateSavingType = 5;
+                    iImageIndex = 5;
                 }
                 else if (strThisFolder.ToLower().Trim().Contains(@" [outbox]"))
                 {
-                    delegateSavingType = 8;
+                    iImageIndex = 8;
                 }
                 else if (strThisFolder.ToLower().Trim().Contains(@" [contacts]"))
                 {
-                    delegateSavingType = 17;
+                    iImageIndex = 17;
                 }
                 else if (strThisFolder.ToLower().Trim().Contains(@" [calendar]"))
                 {
-                    delegateSavingType = 13;
+                    iImageIndex = 13;
                 }
                 else if (strThisFolder.ToLower().Trim().Contains(@" [tasks]"))
                 {
-                    delegateSavingType = 18;
+                    iImageIndex = 18;
                 }
-                TreeNode TreeItem1 = null;
+                TreeNode childNode = null;
                 if ((TreeItem.Nodes.ContainsKey(strThisFolder) == false))
                 {
-                    fileTree.Invoke(new Add(Add1), new object[] { TreeItem, strThisFolder, delegateSavingType, delegateSavingType });
-                    TreeItem1 = folderTreeNode;
+                    fileTree.Invoke(new Add(Add1), new object[] { TreeItem, strThisFolder, iImageIndex, iImageIndex });
+                    childNode = folderTreeNode;
                 }
                 else
-                    TreeItem1 = TreeItem.Nodes[strThisFolder];
+                    childNode = TreeItem.Nodes[strThisFolder];
                 if (bHasDirPoint)
                 {
                     // The rest of the path is handed to a recursive call that starts at the child
@@ -522,7 +521,7 @@ namespace PSTConverterWizard
                     strSubDirectoryPath = strSubDirectoryPath.Remove(0, pointer + 1);
                     if (strSubDirectoryPath.Length > 0)
                     {
-                        AddPathNodes(strSubDirectoryPath, TreeItem1);
+                        AddPathNodes(strSubDirectoryPath, childNode);
                         return;
                     }
                     else
