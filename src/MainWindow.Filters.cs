@@ -64,9 +64,7 @@ namespace PSTConverterWizard
                         strMessageSubject = strMessageSubject.Replace('\t', '_');
                         strMessageSubject = strMessageSubject.Replace('\n', '_');
                     }
-                    // The subject filter reads its search text from startTimeTextBox, not from a
-                    // subject-named box.
-                    string strSubString = startTimeTextBox.Text.ToString();
+                    string strSubString = subjectFilterTextBox.Text.ToString();
                     if (strMessageSubject.Length > 0 && strSubString.Length > 0){
                         // Matching is a case-insensitive substring search, using the current
                         // culture's lowercasing.
@@ -82,7 +80,7 @@ namespace PSTConverterWizard
 
             try{
                 //Check Item-FolderPath
-                if(filterByAddressCheckBox.Checked == true){
+                if(folderFilterCheckBox.Checked == true){
                     numConditions++;
                     if(strMessageBody.Length > 0){
                         strMessageBody = strMessageBody.Replace(':', '_');
@@ -99,7 +97,7 @@ namespace PSTConverterWizard
                     }
                     // Only the folder path is searched here; strMessageBody holds the folder path,
                     // not the message body.
-                    string strSubString = addressFilterTextBox.Text.ToString();
+                    string strSubString = folderFilterTextBox.Text.ToString();
                     if (strMessageBody.Length > 0 && strSubString.Length > 0){
                         if (strMessageBody.ToLower().IndexOf(strSubString.ToLower(), 0) == -1) { 
                         }
@@ -114,7 +112,7 @@ namespace PSTConverterWizard
 
             try{
                 //Check Item-To
-                if(dedupeCheckBox.Checked == true){
+                if(toFilterCheckBox.Checked == true){
                     numConditions++;
                     if(strMessageTo.Length > 0){
                         strMessageTo = strMessageTo.Replace(':', '_');
@@ -129,7 +127,7 @@ namespace PSTConverterWizard
                         strMessageTo = strMessageTo.Replace('\t', '_');
                         strMessageTo = strMessageTo.Replace('\n', '_');
                     }
-                    string strSubString = fromBox.Text.ToString();
+                    string strSubString = toFilterTextBox.Text.ToString();
                     if (strMessageTo.Length > 0 && strSubString.Length > 0){
                         if (strMessageTo.ToLower().IndexOf(strSubString.ToLower(), 0) == -1) { 
                         }
@@ -144,10 +142,10 @@ namespace PSTConverterWizard
             try{
                 
                 //Check Item-DateRange
-                if (autoOpenCheckBox.Checked == true){
+                if (dateFilterCheckBox.Checked == true){
                     numConditions++;
-                    DateTime dtStartPicked = endDatePicker.Value;
-                    DateTime dtEndPicked = endDatePicker2.Value;
+                    DateTime dtStartPicked = startDatePicker.Value;
+                    DateTime dtEndPicked = endDatePicker.Value;
 
                     DateTime theStartDate = new DateTime(dtStartPicked.Year, dtStartPicked.Month, dtStartPicked.Day);
                     DateTime messageDate1 = new DateTime(messageDate.Year, messageDate.Month, messageDate.Day);

@@ -361,19 +361,19 @@ namespace PSTConverterWizard
 			if (filterEnabledCheck.Checked)
 			{
 				filterPanel.Visible = true;
-				autoOpenCheckBox.Visible = true;
-				filterByAddressCheckBox.Visible = true;
+				dateFilterCheckBox.Visible = true;
+				folderFilterCheckBox.Visible = true;
 				filterBySubjectCheckBox.Visible = true;
-				dedupeCheckBox.Visible = true;
+				toFilterCheckBox.Visible = true;
 				bccFilterCheck.Visible = true;
 				attachmentsFilterCheck.Visible = true;
 				dateLabel.Visible = true;
+				startDatePicker.Visible = true;
 				endDatePicker.Visible = true;
-				endDatePicker2.Visible = true;
 				logLabel.Visible = true;
-				addressFilterTextBox.Visible = true;
-				fromBox.Visible = true;
-				startTimeTextBox.Visible = true;
+				folderFilterTextBox.Visible = true;
+				toFilterTextBox.Visible = true;
+				subjectFilterTextBox.Visible = true;
 				bccBox.Visible = true;
 				ccFilterCheck.Visible = true;
 				ccBox.Visible = true;
@@ -381,19 +381,19 @@ namespace PSTConverterWizard
 				return;
 			}
 			filterPanel.Visible = false;
-			autoOpenCheckBox.Visible = false;
-			filterByAddressCheckBox.Visible = false;
+			dateFilterCheckBox.Visible = false;
+			folderFilterCheckBox.Visible = false;
 			filterBySubjectCheckBox.Visible = false;
-			dedupeCheckBox.Visible = false;
+			toFilterCheckBox.Visible = false;
 			bccFilterCheck.Visible = false;
 			attachmentsFilterCheck.Visible = false;
 			dateLabel.Visible = false;
+			startDatePicker.Visible = false;
 			endDatePicker.Visible = false;
-			endDatePicker2.Visible = false;
 			logLabel.Visible = false;
-			addressFilterTextBox.Visible = false;
-			fromBox.Visible = false;
-			startTimeTextBox.Visible = false;
+			folderFilterTextBox.Visible = false;
+			toFilterTextBox.Visible = false;
+			subjectFilterTextBox.Visible = false;
 			bccBox.Visible = false;
 			ccFilterCheck.Visible = false;
 			ccBox.Visible = false;
@@ -432,7 +432,7 @@ namespace PSTConverterWizard
 					if (fields[index] == StringDecoder.Decode(30935))
 					{
 						index++;
-						autoOpenCheckBox.Checked = true;
+						dateFilterCheckBox.Checked = true;
 						// Convert.ToDateTime uses the current culture, so dates saved under a
 						// different culture may fail to parse or may parse as different dates.
 						DateTime parsedDate = Convert.ToDateTime(fields[index]);
@@ -441,39 +441,39 @@ namespace PSTConverterWizard
 						parsedDate = Convert.ToDateTime(fields[index]);
 						index++;
 						DateTime endDate = parsedDate;
-						endDatePicker.Value = startDate;
-						endDatePicker2.Value = endDate;
+						startDatePicker.Value = startDate;
+						endDatePicker.Value = endDate;
 					}
 					else
 					{
 						index++;
-						autoOpenCheckBox.Checked = false;
+						dateFilterCheckBox.Checked = false;
 					}
 					if (fields[index] == StringDecoder.Decode(30935))
 					{
 						index++;
-						filterByAddressCheckBox.Checked = true;
-						string addressFilter = fields[index];
+						folderFilterCheckBox.Checked = true;
+						string folderFilter = fields[index];
 						index++;
-						addressFilterTextBox.Text = addressFilter;
+						folderFilterTextBox.Text = folderFilter;
 					}
 					else
 					{
 						index++;
-						filterByAddressCheckBox.Checked = false;
+						folderFilterCheckBox.Checked = false;
 					}
 					if (fields[index] == StringDecoder.Decode(30935))
 					{
 						index++;
-						dedupeCheckBox.Checked = true;
+						toFilterCheckBox.Checked = true;
 						string fromFilter = fields[index];
 						index++;
-						fromBox.Text = fromFilter;
+						toFilterTextBox.Text = fromFilter;
 					}
 					else
 					{
 						index++;
-						dedupeCheckBox.Checked = false;
+						toFilterCheckBox.Checked = false;
 					}
 					if (fields[index] == StringDecoder.Decode(30935))
 					{
@@ -481,7 +481,7 @@ namespace PSTConverterWizard
 						filterBySubjectCheckBox.Checked = true;
 						string subjectFilter = fields[index];
 						index++;
-						startTimeTextBox.Text = subjectFilter;
+						subjectFilterTextBox.Text = subjectFilter;
 					}
 					else
 					{

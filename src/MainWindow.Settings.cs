@@ -32,12 +32,12 @@ namespace PSTConverterWizard
 					str1 += StringDecoder.Decode(25574);
 					try
 					{
-						if (autoOpenCheckBox.Checked)
+						if (dateFilterCheckBox.Checked)
 						{
 							str1 += StringDecoder.Decode(30935);
 							str1 += StringDecoder.Decode(25574);
-							DateTime next = endDatePicker.Value;
-							DateTime dateTime = endDatePicker2.Value;
+							DateTime next = startDatePicker.Value;
+							DateTime dateTime = endDatePicker.Value;
 							// DateTime.ToString() uses the current culture, so the saved date text
 							// depends on the machine's regional settings.
 							str1 += next.ToString();
@@ -58,11 +58,11 @@ namespace PSTConverterWizard
 					// one place.
 					try
 					{
-						if (filterByAddressCheckBox.Checked)
+						if (folderFilterCheckBox.Checked)
 						{
 							str1 += StringDecoder.Decode(30935);
 							str1 += StringDecoder.Decode(25574);
-							str1 += addressFilterTextBox.Text;
+							str1 += folderFilterTextBox.Text;
 							str1 += StringDecoder.Decode(25574);
 						}
 						else
@@ -76,11 +76,11 @@ namespace PSTConverterWizard
 					}
 					try
 					{
-						if (dedupeCheckBox.Checked)
+						if (toFilterCheckBox.Checked)
 						{
 							str1 += StringDecoder.Decode(30935);
 							str1 += StringDecoder.Decode(25574);
-							str1 += fromBox.Text;
+							str1 += toFilterTextBox.Text;
 							str1 += StringDecoder.Decode(25574);
 						}
 						else
@@ -98,7 +98,7 @@ namespace PSTConverterWizard
 						{
 							str1 += StringDecoder.Decode(30935);
 							str1 += StringDecoder.Decode(25574);
-							str1 += startTimeTextBox.Text;
+							str1 += subjectFilterTextBox.Text;
 							str1 += StringDecoder.Decode(25574);
 						}
 						else

@@ -16,9 +16,9 @@ public class SettingsTests
             driver.Get<TabControl>("mainTabControl").SelectedTab = driver.Get<TabPage>("settingsTabPage");
             driver.Get<CheckBox>("filterEnabledCheck").Checked = true;
             Assert.True(driver.Get<Panel>("filterPanel").Visible);
-            driver.Get<CheckBox>("autoOpenCheckBox").Checked = true;
-            driver.Get<DateTimePicker>("endDatePicker").Value = new DateTime(2024, 1, 1);
-            driver.Get<DateTimePicker>("endDatePicker2").Value = new DateTime(2024, 1, 3);
+            driver.Get<CheckBox>("dateFilterCheckBox").Checked = true;
+            driver.Get<DateTimePicker>("startDatePicker").Value = new DateTime(2024, 1, 1);
+            driver.Get<DateTimePicker>("endDatePicker").Value = new DateTime(2024, 1, 3);
             driver.Get<TabControl>("mainTabControl").SelectedTab = driver.Get<TabPage>("mainTabPage");
 
             driver.ToTargetStep(2, store);

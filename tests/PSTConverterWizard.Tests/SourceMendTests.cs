@@ -98,9 +98,9 @@ public class SourceMendTests
         CultureInfo culture = Thread.CurrentThread.CurrentCulture;
         using (var driver = new WindowDriver())
         {
-            driver.Get<CheckBox>("autoOpenCheckBox").Checked = true;
-            driver.Get<DateTimePicker>("endDatePicker").Value = new DateTime(2024, 1, 1);
-            driver.Get<DateTimePicker>("endDatePicker2").Value = new DateTime(2024, 1, 3);
+            driver.Get<CheckBox>("dateFilterCheckBox").Checked = true;
+            driver.Get<DateTimePicker>("startDatePicker").Value = new DateTime(2024, 1, 1);
+            driver.Get<DateTimePicker>("endDatePicker").Value = new DateTime(2024, 1, 3);
             Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
             try
             {
