@@ -297,12 +297,12 @@ namespace PSTConverterWizard
                         browseButton.Visible = false;
 
                         sourceFileLabel.Visible = true;
-                        sourcePathTextBox.Visible = true;
+                        userNameTextBox.Visible = true;
                         outputLabel.Visible = true;
-                        outputPathTextBox.Visible = true;
+                        passwordTextBox.Visible = true;
 
-                        sourcePathTextBox.Enabled = true;
-                        outputPathTextBox.Enabled = true;
+                        userNameTextBox.Enabled = true;
+                        passwordTextBox.Enabled = true;
                         domainTextBox.Enabled = true;
                         filterTextBox.Enabled = true;
                     }
@@ -341,7 +341,7 @@ namespace PSTConverterWizard
             try
             {
                 //username is blank, password is blank
-                if ((sourcePathTextBox.Text.Trim() == string.Empty) || (outputPathTextBox.Text.Trim() == string.Empty))
+                if ((userNameTextBox.Text.Trim() == string.Empty) || (passwordTextBox.Text.Trim() == string.Empty))
                 {
                     string message = "请输入你的O365用户名和密码";
                     MessageBoxButtons buttons = MessageBoxButtons.OK;
@@ -359,7 +359,7 @@ namespace PSTConverterWizard
                     else
                         SetStatusMessage(-1);
 
-                    System.Net.NetworkCredential nc = new NetworkCredential(sourcePathTextBox.Text, outputPathTextBox.Text, "");
+                    System.Net.NetworkCredential nc = new NetworkCredential(userNameTextBox.Text, passwordTextBox.Text, "");
 
                     try
                     {
@@ -371,7 +371,7 @@ namespace PSTConverterWizard
                     }
                     //grab the email account, test the configuration
                     Client.UseSlashAsFolderSeparator = true;
-                    currentMailboxInfo = Client.GetMailboxInfo(sourcePathTextBox.Text);
+                    currentMailboxInfo = Client.GetMailboxInfo(userNameTextBox.Text);
 
                     if (Client == null)
                     {
@@ -455,8 +455,8 @@ namespace PSTConverterWizard
                     {
                         actionButton.Text = "开始连接";
                         browseButton.Enabled = false;
-                        sourcePathTextBox.Enabled = false;
-                        outputPathTextBox.Enabled = false;
+                        userNameTextBox.Enabled = false;
+                        passwordTextBox.Enabled = false;
                     }
 
                     workerThread.Start();
@@ -480,7 +480,7 @@ namespace PSTConverterWizard
             try
             {
                 //username, password or server is blank
-                if ((sourcePathTextBox.Text.Trim() == string.Empty) || (outputPathTextBox.Text.Trim() == string.Empty)
+                if ((userNameTextBox.Text.Trim() == string.Empty) || (passwordTextBox.Text.Trim() == string.Empty)
                 || (domainTextBox.Text.Trim() == string.Empty))
                 {
                     string message = "输入目的释放地址以及完成用户名和密码";
@@ -499,10 +499,10 @@ namespace PSTConverterWizard
                         SetStatusMessage(-1);
 
                     string client_Url = "http://" + domainTextBox.Text + ":80/EWS/Exchange.asmx";
-                    int intMatch = sourcePathTextBox.Text.IndexOf(@"@");
+                    int intMatch = userNameTextBox.Text.IndexOf(@"@");
                     if (intMatch == -1)
                     {
-                        intMatch = sourcePathTextBox.Text.IndexOf(@"\");
+                        intMatch = userNameTextBox.Text.IndexOf(@"\");
                     }
 
                     string strCredential = string.Empty;
@@ -510,13 +510,13 @@ namespace PSTConverterWizard
                     if (!(intMatch == -1))
                     {
                         // "user@domain" has the domain after the separator, "DOMAIN\user" before it.
-                        bool isUserAtDomain = sourcePathTextBox.Text[intMatch] == '@';
-                        strDomain = isUserAtDomain ? sourcePathTextBox.Text.Substring(intMatch + 1) : sourcePathTextBox.Text.Substring(0, intMatch);
-                        strCredential = isUserAtDomain ? sourcePathTextBox.Text.Substring(0, intMatch) : sourcePathTextBox.Text.Substring(intMatch + 1);
+                        bool isUserAtDomain = userNameTextBox.Text[intMatch] == '@';
+                        strDomain = isUserAtDomain ? userNameTextBox.Text.Substring(intMatch + 1) : userNameTextBox.Text.Substring(0, intMatch);
+                        strCredential = isUserAtDomain ? userNameTextBox.Text.Substring(0, intMatch) : userNameTextBox.Text.Substring(intMatch + 1);
                     }
                     else
                     {
-                        strCredential = sourcePathTextBox.Text;
+                        strCredential = userNameTextBox.Text;
                     }
 
                     try
@@ -528,7 +528,7 @@ namespace PSTConverterWizard
                     {
                     }
 
-                    Client = EWSClient.GetEWSClient(client_Url, strCredential, outputPathTextBox.Text, strDomain);
+                    Client = EWSClient.GetEWSClient(client_Url, strCredential, passwordTextBox.Text, strDomain);
                     Client.UseSlashAsFolderSeparator = true;
                     currentMailboxInfo = Client.GetMailboxInfo();
 
@@ -608,8 +608,8 @@ namespace PSTConverterWizard
                     {
                         actionButton.Text = "开始连接";
                         browseButton.Enabled = false;
-                        sourcePathTextBox.Enabled = false;
-                        outputPathTextBox.Enabled = false;
+                        userNameTextBox.Enabled = false;
+                        passwordTextBox.Enabled = false;
                         domainTextBox.Enabled = false;
                     }
 

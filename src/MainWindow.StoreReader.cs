@@ -671,11 +671,11 @@ namespace PSTConverterWizard
             mailboxTextBox.Visible = false;
             browseButton.Visible = false;
             sourceFileLabel.Visible = true;
-            sourcePathTextBox.Visible = true;
+            userNameTextBox.Visible = true;
             outputLabel.Visible = true;
-            outputPathTextBox.Visible = true;
-            sourcePathTextBox.Enabled = true;
-            outputPathTextBox.Enabled = true;
+            passwordTextBox.Visible = true;
+            userNameTextBox.Enabled = true;
+            passwordTextBox.Enabled = true;
             domainTextBox.Enabled = true;
             filterTextBox.Enabled = true;
             actionButton.Text = StringDecoder.Decode(2844);

@@ -46,9 +46,9 @@ namespace PSTConverterWizard
 				this.browseButton.Visible = true;
 
 				this.sourceFileLabel.Visible = false;
-				this.sourcePathTextBox.Visible = false;
+				this.userNameTextBox.Visible = false;
 				this.outputLabel.Visible = false;
-				this.outputPathTextBox.Visible = false;
+				this.passwordTextBox.Visible = false;
 				this.domainLabel.Visible = false;
 				this.filterLabel.Visible = false;
 				this.domainTextBox.Visible = false;
@@ -211,9 +211,9 @@ namespace PSTConverterWizard
 					this.browseButton.Visible = false;
 
 					this.sourceFileLabel.Visible = true;
-					this.sourcePathTextBox.Visible = true;
+					this.userNameTextBox.Visible = true;
 					this.outputLabel.Visible = true;
-					this.outputPathTextBox.Visible = true;
+					this.passwordTextBox.Visible = true;
 
 					string timestamp = DateTime.Now.ToString(StringDecoder.Decode(4025));
 					this.mailboxTextBox.Text = timestamp;
@@ -249,9 +249,9 @@ namespace PSTConverterWizard
 					this.browseButton.Visible = true;
 
 					this.sourceFileLabel.Visible = false;
-					this.sourcePathTextBox.Visible = false;
+					this.userNameTextBox.Visible = false;
 					this.outputLabel.Visible = false;
-					this.outputPathTextBox.Visible = false;
+					this.passwordTextBox.Visible = false;
 					this.domainLabel.Visible = false;
 					this.filterLabel.Visible = false;
 					this.domainTextBox.Visible = false;
@@ -287,9 +287,9 @@ namespace PSTConverterWizard
 					this.browseButton.Visible = true;
 
 					this.sourceFileLabel.Visible = false;
-					this.sourcePathTextBox.Visible = false;
+					this.userNameTextBox.Visible = false;
 					this.outputLabel.Visible = false;
-					this.outputPathTextBox.Visible = false;
+					this.passwordTextBox.Visible = false;
 					this.domainLabel.Visible = false;
 					this.filterLabel.Visible = false;
 					this.domainTextBox.Visible = false;

@@ -111,9 +111,9 @@ namespace PSTConverterWizard
         private ComboBox folderCombo;
         private Label folderLabel2;
         private Label sourceFileLabel;
-        private TextBox sourcePathTextBox;
+        private TextBox userNameTextBox;
         private Label outputLabel;
-        private TextBox outputPathTextBox;
+        private TextBox passwordTextBox;
         private Button browseButton;
         private Label mailboxLabel;
         private Label passwordLabel;

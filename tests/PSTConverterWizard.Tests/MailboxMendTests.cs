@@ -34,8 +34,8 @@ public class MailboxMendTests
         using (var driver = new WindowDriver())
         {
             driver.ToTargetStep(exportMode, WindowDriver.NewStore(WindowDriver.NewFolder(), "cal.edb", "2024-01-02T10:00:00"));
-            driver.Get<TextBox>("sourcePathTextBox").Text = "alice@example.com";
-            driver.Get<TextBox>("outputPathTextBox").Text = "secret";
+            driver.Get<TextBox>("userNameTextBox").Text = "alice@example.com";
+            driver.Get<TextBox>("passwordTextBox").Text = "secret";
             driver.Get<TextBox>("domainTextBox").Text = "localhost";
             driver.Get<TextBox>("mailboxTextBox").Text = "Imported";
             driver.Get<CheckBox>("allMailboxesCheckBox").Checked = true;
@@ -85,8 +85,8 @@ public class MailboxMendTests
         using (var driver = new WindowDriver())
         {
             driver.ToTargetStep(6, WindowDriver.NewStore(WindowDriver.NewFolder(), "cal.edb", "2024-01-02T10:00:00"));
-            driver.Get<TextBox>("sourcePathTextBox").Text = "alice@example.com";
-            driver.Get<TextBox>("outputPathTextBox").Text = "secret";
+            driver.Get<TextBox>("userNameTextBox").Text = "alice@example.com";
+            driver.Get<TextBox>("passwordTextBox").Text = "secret";
             driver.Get<TextBox>("domainTextBox").Text = "localhost";
             driver.Get<TextBox>("mailboxTextBox").Text = "Imported";
             driver.Set("exportDirectory", WindowDriver.NewFolder());

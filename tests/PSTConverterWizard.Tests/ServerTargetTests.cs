@@ -24,8 +24,8 @@ public class ServerTargetTests
         string store = WindowDriver.NewStore(WindowDriver.NewFolder(), "cal.edb", "2024-01-02T10:00:00", "2024-01-03T11:00:00");
         var driver = new WindowDriver();
         driver.ToTargetStep(exportMode, store);
-        driver.Get<TextBox>("sourcePathTextBox").Text = user;
-        driver.Get<TextBox>("outputPathTextBox").Text = "secret";
+        driver.Get<TextBox>("userNameTextBox").Text = user;
+        driver.Get<TextBox>("passwordTextBox").Text = "secret";
         driver.Get<TextBox>("domainTextBox").Text = "localhost";
         driver.Get<CheckBox>("allMailboxesCheckBox").Checked = allMailboxes;
         driver.Set("exportDirectory", WindowDriver.NewFolder());
