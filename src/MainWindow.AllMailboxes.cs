@@ -36,12 +36,12 @@ namespace PSTConverterWizard
                         // is not interrupted.
                         if (this.cancelRequested) break;
                         // With no backslash in the path the log name stays empty, and
-                        // notesUserName keeps the value from the previous file.
+                        // sourceFileName keeps the value from the previous file.
                         indexOfChar = srcMboxFiles[i].ToString().LastIndexOf('\\');
                         if (indexOfChar != -1)
                         {
                             srcMdbFileLogName = srcMboxFiles[i].ToString().Substring(indexOfChar + 1);
-                            this.notesUserName = srcMdbFileLogName;
+                            this.sourceFileName = srcMdbFileLogName;
                         }
 
                         string subFolderName = this.mailboxTextBox.Text.ToString() + @"\" + srcMdbFileLogName;
@@ -81,7 +81,7 @@ namespace PSTConverterWizard
                                 continue;
                             }
                         }
-                        this.notesPassword = subFolderName;
+                        this.targetFolderName = subFolderName;
                         if (!this.allMailboxesCheckBox.Checked)
                         {
                             IEWSClient ewsClient = this.Client;
@@ -118,21 +118,21 @@ namespace PSTConverterWizard
                                     importLabel = importLabel.Substring(0, slashIndex);
                                 }
 
-                                // pendingFiles and skippedFiles are used as parallel lists: the
+                                // storeFolderNames and mailboxUsers are used as parallel lists: the
                                 // index of the matching label picks the mailbox user. The first
                                 // match wins.
-                                for (int mailboxSearchIndex = 0; mailboxSearchIndex < this.pendingFiles.Count; mailboxSearchIndex++)
+                                for (int mailboxSearchIndex = 0; mailboxSearchIndex < this.storeFolderNames.Count; mailboxSearchIndex++)
                                 {
                                     try
                                     {
                                         // Matches when either string starts with the other,
                                         // ignoring case. The count importLabel.Length can go past
-                                        // the end of a shorter pendingFiles entry and throw; the
+                                        // the end of a shorter storeFolderNames entry and throw; the
                                         // empty catch then treats that entry as no match.
-                                        if (importLabel.IndexOf(this.pendingFiles[mailboxSearchIndex], 0, importLabel.Length, StringComparison.OrdinalIgnoreCase) == 0
-                                            || this.pendingFiles[mailboxSearchIndex].IndexOf(importLabel, 0, importLabel.Length, StringComparison.OrdinalIgnoreCase) == 0)
+                                        if (importLabel.IndexOf(this.storeFolderNames[mailboxSearchIndex], 0, importLabel.Length, StringComparison.OrdinalIgnoreCase) == 0
+                                            || this.storeFolderNames[mailboxSearchIndex].IndexOf(importLabel, 0, importLabel.Length, StringComparison.OrdinalIgnoreCase) == 0)
                                         {
-                                            mailboxUser = this.skippedFiles[mailboxSearchIndex];
+                                            mailboxUser = this.mailboxUsers[mailboxSearchIndex];
                                             break;
                                         }
                                     }

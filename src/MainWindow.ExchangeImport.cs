@@ -31,7 +31,7 @@ namespace PSTConverterWizard
                         if (-1 != separatorIndex)
                         {
                             fileName = srcMboxFiles[fileIndex].ToString().Substring(separatorIndex + 1);
-                            notesUserName = fileName;
+                            sourceFileName = fileName;
                         }
                         string folderName = mailboxTextBox.Text.ToString() + Localization.StringDecoder.Decode(19500) + fileName;
 
@@ -79,9 +79,9 @@ namespace PSTConverterWizard
                             }
                         }
 
-                        // notesPassword is set to the destination folder name for every file;
+                        // targetFolderName is set to the destination folder name for every file;
                         // later steps read it from the field.
-                        notesPassword = folderName;
+                        targetFolderName = folderName;
                         if (allMailboxesCheckBox.Checked != true)
                         {
 
@@ -120,7 +120,7 @@ namespace PSTConverterWizard
                                 {
                                     relativePath = relativePath.Substring(0, slashIndex);
                                 }
-                                for (int mailboxSearchIndex = 0; mailboxSearchIndex < pendingFiles.Count; mailboxSearchIndex++)
+                                for (int mailboxSearchIndex = 0; mailboxSearchIndex < storeFolderNames.Count; mailboxSearchIndex++)
                                 {
                                     try
                                     {
@@ -129,14 +129,14 @@ namespace PSTConverterWizard
                                         // with the pending name or the pending name may start with
                                         // the folder. The first hit wins, so overlapping names
                                         // resolve to the earliest entry.
-                                        if ((relativePath.IndexOf(pendingFiles[mailboxSearchIndex], 0, relativePath.Length, StringComparison.OrdinalIgnoreCase) == 0) || (pendingFiles[mailboxSearchIndex].IndexOf(relativePath, 0, relativePath.Length, StringComparison.OrdinalIgnoreCase) == 0))
+                                        if ((relativePath.IndexOf(storeFolderNames[mailboxSearchIndex], 0, relativePath.Length, StringComparison.OrdinalIgnoreCase) == 0) || (storeFolderNames[mailboxSearchIndex].IndexOf(relativePath, 0, relativePath.Length, StringComparison.OrdinalIgnoreCase) == 0))
                                         {
-                                            // skippedFiles is read at the same index as
-                                            // pendingFiles, so the two lists must stay parallel
-                                            // and at least as long; a shorter skippedFiles throws
+                                            // mailboxUsers is read at the same index as
+                                            // storeFolderNames, so the two lists must stay parallel
+                                            // and at least as long; a shorter mailboxUsers throws
                                             // here and the empty catch just moves to the next
                                             // entry.
-                                            mailboxUser = skippedFiles[mailboxSearchIndex];
+                                            mailboxUser = mailboxUsers[mailboxSearchIndex];
                                             break;
                                         }
                                     }

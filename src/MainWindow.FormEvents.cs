@@ -35,7 +35,7 @@ namespace PSTConverterWizard
                 if (folderSelect.ShowDialog(Handle))
                 {
                     logTextBox.Text = folderSelect.FileName;
-                    directoryModeFlag = false;
+                    filesPicked = false;
                     strSourceDirectory = folderSelect.FileName;
 
                     // AllDirectories walks every subfolder before returning, so a large tree
@@ -124,7 +124,7 @@ namespace PSTConverterWizard
         private void OnStartClick(object sender, EventArgs e)
         {
             // The tree step needs a source: the default location, a folder or files.
-            if (currentStep == 2 && !directoryModeFlag && string.IsNullOrEmpty(strSourceDirectory))
+            if (currentStep == 2 && !filesPicked && string.IsNullOrEmpty(strSourceDirectory))
                 return;
             ShowStep(currentStep + 1);
         }

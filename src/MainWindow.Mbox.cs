@@ -323,7 +323,7 @@ namespace PSTConverterWizard
 					browseButton2.Enabled = false;
 					browseSourceButton.Enabled = false;
 					logTextBox.Text = formatLabel.Text;
-					this.directoryModeFlag = false;
+					this.filesPicked = false;
 					this.strSourceDirectory = formatLabel.Text;
 					hasFilesCheck.Checked = false;
 					// The search runs recursively through all subfolders. If the folder is missing

@@ -72,8 +72,8 @@ namespace PSTConverterWizard
         string stamp = DateTime.Now.ToString(Localization.StringDecoder.Decode(4025));
         string path = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
         path = path + Localization.StringDecoder.Decode(3353) + exportFolderName + Localization.StringDecoder.Decode(15006) + stamp;
-        // lastError receives the same default path that is shown in the text box.
-        lastError = path;
+        // defaultOutputPath receives the same default path that is shown in the text box.
+        defaultOutputPath = path;
         mailboxTextBox.Text = path;
         defaultFolderPath = Localization.StringDecoder.Decode(4635);
         includeDeletedCheckBox.Enabled = true;

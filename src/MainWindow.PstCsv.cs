@@ -45,7 +45,7 @@ namespace PSTConverterWizard {
                     strtmpFilePath = strtmpFilePath.Remove(strtmpFilePath.Length - 4, 4);
                     strtmpFilePath = (strtmpFilePath + (@"(" + (pstItemCount.ToString() + ")")));
                     Aspose.Email.Storage.Pst.PersonalStorage newStorage = Aspose.Email.Storage.Pst.PersonalStorage.Create(strtmpFilePath, Aspose.Email.Storage.Pst.FileFormatVersion.Unicode);
-                    string tmpTreePath = (logPath + (@"(" + (pstItemCount.ToString() + ")")));
+                    string tmpTreePath = (storeDisplayName + (@"(" + (pstItemCount.ToString() + ")")));
                     newStorage.Store.ChangeDisplayName(tmpTreePath);
                     string strCurrentFolderName = string.Empty;
                     int lastBackslash = exportFolderPath.LastIndexOf('\\');

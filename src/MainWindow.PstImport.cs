@@ -31,9 +31,9 @@ namespace PSTConverterWizard
                 {
                     this.sourcePath = this.mailboxTextBox.Text;
                     this.outputPath = this.sourcePath;
-                    this.logPath = this.saveFileDialog.FileName;
+                    this.storeDisplayName = this.saveFileDialog.FileName;
                     this.pstStorage = PersonalStorage.Create(this.mailboxTextBox.Text.Trim(), FileFormatVersion.Unicode);
-                    this.pstStorage.Store.ChangeDisplayName(this.logPath);
+                    this.pstStorage.Store.ChangeDisplayName(this.storeDisplayName);
                 }
 
                 var currentMailbox = string.Empty;
@@ -75,9 +75,9 @@ namespace PSTConverterWizard
                                     // The first pending name found anywhere in the source path
                                     // wins, so list order decides which mailbox an entry belongs
                                     // to.
-                                    for (var pendingIndex = 0; pendingIndex < this.pendingFiles.Count; pendingIndex++)
+                                    for (var pendingIndex = 0; pendingIndex < this.storeFolderNames.Count; pendingIndex++)
                                     {
-                                        var folderPattern = this.pendingFiles[pendingIndex];
+                                        var folderPattern = this.storeFolderNames[pendingIndex];
                                         if (this.srcMboxFiles[fileIndex].ToString().IndexOf(folderPattern, 0, StringComparison.OrdinalIgnoreCase) != -1)
                                         {
                                             matchIndex = this.srcMboxFiles[fileIndex].ToString().IndexOf(folderPattern, 0, StringComparison.OrdinalIgnoreCase);
@@ -152,7 +152,7 @@ namespace PSTConverterWizard
 
                                         this.sourcePath = displayName2;
                                         this.outputPath = this.sourcePath;
-                                        this.logPath = displayName;
+                                        this.storeDisplayName = displayName;
 
                                         this.pstStorage = PersonalStorage.Create(displayName2.Trim(), FileFormatVersion.Unicode);
                                         this.pstStorage.Store.ChangeDisplayName(displayName);

@@ -70,7 +70,7 @@ namespace PSTConverterWizard
             }
             srcMboxFiles.Clear();
             srchItemDB.Clear();
-            pendingFiles.Clear();
+            storeFolderNames.Clear();
             if (fileTree.Nodes.Count > 0)
                 AddCheckedStores(fileTree.Nodes[0].Nodes, fileTree.Nodes[0].Text.Length + 1);
             cancelRequested = false;
@@ -85,7 +85,7 @@ namespace PSTConverterWizard
                 ExportToNotesDatabase();
             else if (exportMode == 4)
             {
-                searchFolder = mailboxTextBox.Text + ".tar.gz";
+                tarGzPath = mailboxTextBox.Text + ".tar.gz";
                 ExportToTarGz();
             }
             else if (!scanWorker.IsBusy)
@@ -94,7 +94,7 @@ namespace PSTConverterWizard
 
         /// <summary>
         /// A store is a node whose first child is the store's item node (image 2). Its path is the
-        /// node's path without the root (the machine name); pendingFiles gets the name of the
+        /// node's path without the root (the machine name); storeFolderNames gets the name of the
         /// top folder it lies in, once.
         /// </summary>
         private void AddCheckedStores(TreeNodeCollection nodes, int rootLength)
@@ -110,8 +110,8 @@ namespace PSTConverterWizard
                         TreeNode top = node;
                         while (top.Parent != null && top.Parent.Parent != null && top.Parent.Parent.Parent != null)
                             top = top.Parent;
-                        if (!pendingFiles.Contains(top.Text))
-                            pendingFiles.Add(top.Text);
+                        if (!storeFolderNames.Contains(top.Text))
+                            storeFolderNames.Add(top.Text);
                     }
                 }
                 else

@@ -420,7 +420,7 @@ namespace PSTConverterWizard
                             }
                             // With splitFilesCheckBox set, the folder is placed under a well-known
                             // Exchange folder chosen from the source name. Otherwise the whole
-                            // path is recreated under a name built from notesPassword.
+                            // path is recreated under a name built from targetFolderName.
                             if (splitFilesCheckBox.Checked && (Index == 11 || Index == 24))
                             {
                                 string DisplayName = StringDecoder.Decode(25786);
@@ -828,9 +828,9 @@ namespace PSTConverterWizard
                                 {
                                     string Note = EntryId.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
                                     // The new folder is created under a name that starts with
-                                    // notesPassword and the separator, followed by the source
+                                    // targetFolderName and the separator, followed by the source
                                     // path. It is created every time with no existence check.
-                                    string Tag = notesPassword + StringDecoder.Decode(19500) + Note;
+                                    string Tag = targetFolderName + StringDecoder.Decode(19500) + Note;
                                     Client.UseSlashAsFolderSeparator = false;
                                     ExchangeSourceFolder = Client.CreateFolder(currentMailboxInfo.ContactsUri, Tag, ExchangeFolderType.Contact);
                                     Client.UseSlashAsFolderSeparator = true;
@@ -838,7 +838,7 @@ namespace PSTConverterWizard
                                 else if (IsCalendar)
                                 {
                                     string Label = EntryId.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
-                                    string Title = notesPassword + StringDecoder.Decode(19500) + Label;
+                                    string Title = targetFolderName + StringDecoder.Decode(19500) + Label;
                                     Client.UseSlashAsFolderSeparator = false;
                                     ExchangeSourceFolder = Client.CreateFolder(currentMailboxInfo.CalendarUri, Title, ExchangeFolderType.Appointment);
                                     Client.UseSlashAsFolderSeparator = true;
@@ -846,7 +846,7 @@ namespace PSTConverterWizard
                                 else
                                 {
                                     string Summary = EntryId.Replace(StringDecoder.Decode(3353), StringDecoder.Decode(19500));
-                                    string Description = notesPassword + StringDecoder.Decode(19500) + Summary;
+                                    string Description = targetFolderName + StringDecoder.Decode(19500) + Summary;
                                     ExchangeSourceFolder = Client.CreateFolder(currentMailboxInfo.RootUri, Description);
                                 }
                             }

@@ -450,7 +450,7 @@ namespace PSTConverterWizard
 
                     // In directory mode, a stop request steps currentStep back one and shows that
                     // step again instead of finishing.
-                    if (!directoryModeFlag && directoryModeRadio.Checked && isStopRequested)
+                    if (!filesPicked && directoryModeRadio.Checked && isStopRequested)
                     {
                         currentStep--;
                         CallTreeViewThreadAgain(currentStep);
@@ -516,7 +516,7 @@ namespace PSTConverterWizard
 
             if (result != System.Windows.Forms.DialogResult.Cancel)
                   {
-                        directoryModeFlag = true;
+                        filesPicked = true;
                         var FileNamesArray = openPstDialog.FileNames;
                         int numberOfFilesToProcess = FileNamesArray.Length;
 
@@ -601,9 +601,9 @@ namespace PSTConverterWizard
         private void OnCheckRowValuesClick(object sender, EventArgs e)
         {
             // Export starts only if at least one row has a value other than the skip marker. A row
-            // whose cell is null throws and is left out of skippedFiles altogether.
+            // whose cell is null throws and is left out of mailboxUsers altogether.
             bool blAllSkipped = true;
-            skippedFiles.Clear();
+            mailboxUsers.Clear();
             foreach (DataGridViewRow row in pathsDataGridView.Rows)
             {
                 try
@@ -624,7 +624,7 @@ namespace PSTConverterWizard
                     catch
                     {
                     }
-                    skippedFiles.Add(strValue);
+                    mailboxUsers.Add(strValue);
                     if (strValue != StringDecoder.Decode(5174))
                     {
                         blAllSkipped = false;

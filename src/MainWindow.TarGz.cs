@@ -50,7 +50,7 @@ public partial class MainWindow : Form{
 					tar.WriteFormat = StringDecoder.Decode(39716);
 					success = tar.AddDirRoot(folderToTar);
 					if (success){
-						success = tar.WriteTarGz( searchFolder );
+						success = tar.WriteTarGz( tarGzPath );
 						if (success){
 							SetProgressState(-2);
 							System.IO.Directory.Delete(folderToTar, true);

@@ -380,10 +380,10 @@ namespace PSTConverterWizard
 	                        this.serverLabel.Text = StringDecoder.Decode(15442);
 	                        this.addButton.Enabled = false;
 
-							// Clearing the rows, skippedFiles and the menu here keeps the grid row
-							// indexes aligned with pendingFiles when the search ends.
+							// Clearing the rows, mailboxUsers and the menu here keeps the grid row
+							// indexes aligned with storeFolderNames when the search ends.
 							this.pathsDataGridView.Rows.Clear();
-							this.skippedFiles.Clear();
+							this.mailboxUsers.Clear();
 							this.gridContextMenu.Items.Clear();
 							if ((this.exportMode == 5))
 							{
@@ -411,7 +411,7 @@ namespace PSTConverterWizard
 								try
 								{
 									searchDialog.strMessageBoxCaption = this.dialogCaption;
-									searchDialog.iListViewSelectedIndex = this.exportMode;
+									searchDialog.iExportMode = this.exportMode;
 								}
 								catch
 								{
@@ -437,7 +437,7 @@ namespace PSTConverterWizard
 											string entry = userName + StringDecoder.Decode(15530) + account
 								+ StringDecoder.Decode(15535);
 
-											this.skippedFiles.Add(entry);
+											this.mailboxUsers.Add(entry);
 										}
 										catch
 										{
@@ -450,7 +450,7 @@ namespace PSTConverterWizard
 
 							// If the dialog was not shown, was dismissed or returned nothing,
 							// every contact is listed instead.
-							if ((this.skippedFiles.Count == 0))
+							if ((this.mailboxUsers.Count == 0))
 							{
 								int contactIndex = 0;
 
@@ -473,7 +473,7 @@ namespace PSTConverterWizard
 										string displayEntry = this.contacts[contactIndex].DisplayName + StringDecoder.Decode(15530) + addressParts[0]
 							+ StringDecoder.Decode(15535);
 
-										this.skippedFiles.Add(displayEntry);
+										this.mailboxUsers.Add(displayEntry);
 									}
 									catch
 									{
@@ -494,14 +494,14 @@ namespace PSTConverterWizard
 
 							int rowIndex = 0;
 
-							// Row i holds pendingFiles[i] because the grid was emptied at progress
+							// Row i holds storeFolderNames[i] because the grid was emptied at progress
 							// 0. The matching loop below relies on that index pairing.
-							while ((rowIndex < pendingFiles.Count))
+							while ((rowIndex < storeFolderNames.Count))
 							{
 								try
 								{
 									this.pathsDataGridView.Rows.Add();
-									this.pathsDataGridView.Rows[rowIndex].Cells[0].Value = pendingFiles[rowIndex];
+									this.pathsDataGridView.Rows[rowIndex].Cells[0].Value = storeFolderNames[rowIndex];
 									this.pathsDataGridView.Rows[rowIndex].Cells[1].Value = StringDecoder.Decode(5174);
 									this.pathsDataGridView.Rows[rowIndex].Cells[2].Value = StringDecoder.Decode(14680);
 								}
@@ -517,11 +517,11 @@ namespace PSTConverterWizard
 
 							// Each candidate becomes a context-menu item. Clicking one goes to
 							// ContextMenuItemClicked.
-							while ((menuIndex < this.skippedFiles.Count))
+							while ((menuIndex < this.mailboxUsers.Count))
 							{
 								try
 								{
-									menuItem = (ToolStripMenuItem)this.gridContextMenu.Items.Add(this.skippedFiles[menuIndex]);
+									menuItem = (ToolStripMenuItem)this.gridContextMenu.Items.Add(this.mailboxUsers[menuIndex]);
 									menuItem.Click += this.ContextMenuItemClicked;
 								}
 								catch
@@ -532,21 +532,21 @@ namespace PSTConverterWizard
 
 							int fileIndex = 0;
 
-							while ((fileIndex < pendingFiles.Count))
+							while ((fileIndex < storeFolderNames.Count))
 							{
 								try
 								{
-									string fileName = pendingFiles[fileIndex];
+									string fileName = storeFolderNames[fileIndex];
 
 									int candidateIndex = 0;
 
 									// The loop never breaks, so when several candidates match, the
-									// last one in skippedFiles ends up in the cell.
-									while ((candidateIndex < this.skippedFiles.Count))
+									// last one in mailboxUsers ends up in the cell.
+									while ((candidateIndex < this.mailboxUsers.Count))
 									{
 										try
 										{
-											string candidate = this.skippedFiles[candidateIndex];
+											string candidate = this.mailboxUsers[candidateIndex];
 											// The first test is an ordinal, case-sensitive match.
 											// The second repeats it ignoring case.
 											if (candidate.Contains(fileName))

@@ -65,7 +65,7 @@ namespace PSTConverterWizard
                 isStopRequested = false;
                 loadedNodes.Clear();
 
-                if (directoryModeFlag)
+                if (filesPicked)
                 {
                     string sFileName = string.Empty;
                     string[] fileNames = openPstDialog.FileNames;

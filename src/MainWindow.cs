@@ -38,14 +38,14 @@ namespace PSTConverterWizard
         private string exportFolderPath;
         private string sourcePath;
         private string outputPath;
-        private string logPath;
+        private string storeDisplayName;
         private NotesSession notesSession;
         private NotesDatabase notesMailDatabase;
         private NotesDatabase notesAddressDatabase;
         private NotesDatabase notesArchiveDatabase;
         private string notesServerName;
-        private string notesUserName;
-        private string notesPassword;
+        private string sourceFileName;
+        private string targetFolderName;
 
         //Exchange Variables 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -239,11 +239,11 @@ namespace PSTConverterWizard
         Thread loadThread = null;
         List<TreeNode> loadedNodes = new List<TreeNode>();
         private MboxrdStorageWriter mboxWriter = null;
-        private List<string> pendingFiles = new List<string>();
-        private List<string> skippedFiles = new List<string>();
+        private List<string> storeFolderNames = new List<string>();
+        private List<string> mailboxUsers = new List<string>();
         bool isPaused = false;
         bool isAborted = false;
-        private string lastError = string.Empty;
+        private string defaultOutputPath = string.Empty;
         int exportedCount = 0;
         System.Random randomGenerator = new System.Random();
         bool isPreviewing = false;
@@ -262,7 +262,7 @@ namespace PSTConverterWizard
         string outputFileName = null;
         string currentPath = string.Empty;
         private List<FolderInfoClass> folderInfos = new List<FolderInfoClass>();
-        bool directoryModeFlag = false;
+        bool filesPicked = false;
         int pstItemCount = 0;
         private PersonalStorage pstStorage = null;
         private string selectedFolderPath = string.Empty;
@@ -270,7 +270,7 @@ namespace PSTConverterWizard
         public List<TreeNode> srchItemDB = new List<TreeNode>();
         bool isMailboxLoaded = false;
         private string searchText = string.Empty;
-        private string searchFolder = string.Empty;
+        private string tarGzPath = string.Empty;
         public bool blNsfURL = false;
         private string notesDataPath = string.Empty;
         private string notesIniPath = string.Empty;

@@ -12,7 +12,7 @@ namespace PSTConverterWizard
     public class SearchMails : Form
     {
         public string strMessageBoxCaption;
-        public int iListViewSelectedIndex;
+        public int iExportMode;
         public int iButtonPressed;
         public List<string> strUserName = new List<string>();
         public List<string> strAccountsSelected = new List<string>();
@@ -22,7 +22,7 @@ namespace PSTConverterWizard
         public SearchMails(Contact[] contacts, int exportMode)
         {
             this.contacts = contacts;
-            iListViewSelectedIndex = exportMode;
+            iExportMode = exportMode;
             mailboxList.Dock = DockStyle.Fill;
             mailboxList.CheckOnClick = true;
             foreach (Contact contact in contacts)

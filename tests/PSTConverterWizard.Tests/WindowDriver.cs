@@ -91,7 +91,7 @@ sealed class WindowDriver : IDisposable
         OpenFileDialog picker = Get<OpenFileDialog>("openPstDialog");
         picker.Multiselect = true;
         picker.FileName = storeFiles[0];
-        Set("directoryModeFlag", true);
+        Set("filesPicked", true);
         Click("startButton");
         PumpUntil(() => Get<Button>("startButton").Enabled);
         Click("startButton");
