@@ -47,7 +47,7 @@ namespace PSTConverterWizard
 			this.domainLabel = new global::System.Windows.Forms.Label();
 			this.includeDeletedCheckBox = new global::System.Windows.Forms.CheckBox();
 			this.includeAttachmentsCheckBox = new global::System.Windows.Forms.CheckBox();
-			this.formatComboBox = new global::System.Windows.Forms.ComboBox();
+			this.pstSplitSizeComboBox = new global::System.Windows.Forms.ComboBox();
 			this.overwriteCheckBox = new global::System.Windows.Forms.CheckBox();
 			this.includeSubfoldersCheckBox = new global::System.Windows.Forms.CheckBox();
 			this.folderCombo = new global::System.Windows.Forms.ComboBox();
@@ -357,7 +357,7 @@ namespace PSTConverterWizard
 			this.mainPanel.Controls.Add(this.domainLabel);
 			this.mainPanel.Controls.Add(this.includeDeletedCheckBox);
 			this.mainPanel.Controls.Add(this.includeAttachmentsCheckBox);
-			this.mainPanel.Controls.Add(this.formatComboBox);
+			this.mainPanel.Controls.Add(this.pstSplitSizeComboBox);
 			this.mainPanel.Controls.Add(this.overwriteCheckBox);
 			this.mainPanel.Controls.Add(this.includeSubfoldersCheckBox);
 			this.mainPanel.Controls.Add(this.folderCombo);
@@ -565,22 +565,22 @@ namespace PSTConverterWizard
 			this.includeAttachmentsCheckBox.Text = StringDecoder.Decode(7642);
 			this.includeAttachmentsCheckBox.UseVisualStyleBackColor = true;
 			this.includeAttachmentsCheckBox.Visible = false;
-			this.formatComboBox.DropDownStyle = global::System.Windows.Forms.ComboBoxStyle.DropDownList;
-			this.formatComboBox.Enabled = false;
-			this.formatComboBox.FormattingEnabled = true;
-			this.formatComboBox.Items.AddRange(new object[]
+			this.pstSplitSizeComboBox.DropDownStyle = global::System.Windows.Forms.ComboBoxStyle.DropDownList;
+			this.pstSplitSizeComboBox.Enabled = false;
+			this.pstSplitSizeComboBox.FormattingEnabled = true;
+			this.pstSplitSizeComboBox.Items.AddRange(new object[]
 			{
 				StringDecoder.Decode(7705),
 				StringDecoder.Decode(7714),
 				StringDecoder.Decode(7723)
 			});
-			this.formatComboBox.Location = new global::System.Drawing.Point(675, 36);
-			this.formatComboBox.Margin = new global::System.Windows.Forms.Padding(3, 2, 3, 2);
-			this.formatComboBox.Name = StringDecoder.Decode(7734);
-			this.formatComboBox.Size = new global::System.Drawing.Size(80, 26);
-			this.formatComboBox.TabIndex = 125;
-			this.formatComboBox.Visible = false;
-			this.formatComboBox.SelectedIndexChanged += new global::System.EventHandler(this.OnComboIndexChanged);
+			this.pstSplitSizeComboBox.Location = new global::System.Drawing.Point(675, 36);
+			this.pstSplitSizeComboBox.Margin = new global::System.Windows.Forms.Padding(3, 2, 3, 2);
+			this.pstSplitSizeComboBox.Name = StringDecoder.Decode(7734);
+			this.pstSplitSizeComboBox.Size = new global::System.Drawing.Size(80, 26);
+			this.pstSplitSizeComboBox.TabIndex = 125;
+			this.pstSplitSizeComboBox.Visible = false;
+			this.pstSplitSizeComboBox.SelectedIndexChanged += new global::System.EventHandler(this.OnPstSplitSizeChanged);
 			this.overwriteCheckBox.AutoSize = true;
 			this.overwriteCheckBox.Location = new global::System.Drawing.Point(251, 39);
 			this.overwriteCheckBox.Margin = new global::System.Windows.Forms.Padding(3, 2, 3, 2);

@@ -77,7 +77,7 @@ namespace PSTConverterWizard
         mailboxTextBox.Text = path;
         defaultFolderPath = Localization.StringDecoder.Decode(4635);
         includeDeletedCheckBox.Enabled = true;
-        formatComboBox.Enabled = true;
+        pstSplitSizeComboBox.Enabled = true;
         includeAttachmentsCheckBox.Enabled = false;
         if (!isNewOutlookFormat) {
           // Each RemoveAt(2) shifts the later items down. The six calls together drop six entries
@@ -93,7 +93,7 @@ namespace PSTConverterWizard
       } catch {
       }
       // This sits outside the try, so it runs even when an earlier step threw.
-      formatComboBox.SelectedIndex = 0;
+      pstSplitSizeComboBox.SelectedIndex = 0;
       return true;
     }
     /// <summary>

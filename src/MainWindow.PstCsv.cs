@@ -23,29 +23,29 @@ namespace PSTConverterWizard {
                 System.IO.FileInfo currentFileInfo = new System.IO.FileInfo(outputPath);
                 long intCurrentFileSize = currentFileInfo.Length;
                 // Limits are binary gigabytes: 2 * 1024^3 = 2147483648, 5 * 1024^3 = 5368709120,
-                // 10 * 1024^3 = 10737418240. A processedMessageCount outside 0..2 keeps the 2 GB
+                // 10 * 1024^3 = 10737418240. A pstSplitSizeIndex outside 0..2 keeps the 2 GB
                 // default.
                 long intFileMaxSize = 2147483648;
-                if ((processedMessageCount == 0)) {
+                if ((pstSplitSizeIndex == 0)) {
                     intFileMaxSize = 2147483648;
-                } else if ((processedMessageCount == 1)) {
+                } else if ((pstSplitSizeIndex == 1)) {
                     intFileMaxSize = 5368709120;
-                } else if ((processedMessageCount == 2)) {
+                } else if ((pstSplitSizeIndex == 2)) {
                     intFileMaxSize = 10737418240;
                 }
                 // Strictly greater, so a file of exactly the limit does not roll over.
                 if ((intCurrentFileSize > intFileMaxSize)) {
-                    isPstLoaded = true;
-                    pstItemCount = (pstItemCount + 1);
+                    isPstSplit = true;
+                    pstPartNumber = (pstPartNumber + 1);
                     Aspose.Email.Storage.Pst.PersonalStorage oldStorage = pstStorage;
                     string strtmpFilePath = sourcePath;
                     // Drops the last four characters of sourcePath and appends the counter, e.g.
-                    // "C:\mail\box.pst" with pstItemCount 2 gives "C:\mail\box(2)". A path shorter
+                    // "C:\mail\box.pst" with pstPartNumber 2 gives "C:\mail\box(2)". A path shorter
                     // than four characters throws and the outer catch abandons the rollover.
                     strtmpFilePath = strtmpFilePath.Remove(strtmpFilePath.Length - 4, 4);
-                    strtmpFilePath = (strtmpFilePath + (@"(" + (pstItemCount.ToString() + ")")));
+                    strtmpFilePath = (strtmpFilePath + (@"(" + (pstPartNumber.ToString() + ")")));
                     Aspose.Email.Storage.Pst.PersonalStorage newStorage = Aspose.Email.Storage.Pst.PersonalStorage.Create(strtmpFilePath, Aspose.Email.Storage.Pst.FileFormatVersion.Unicode);
-                    string tmpTreePath = (storeDisplayName + (@"(" + (pstItemCount.ToString() + ")")));
+                    string tmpTreePath = (storeDisplayName + (@"(" + (pstPartNumber.ToString() + ")")));
                     newStorage.Store.ChangeDisplayName(tmpTreePath);
                     string strCurrentFolderName = string.Empty;
                     int lastBackslash = exportFolderPath.LastIndexOf('\\');

@@ -548,16 +548,15 @@ namespace PSTConverterWizard
             isCancelRequested = result == DialogResult.Yes;
         }
 
-        private void OnComboIndexChanged(object sender, EventArgs e)
+        private void OnPstSplitSizeChanged(object sender, EventArgs e)
         {
-            // The format index is stored in processedMessageCount, which is the field the export
-            // reads.
-            processedMessageCount = formatComboBox.SelectedIndex;
+            // CheckPstSize reads the chosen split size from pstSplitSizeIndex.
+            pstSplitSizeIndex = pstSplitSizeComboBox.SelectedIndex;
         }
 
         private void OnEnableComboChecked(object sender, EventArgs e)
         {
-            formatComboBox.Enabled = includeDeletedCheckBox.Checked;
+            pstSplitSizeComboBox.Enabled = includeDeletedCheckBox.Checked;
         }
 
         private void OnEmptyHandlerA(object sender, EventArgs e)

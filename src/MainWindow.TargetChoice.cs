@@ -89,7 +89,7 @@ namespace PSTConverterWizard
 				this.overwriteCheckBox.Visible = true;
 				this.overwriteCheckBox.Enabled = true;
 				this.includeDeletedCheckBox.Enabled = true;
-				this.formatComboBox.Enabled = true;
+				this.pstSplitSizeComboBox.Enabled = true;
 
 				this.includeAttachmentsCheckBox.Enabled = false;
 			}
@@ -106,7 +106,7 @@ namespace PSTConverterWizard
 				this.overwriteCheckBox.Visible = false;
 				this.overwriteCheckBox.Enabled = false;
 				this.includeDeletedCheckBox.Enabled = false;
-				this.formatComboBox.Enabled = false;
+				this.pstSplitSizeComboBox.Enabled = false;
 
 				// This condition is true only for modes 5, 6 and 7.
 				if (!((this.exportMode != 5) 

@@ -32,9 +32,9 @@ namespace PSTConverterWizard
         private Chilkat.Imap chilkatImap;
         private Aspose.Email.Clients.Imap.ImapClient imapSession;
         private TreeNode folderTreeNode;
-        private int processedMessageCount;
+        private int pstSplitSizeIndex;
         private FolderInfo pstFolder;
-        private bool isPstLoaded;
+        private bool isPstSplit;
         private string exportFolderPath;
         private string sourcePath;
         private string outputPath;
@@ -138,7 +138,7 @@ namespace PSTConverterWizard
         private Label messageLabel;
         private CheckBox includeDeletedCheckBox;
         private CheckBox includeAttachmentsCheckBox;
-        private ComboBox formatComboBox;
+        private ComboBox pstSplitSizeComboBox;
         private CheckBox overwriteCheckBox;
         private TextBox filterTextBox;
         private Label filterLabel;
@@ -263,7 +263,7 @@ namespace PSTConverterWizard
         string currentPath = string.Empty;
         private List<FolderInfoClass> folderInfos = new List<FolderInfoClass>();
         bool filesPicked = false;
-        int pstItemCount = 0;
+        int pstPartNumber = 0;
         private PersonalStorage pstStorage = null;
         private string selectedFolderPath = string.Empty;
         public ArrayList srcMboxFiles = new ArrayList();
