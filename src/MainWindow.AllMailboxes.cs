@@ -15,7 +15,7 @@ namespace PSTConverterWizard
         /// folder for it, then shows a summary and opens the report file. Any exception from one
         /// file shows its message, resets the UI and ends the whole run.
         /// </summary>
-        private async void ScanFile()
+        private async void ImportAllMailboxes()
         {
             try
             {

@@ -626,7 +626,7 @@ namespace PSTConverterWizard
 			this.folderCombo.Name = StringDecoder.Decode(8581);
 			this.folderCombo.Size = new global::System.Drawing.Size(587, 26);
 			this.folderCombo.TabIndex = 122;
-			this.folderCombo.SelectedIndexChanged += new global::System.EventHandler(this.OnSourceIndexChanged);
+			this.folderCombo.SelectedIndexChanged += new global::System.EventHandler(this.OnNameOrderChanged);
 			this.folderLabel2.Anchor = (global::System.Windows.Forms.AnchorStyles.Top | global::System.Windows.Forms.AnchorStyles.Left | global::System.Windows.Forms.AnchorStyles.Right);
 			this.folderLabel2.AutoSize = true;
 			this.folderLabel2.BackColor = global::System.Drawing.Color.Transparent;
@@ -1144,7 +1144,7 @@ namespace PSTConverterWizard
 			this.saveFilterSettingsButton.Text = StringDecoder.Decode(11723);
 			this.saveFilterSettingsButton.TextImageRelation = global::System.Windows.Forms.TextImageRelation.ImageBeforeText;
 			this.saveFilterSettingsButton.UseVisualStyleBackColor = false;
-			this.saveFilterSettingsButton.Click += new global::System.EventHandler(this.ExportNotesToFile);
+			this.saveFilterSettingsButton.Click += new global::System.EventHandler(this.SaveFilterSettings);
 			this.loadFilterSettingsButton.Anchor = (global::System.Windows.Forms.AnchorStyles.Top | global::System.Windows.Forms.AnchorStyles.Right);
 			this.loadFilterSettingsButton.BackColor = global::System.Drawing.Color.Transparent;
 			this.loadFilterSettingsButton.Font = new global::System.Drawing.Font(StringDecoder.Decode(5335), 10.2f, global::System.Drawing.FontStyle.Regular, global::System.Drawing.GraphicsUnit.Point, 0);
@@ -1234,7 +1234,7 @@ namespace PSTConverterWizard
 			this.clearCcButton.Text = StringDecoder.Decode(12293);
 			this.clearCcButton.TextImageRelation = global::System.Windows.Forms.TextImageRelation.ImageBeforeText;
 			this.clearCcButton.UseVisualStyleBackColor = false;
-			this.clearCcButton.Click += new global::System.EventHandler(this.ClearCategoryText);
+			this.clearCcButton.Click += new global::System.EventHandler(this.ClearCcText);
 			this.ccBox.Anchor = (global::System.Windows.Forms.AnchorStyles.Top | global::System.Windows.Forms.AnchorStyles.Left | global::System.Windows.Forms.AnchorStyles.Right);
 			this.ccBox.BackColor = global::System.Drawing.Color.White;
 			this.ccBox.Font = new global::System.Drawing.Font(StringDecoder.Decode(5335), 10.8f, global::System.Drawing.FontStyle.Regular, global::System.Drawing.GraphicsUnit.Point, 0);
@@ -1473,7 +1473,7 @@ namespace PSTConverterWizard
 			this.donateLinkLabel.TabIndex = 21;
 			this.donateLinkLabel.TabStop = true;
 			this.donateLinkLabel.Text = StringDecoder.Decode(5040);
-			this.donateLinkLabel.LinkClicked += new global::System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OpenThirdLink);
+			this.donateLinkLabel.LinkClicked += new global::System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnDonateLinkClicked);
 			this.aboutTitleLabel.AutoSize = true;
 			this.aboutTitleLabel.Font = new global::System.Drawing.Font(StringDecoder.Decode(5335), 8.25f, global::System.Drawing.FontStyle.Bold, global::System.Drawing.GraphicsUnit.Point, 0);
 			this.aboutTitleLabel.Location = new global::System.Drawing.Point(39, 218);
@@ -1491,7 +1491,7 @@ namespace PSTConverterWizard
 			this.websiteLinkLabel.TabIndex = 19;
 			this.websiteLinkLabel.TabStop = true;
 			this.websiteLinkLabel.Text = StringDecoder.Decode(13423);
-			this.websiteLinkLabel.LinkClicked += new global::System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OpenSecondLink);
+			this.websiteLinkLabel.LinkClicked += new global::System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnWebsiteLinkClicked);
 			this.versionLabel.AutoSize = true;
 			this.versionLabel.Font = new global::System.Drawing.Font(StringDecoder.Decode(5335), 8.25f, global::System.Drawing.FontStyle.Bold, global::System.Drawing.GraphicsUnit.Point, 0);
 			this.versionLabel.Location = new global::System.Drawing.Point(39, 197);
@@ -1509,7 +1509,7 @@ namespace PSTConverterWizard
 			this.supportLinkLabel.TabIndex = 15;
 			this.supportLinkLabel.TabStop = true;
 			this.supportLinkLabel.Text = StringDecoder.Decode(13529);
-			this.supportLinkLabel.LinkClicked += new global::System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OpenFirstLink);
+			this.supportLinkLabel.LinkClicked += new global::System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.OnSupportLinkClicked);
 			this.copyrightLabel.AutoSize = true;
 			this.copyrightLabel.Font = new global::System.Drawing.Font(StringDecoder.Decode(5335), 9.75f, global::System.Drawing.FontStyle.Regular, global::System.Drawing.GraphicsUnit.Point, 0);
 			this.copyrightLabel.Location = new global::System.Drawing.Point(36, 127);

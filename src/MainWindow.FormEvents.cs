@@ -237,19 +237,19 @@ namespace PSTConverterWizard
         {
         }
 
-        private void OpenFirstLink(object sender, LinkLabelLinkClickedEventArgs e)
+        private void OnSupportLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             // On .NET Framework, UseShellExecute defaults to true, so the address opens in the
             // default browser.
             Process.Start(new ProcessStartInfo("https://support.icewarp.com/hc/en-us/articles/206284339#IW_Clients"));
         }
 
-        private void OpenSecondLink(object sender, LinkLabelLinkClickedEventArgs e)
+        private void OnWebsiteLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             Process.Start(new ProcessStartInfo("https://www.hcl-software.com/domino"));
         }
 
-        private void OpenThirdLink(object sender, LinkLabelLinkClickedEventArgs e)
+        private void OnDonateLinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             Process.Start(new ProcessStartInfo("https://www.itweb.co.za/content/WGAJgbvg8rEA4Xb1"));
         }

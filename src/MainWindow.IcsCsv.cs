@@ -13,7 +13,7 @@ namespace PSTConverterWizard
         /// written to the log and the remaining files still run; the completion message then
         /// says the source was not completely migrated.
         /// </summary>
-        private async void start_Click(object sender, EventArgs e)
+        private async void RunCalendarExport(object sender, EventArgs e)
         {
             string fileName;
             string targetFolder;
@@ -165,10 +165,10 @@ namespace PSTConverterWizard
         }
 
         /// <summary>
-        /// Contacts counterpart of start_Click: same flow, but it matches Contacts.vcf, passes 19
+        /// Contacts counterpart of RunCalendarExport: same flow, but it matches Contacts.vcf, passes 19
         /// and uses ContBkupLog.txt.
         /// </summary>
-        private async void buttonStart_Click(object sender, EventArgs e)
+        private async void RunContactsExport(object sender, EventArgs e)
         {
             string fileName;
             string targetFolder;

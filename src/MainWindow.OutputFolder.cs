@@ -202,7 +202,7 @@ namespace PSTConverterWizard
     /// argument keeps the value the caller passed in. Only layout 1 assigns extraLabel, so the
     /// other layouts leave it unchanged.
     /// </summary>
-    void LoadLocalizedLabels(ref string title, ref string description, ref string sourceLabel, ref string targetLabel, ref string extraLabel, ref string buttonLabel, ref string statusLabel) {
+    void LoadLocalizedFolderNames(ref string title, ref string description, ref string sourceLabel, ref string targetLabel, ref string extraLabel, ref string buttonLabel, ref string statusLabel) {
       if (layoutIndex == 1) {
         title = Localization.StringDecoder.Decode(19623);
         description = Localization.StringDecoder.Decode(19658);

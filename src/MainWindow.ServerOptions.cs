@@ -602,7 +602,7 @@ namespace PSTConverterWizard
                 if (!mainPanel.InvokeRequired)
                 {
                     actionButton.Enabled = true;
-                    workerThread = new Thread(new ThreadStart(this.ScanFile));
+                    workerThread = new Thread(new ThreadStart(this.ImportAllMailboxes));
 
                     if (workerThread != null)
                     {

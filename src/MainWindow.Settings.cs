@@ -14,7 +14,7 @@ namespace PSTConverterWizard
 		/// separator, in a fixed order: a header, then each setting's on/off marker, with its
 		/// values only when it is on. Anything that reads the file must follow this order.
 		/// </summary>
-		private void ExportNotesToFile(object sender, EventArgs e)
+		private void SaveFilterSettings(object sender, EventArgs e)
 		{
 			try
 			{
@@ -251,7 +251,7 @@ namespace PSTConverterWizard
 			}
 		}
 
-		private void ClearCategoryText(object sender, EventArgs e)
+		private void ClearCcText(object sender, EventArgs e)
 		{
 			ccBox.Text = string.Empty;
 		}

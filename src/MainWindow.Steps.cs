@@ -76,9 +76,9 @@ namespace PSTConverterWizard
             cancelRequested = false;
             formatCombo.Enabled = exportMode > 4;
             if (exportMode == 0)
-                start_Click(sender, e);
+                RunCalendarExport(sender, e);
             else if (exportMode == 1)
-                buttonStart_Click(sender, e);
+                RunContactsExport(sender, e);
             else if (exportMode == 2)
                 Btn_Import_ClickAsync(sender, e);
             else if (exportMode == 3)
@@ -142,7 +142,7 @@ namespace PSTConverterWizard
         }
 
         /// <summary>
-        /// The store is copied into the work folder's Storage folder, where accessAddressBook
+        /// The store is copied into the work folder's Storage folder, where ConvertStoreCalendar
         /// opens it (it reads FileName with DataMgration replaced by Storage).
         /// </summary>
         private async Task<int> ReadFolderStructure(int index, FolderInfo pstFolder, string folderPath, string sourceFile, string mailboxName,
@@ -152,7 +152,7 @@ namespace PSTConverterWizard
             string name = sourceFile.Substring(sourceFile.LastIndexOf('\\') + 1);
             Directory.CreateDirectory(workFolder + "\\Storage");
             File.Copy(sourceFile, workFolder + "\\Storage\\" + name, true);
-            return await accessAddressBook(workFolder + "\\DataMgration\\" + name, mailboxName.Length > 0 ? mailboxName : archiveDirectory,
+            return await ConvertStoreCalendar(workFolder + "\\DataMgration\\" + name, mailboxName.Length > 0 ? mailboxName : archiveDirectory,
                 index, pstFolder, folderPath, exchangeFolder);
         }
 

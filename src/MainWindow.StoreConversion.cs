@@ -28,7 +28,7 @@ namespace PSTConverterWizard
         /// arguments are copied into locals and written back after the folder tree is built, so
         /// everything below uses the resolved target folder.
         /// </summary>
-        async Task<int> accessAddressBook(string FileName, string MailboxName, int Index, FolderInfo PstFolder, string FolderPath, ExchangeFolderInfo ExchangeFolder)
+        async Task<int> ConvertStoreCalendar(string FileName, string MailboxName, int Index, FolderInfo PstFolder, string FolderPath, ExchangeFolderInfo ExchangeFolder)
         {
             try
             {
@@ -435,7 +435,7 @@ namespace PSTConverterWizard
                                 // tests then look for those names followed by the separator.
                                 if (attachmentFilterCheckBox.Checked)
                                 {
-                                    LoadLocalizedLabels(ref DisplayName, ref LocalPath, ref RemotePath, ref FilterText, ref ExtensionText, ref ExportText, ref HeaderText);
+                                    LoadLocalizedFolderNames(ref DisplayName, ref LocalPath, ref RemotePath, ref FilterText, ref ExtensionText, ref ExportText, ref HeaderText);
                                 }
                                 try
                                 {

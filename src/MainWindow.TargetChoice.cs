@@ -344,7 +344,7 @@ namespace PSTConverterWizard
 			return;
 		}
 
-		private void OnSourceIndexChanged(object sender, EventArgs e)
+		private void OnNameOrderChanged(object sender, EventArgs e)
 		{
 			this.nameOrder = this.folderCombo.SelectedIndex;
 			return;

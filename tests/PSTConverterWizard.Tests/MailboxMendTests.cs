@@ -62,7 +62,7 @@ public class MailboxMendTests
         {
             driver.Set("strSourceDirectory", folder + "/gone");
             driver.Set("exportDirectory", folder);
-            var task = (Task<int>)typeof(MainWindow).GetMethod("accessAddressBook", BindingFlags.Instance | BindingFlags.NonPublic)
+            var task = (Task<int>)typeof(MainWindow).GetMethod("ConvertStoreCalendar", BindingFlags.Instance | BindingFlags.NonPublic)
                 .Invoke(driver.Window, new object[] { folder + "\\cal.edb", "cal.edb", 9, null, folder, null });
             driver.PumpUntil(() => task.IsCompleted);
             Assert.Equal(0, task.Result);
@@ -124,7 +124,7 @@ public class MailboxMendTests
                     }
             };
             answer.Start();
-            driver.Call("ExportNotesToFile", driver.Window, EventArgs.Empty);
+            driver.Call("SaveFilterSettings", driver.Window, EventArgs.Empty);
             answer.Stop();
         }
         Assert.Contains(target, Assert.Single(texts));

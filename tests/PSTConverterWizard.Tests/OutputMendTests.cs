@@ -120,7 +120,7 @@ public class OutputMendTests
     {
         string error = null;
         try { new List<TreeNode>()[0].ToString(); } catch (Exception e) { error = e.Message.Split('\n')[0]; }
-        foreach (string handler in new[] { "start_Click", "buttonStart_Click" })
+        foreach (string handler in new[] { "RunCalendarExport", "RunContactsExport" })
             foreach (bool cancel in new[] { false, true })
             {
                 string folder = WindowDriver.NewFolder();

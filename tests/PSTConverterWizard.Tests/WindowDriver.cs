@@ -117,7 +117,7 @@ sealed class WindowDriver : IDisposable
 
     /// <summary>A calendar store in the EseView stand-in's format: the table messages, one row
     /// an appointment that starts and ends at the given time, and the second table that
-    /// accessAddressBook reads. Tables and columns are named as the string table names them
+    /// ConvertStoreCalendar reads. Tables and columns are named as the string table names them
     /// (blank).</summary>
     public static string NewStore(string folder, string name, params string[] starts)
     {
