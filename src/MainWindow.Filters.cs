@@ -360,15 +360,15 @@ namespace PSTConverterWizard
 
         #endregion
 
-        private void HandleFormShown( Object sender , EventArgs eventArgs )
+        private void HandleResizeBegin( Object sender , EventArgs eventArgs )
         {
         }
 
-        private void HandlePanelResize( Object sender , EventArgs eventArgs )
+        private void HandleResizeEnd( Object sender , EventArgs eventArgs )
         {
         }
 
-        private void HandleTreeSelectionChanged( Object sender , EventArgs eventArgs )
+        private void HandleSizeChanged( Object sender , EventArgs eventArgs )
         {
         }
 

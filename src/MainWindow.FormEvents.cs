@@ -57,7 +57,7 @@ namespace PSTConverterWizard
             }
         }
 
-        private void OnFormLoad3(object sender, EventArgs e)
+        private void OnMainTabPageClick(object sender, EventArgs e)
         {
         }
 
@@ -109,15 +109,15 @@ namespace PSTConverterWizard
             }
         }
 
-        private void OnSourceTextChanged(object sender, EventArgs e)
+        private void OnMainTabSelectedIndexChanged(object sender, EventArgs e)
         {
         }
 
-        private void OnOutputChanged(object sender, EventArgs e)
+        private void OnExitMenuSeparatorClick(object sender, EventArgs e)
         {
         }
 
-        private void OnOptionsChanged(object sender, EventArgs e)
+        private void OnHelpMenuItemClick(object sender, EventArgs e)
         {
         }
 
@@ -137,23 +137,23 @@ namespace PSTConverterWizard
                 ShowStep(currentStep - 1);
         }
 
-        private void OnBrowseButtonEnter(object sender, EventArgs e)
+        private void OnOptionsLabelClick(object sender, EventArgs e)
         {
         }
 
-        private void OnPaintHeader(object sender, PaintEventArgs e)
+        private void OnDestinationPanelPaint(object sender, PaintEventArgs e)
         {
         }
 
-        private void OnPreviewShown(object sender, EventArgs e)
+        private void OnAboutMenuItemClick(object sender, EventArgs e)
         {
         }
 
-        private void OnPreviewHidden(object sender, EventArgs e)
+        private void OnFolderLabelClick(object sender, EventArgs e)
         {
         }
 
-        private void OnPaintFooter(object sender, PaintEventArgs e)
+        private void OnProgressPanelPaint(object sender, PaintEventArgs e)
         {
         }
 
@@ -161,55 +161,55 @@ namespace PSTConverterWizard
         {
         }
 
-        private void OnPaintSidebar(object sender, PaintEventArgs e)
+        private void OnHeaderPanelPaint(object sender, PaintEventArgs e)
         {
         }
 
-        private void OnPaintStatusBar(object sender, PaintEventArgs e)
+        private void OnFooterPanelPaint(object sender, PaintEventArgs e)
         {
         }
 
-        private void OnPaintTreePanel(object sender, PaintEventArgs e)
+        private void OnOptionsPanelPaint(object sender, PaintEventArgs e)
         {
         }
 
-        private void OnLayoutChanged(object sender, EventArgs e)
+        private void OnHeaderLabelClick(object sender, EventArgs e)
         {
         }
 
-        private void OnPaintPreview(object sender, PaintEventArgs e)
+        private void OnLogPanelPaint(object sender, PaintEventArgs e)
         {
         }
 
-        private void OnFormClosing(object sender, CancelEventArgs e)
+        private void OnTreeContextMenuOpening(object sender, CancelEventArgs e)
         {
         }
 
-        private void OnFormClosed(object sender, EventArgs e)
+        private void OnDestinationLabelClick(object sender, EventArgs e)
         {
         }
 
-        private void OnValidated(object sender, EventArgs e)
+        private void OnSaveMenuSeparatorClick(object sender, EventArgs e)
         {
         }
 
-        private void OnEnterPressed(object sender, EventArgs e)
+        private void OnInfoRichTextBoxTextChanged(object sender, EventArgs e)
         {
         }
 
-        private void OnLeaveField(object sender, EventArgs e)
+        private void OnFileMenuItemClick(object sender, EventArgs e)
         {
         }
 
-        private void OnVisibleChanged(object sender, EventArgs e)
+        private void OnOpenMenuItemClick(object sender, EventArgs e)
         {
         }
 
-        private void OnPaintDetails(object sender, PaintEventArgs e)
+        private void OnFilePanelPaint(object sender, PaintEventArgs e)
         {
         }
 
-        private void OnTimerTick(object sender, EventArgs e)
+        private void OnSaveMenuItemClick(object sender, EventArgs e)
         {
         }
 
@@ -217,23 +217,23 @@ namespace PSTConverterWizard
         {
         }
 
-        private void OnSettingsReset(object sender, EventArgs e)
+        private void OnFileMenuSeparatorClick(object sender, EventArgs e)
         {
         }
 
-        private void OnCloseRequested(object sender, EventArgs e)
+        private void OnProgressLabelClick(object sender, EventArgs e)
         {
         }
 
-        private void OnDragEnter(object sender, EventArgs e)
+        private void OnStatusLabelClick(object sender, EventArgs e)
         {
         }
 
-        private void OnDragDrop(object sender, EventArgs e)
+        private void OnAboutTabPageClick(object sender, EventArgs e)
         {
         }
 
-        private void OnKeyDownHandled(object sender, EventArgs e)
+        private void OnExitMenuItemClick(object sender, EventArgs e)
         {
         }
 
@@ -254,7 +254,7 @@ namespace PSTConverterWizard
             Process.Start(new ProcessStartInfo("https://www.itweb.co.za/content/WGAJgbvg8rEA4Xb1"));
         }
 
-        private void OnFormActivated(object sender, EventArgs e)
+        private void OnAuthorLabelClick(object sender, EventArgs e)
         {
         }
     }

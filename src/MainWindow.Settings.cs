@@ -256,7 +256,7 @@ namespace PSTConverterWizard
 			ccBox.Text = string.Empty;
 		}
 
-		private void OnFormLoad2(object sender, EventArgs e)
+		private void OnFooterLabelClick(object sender, EventArgs e)
 		{
 		}
 

@@ -572,17 +572,17 @@ namespace PSTConverterWizard
         {
         }
 
-        private void OnSecondComboIndexChanged(object sender, EventArgs e)
+        private void OnFolderLanguageChanged(object sender, EventArgs e)
         {
             layoutIndex = dateModeComboBox.SelectedIndex;
         }
 
-        private void OnSecondCheckChanged(object sender, EventArgs e)
+        private void OnLocalizeFolderNamesChecked(object sender, EventArgs e)
         {
             dateModeComboBox.Enabled = attachmentFilterCheckBox.Checked;
         }
 
-        private void OnEmptyHandlerC(object sender, EventArgs e)
+        private void OnOverwriteCheckedChanged(object sender, EventArgs e)
         {
         }
 
