@@ -285,7 +285,7 @@ namespace PSTConverterWizard
                             {
                                 // This is the last segment of the path. It gets the same '!'
                                 // trimming and folder choice as the loop body, but not the marker
-                                // cut made at 115, and the loop ends afterwards.
+                                // cut made in the loop body, and the loop ends afterwards.
                                 int MessageIndex = BccText.IndexOf('!', 0);
                                 if (MessageIndex != -1)
                                 {

@@ -30,7 +30,7 @@ namespace PSTConverterWizard
                 {
                     iStartIndex++;
                     // A null hItemDB marks a container that has not been placed in the tree yet;
-                    // line 100 sets it once a node is made.
+                    // the loop below sets it once a node is made.
                     if (clContainer.hItemDB == null && clContainer.iAccountID == iAccountID)
                     {
                         break;
