@@ -466,9 +466,9 @@ namespace PSTConverterWizard
 					{
 						index++;
 						toFilterCheckBox.Checked = true;
-						string fromFilter = fields[index];
+						string toFilter = fields[index];
 						index++;
-						toFilterTextBox.Text = fromFilter;
+						toFilterTextBox.Text = toFilter;
 					}
 					else
 					{
