@@ -127,7 +127,7 @@ namespace PSTConverterWizard
                 notesSession.Initialize(string.Empty);
                 notesAddressDatabase = notesSession.GetDatabase(string.Empty, mailboxTextBox.Text, true);
                 for (int i = 0; i < srcMboxFiles.Count && !cancelRequested; i++)
-                    await ReadFolderStructure(10, null, mailboxTextBox.Text, srcMboxFiles[i].ToString(), "", null, null, null, string.Empty, srchItemDB[i]);
+                    await ReadFolderStructure(10, null, Path.GetDirectoryName(mailboxTextBox.Text), srcMboxFiles[i].ToString(), "", null, null, null, string.Empty, srchItemDB[i]);
                 WriteLog(StringDecoder.Decode(36685) + mailboxTextBox.Text);
             }
             catch (Exception ex)

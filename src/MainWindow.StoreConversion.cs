@@ -1117,19 +1117,15 @@ namespace PSTConverterWizard
                     }
                     // The resolved folders are written back here. An exception earlier in the try
                     // is logged and ends the call with 0, so no item goes to a partly resolved
-                    // folder. The Notes target (10) writes to its database, not to this folder,
-                    // which lies below the database file and so cannot be made; it goes on.
+                    // folder.
                     SourceFolder = PstFolder;
                     FolderName = FolderPath;
                     ExchangeFolder = ExchangeSourceFolder;
                 }
                 catch (Exception FolderError)
                 {
-                    if (Index != 10)
-                    {
-                        WriteLog(FolderError.Message);
-                        return 0;
-                    }
+                    WriteLog(FolderError.Message);
+                    return 0;
                 }
 
                 List<string> PendingPaths = new List<string>();
